@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+
+namespace ZaldeZo {
+	
+	public class ElsalorSoftwareUpdater : SoftwareUpdater {
+		private static ElsalorSoftwareUpdater instance;
+
+		public void BeginCheckForUpdates(bool force) {
+			if (force) {
+				base.BeginCheckForUpdates();
+			}
+			else if (this.IsUpdateReady()) {
+				this.OnInstallerReady(this, new InstallerReadyEventArgs(Configuration.Instance.UpdaterPath, false));
+			}
+			else {
+				DateTime local0 = Configuration.Instance.LastUpdateCheck;
+				DateTime local7 = DateTime.Now;
+				// Skips the check when the last one was at most seven days ago; the timestamp is
+				// saved before checking so a failed check still waits a week.
+				if (local7.Subtract(local0).TotalDays <= 7.0) {
+					return;
+				}
+				Configuration.Instance.LastUpdateCheck = local7;
+				Configuration.Instance.Save();
+				base.BeginCheckForUpdates();
+			}
+		}
+
+		public override void BeginCheckForUpdates() {
+			this.BeginCheckForUpdates(false);
+		}
+
+		public bool IsUpdateReady() {
+			string local0 = Configuration.Instance.UpdaterPath;
+			bool local2 = !String.IsNullOrEmpty(local0) && File.Exists(local0);
+			try {
+				Version thisVersion = new Version(Application.ProductVersion);
+				Version installerVersion = new Version(Configuration.Instance.UpdaterVersion);
+				// A missing installer file, or one no newer than the running version, clears the
+				// remembered installer and deletes it. Missing or malformed version strings throw,
+				// so the method returns false without clearing anything.
+				if (!local2 || thisVersion >= installerVersion) {
+					Configuration.Instance.UpdaterPath = null;
+					Configuration.Instance.UpdaterVersion = null;
+					Configuration.Instance.Save();
+					SoftwareUpdater.DeleteUpdater(local0);
+					return false;
+				}
+			}
+			catch {
+				return false;
+			}
+			return true;
+		}
+
+		protected override void OnBeforeInstallation(object sender, BeforeInstallationEventArgs e) {
+			// Remembers the installer so it can be offered later if not run now.
+			Configuration.Instance.UpdaterPath = e.InstallerPath;
+			Configuration.Instance.UpdaterVersion = e.UpdateDetails.LatestVersion;
+			UsageStatisticsManager.AddUsageInformation(6, 0, 3);
+			base.OnBeforeInstallation(sender, e);
+		}
+
+		public void InstallUpdate() {
+			this.InstallUpdate(Configuration.Instance.UpdaterPath);
+		}
+			
+		public static ElsalorSoftwareUpdater Instance {
+			get {
+				if(instance == null) {
+					instance = new ElsalorSoftwareUpdater();
+				}
+				return instance;
+			}
+		}
+	}
+}

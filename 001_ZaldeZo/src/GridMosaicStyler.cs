@@ -1,0 +1,170 @@
+using ZaldeZo;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+
+internal sealed partial class GridMosaicStyler : IStillMosaicStyler
+{
+  private int columnCount;
+  private int rowCount;
+  private Size tileSize;
+  private Dictionary<GridMosaicStyler.TilePosition, IPhoto> tiles;
+
+  /// <summary>
+  /// Must run before DrawPiece, because GetTile reads the tiles and both counts set here.
+  /// </summary>
+  public void PrepareMosaic(
+    Rectangle grid_area,
+    Size mosaic_size,
+    PositionedPiece[,] mosaic_pieces_positions)
+  {
+    // Dimension 0 of the positions array is taken as the row count and dimension 1 as the column
+    // count.
+    this.rowCount = mosaic_pieces_positions.GetLength(0);
+    this.columnCount = mosaic_pieces_positions.GetLength(1);
+    // Tiles are 1.6 times mosaic_size; the factor is float 1.6 widened to double. With 50x50 the
+    // tile is 80x80, and centring it overhangs the piece by 15 px on every side.
+    this.tileSize = new Size((int) ((double) mosaic_size.Width * 1.60000002384186), (int) ((double) mosaic_size.Height * 1.60000002384186));
+    this.tiles = new Dictionary<GridMosaicStyler.TilePosition, IPhoto>(14);
+    this.tiles[GridMosaicStyler.TilePosition.TopLeft] = this.LoadTile(ImageResources.GetBitmap10(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.Top] = this.LoadTile(ImageResources.GetBitmap20(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.TopRight] = this.LoadTile(ImageResources.GetBitmap21(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.HorizontalEvenTop] = this.LoadTile(ImageResources.GetBitmap22(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.HorizontalOddTop] = this.LoadTile(ImageResources.GetBitmap23(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.HorizontalOddCenter] = this.LoadTile(ImageResources.GetBitmap24(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.HorizontalEvenCenter] = this.LoadTile(ImageResources.GetBitmap25(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.HorizontalOddBottom] = this.LoadTile(ImageResources.GetBitmap26(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.HorizontalEvenBottom] = this.LoadTile(ImageResources.GetBitmap27(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.VerticalEvenLeft] = this.LoadTile(ImageResources.GetBitmap11(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.VerticalEvenRight] = this.LoadTile(ImageResources.GetBitmap12(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.VerticalOddLeft] = this.LoadTile(ImageResources.GetBitmap13(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.VerticalOddRight] = this.LoadTile(ImageResources.GetBitmap14(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.BottomLeft] = this.LoadTile(ImageResources.GetBitmap15(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.Bottom] = this.LoadTile(ImageResources.GetBitmap16(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.BottomRight] = this.LoadTile(ImageResources.GetBitmap17(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.Center] = this.LoadTile(ImageResources.GetBitmap18(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.Common] = this.LoadTile(ImageResources.GetBitmap19(), this.tileSize);
+  }
+
+  public unsafe void DrawPiece(
+    Graphics g,
+    Point location,
+    Point offset,
+    Size size,
+    LabColor color,
+    IStylerPiecesHandler pieces)
+  {
+    IPhoto piece1 = this.GetTile(offset);
+    // The photo is fetched at tile size, not piece size, so it covers the whole mask pixel for
+    // pixel.
+    IPhoto piece2 = pieces.GetPiece(location, new Size(this.tileSize.Width, this.tileSize.Height));
+    Bitmap bitmap = new Bitmap(this.tileSize.Width, this.tileSize.Height);
+    IPhoto photo = CoreConfigurationManager.GetPhotoFactory().GetPhoto((System.Drawing.Image) bitmap);
+    photo.EnterProtectedMode();
+    piece2.EnterProtectedMode();
+    for (int x = 0; x < this.tileSize.Width; ++x)
+    {
+      for (int y = 0; y < this.tileSize.Height; ++y)
+      {
+        byte* pixelPointer1 = piece1.GetPixelPointer(x, y);
+        byte* pixelPointer2 = piece2.GetPixelPointer(x, y);
+        // A multiply blend: each of the first three bytes becomes mask times photo divided by 255,
+        // and the mask's byte 3 is kept as alpha. For example, 200 and 128 give 100. A mask byte
+        // of 255 leaves the photo byte unchanged.
+        photo.SetPixelPointer(x, y, pixelPointer1[3], (byte) ((double) pixelPointer1[2] * (double) pixelPointer2[2] / (double) byte.MaxValue), (byte) ((double) pixelPointer1[1] * (double) pixelPointer2[1] / (double) byte.MaxValue), (byte) ((double) *pixelPointer1 * (double) *pixelPointer2 / (double) byte.MaxValue));
+      }
+    }
+    piece2.ExitProtectedMode(false);
+    photo.Release();
+    // Shifts the tile up and left by half the overhang so it is centred on the piece. For an 80 px
+    // tile on a 50 px piece the shift is 15 px.
+    g.DrawImageUnscaled((System.Drawing.Image) bitmap, new Point(location.X - (this.tileSize.Width - size.Width) / 2, location.Y - (this.tileSize.Height - size.Height) / 2));
+    photo.ExitProtectedMode(true);
+  }
+
+  public void DecorateMosaic(
+    IPhoto photo,
+    IPhoto mosaic,
+    Rectangle grid_area,
+    Size mosaic_size)
+  {
+  }
+
+  public Size DetectPieceSize(
+    Size photo_size,
+    StillMosaicPieceSizeType size_selected)
+  {
+    return PieceSizing.gz(photo_size, size_selected, this.GetDefaultSizeTable());
+  }
+
+  protected PieceSizer GetDefaultSizeTable()
+  {
+    PieceSizer sizer = new PieceSizer();
+    sizer.Value1 = 120;
+    sizer.Value2 = 90;
+    sizer.Value3 = 60;
+    sizer.Value4 = 40;
+    sizer.Value5 = 20;
+    return sizer;
+  }
+
+  /// <summary>
+  /// Does nothing if PrepareMosaic never ran or loaded no tiles.
+  /// </summary>
+  public void FinalizeMosaic()
+  {
+    if (this.tiles == null || this.tiles.Count <= 0)
+      return;
+    foreach (KeyValuePair<GridMosaicStyler.TilePosition, IPhoto> keyValuePair in this.tiles)
+      keyValuePair.Value.Dispose();
+  }
+
+  public bool UseRandomness => true;
+
+  /// <summary>
+  /// Picks a mask from the edge (first or last X, then first or last Y) and from parity. In the
+  /// last-X branch, the rowCount parity also decides between two tiles.
+  /// </summary>
+  private IPhoto GetTile(Point offset)
+  {
+    // On a one-row grid this branch matches before the last-row branch below, so the last-row
+    // tiles are never chosen.
+    if (offset.X == 0)
+    {
+      if (offset.Y == 0)
+        return this.tiles[GridMosaicStyler.TilePosition.TopLeft];
+      if (offset.Y == this.columnCount - 1)
+        return this.tiles[GridMosaicStyler.TilePosition.VerticalEvenRight];
+      return offset.Y % 2 == 1 ? this.tiles[GridMosaicStyler.TilePosition.HorizontalOddTop] : this.tiles[GridMosaicStyler.TilePosition.HorizontalEvenBottom];
+    }
+    if (offset.X == this.rowCount - 1)
+    {
+      if (offset.Y == 0)
+        return offset.X % 2 == 0 ? this.tiles[GridMosaicStyler.TilePosition.HorizontalEvenTop] : this.tiles[GridMosaicStyler.TilePosition.Common];
+      if (offset.Y == this.columnCount - 1)
+        return offset.X % 2 == 0 ? this.tiles[GridMosaicStyler.TilePosition.BottomLeft] : this.tiles[GridMosaicStyler.TilePosition.Center];
+      if (offset.Y % 2 == 1)
+        return this.rowCount % 2 != 0 ? this.tiles[GridMosaicStyler.TilePosition.HorizontalOddBottom] : this.tiles[GridMosaicStyler.TilePosition.VerticalEvenLeft];
+      return this.rowCount % 2 != 0 ? this.tiles[GridMosaicStyler.TilePosition.VerticalEvenLeft] : this.tiles[GridMosaicStyler.TilePosition.HorizontalOddBottom];
+    }
+    if (offset.X % 2 == 1)
+    {
+      if (offset.Y == 0)
+        return this.tiles[GridMosaicStyler.TilePosition.Top];
+      if (offset.Y == this.columnCount - 1)
+        return this.tiles[GridMosaicStyler.TilePosition.VerticalOddLeft];
+      return offset.Y % 2 == 1 ? this.tiles[GridMosaicStyler.TilePosition.HorizontalOddCenter] : this.tiles[GridMosaicStyler.TilePosition.HorizontalEvenCenter];
+    }
+    if (offset.Y == 0)
+      return this.tiles[GridMosaicStyler.TilePosition.TopRight];
+    if (offset.Y == this.columnCount - 1)
+      return this.tiles[GridMosaicStyler.TilePosition.VerticalOddRight];
+    return offset.Y % 2 == 1 ? this.tiles[GridMosaicStyler.TilePosition.HorizontalEvenCenter] : this.tiles[GridMosaicStyler.TilePosition.HorizontalOddCenter];
+  }
+
+  private IPhoto LoadTile(Bitmap bitmap, Size size)
+  {
+    // Returns the resource bitmap scaled to the requested size.
+    return CoreConfigurationManager.GetPhotoFactory().GetPhoto((System.Drawing.Image) bitmap).Clone(size);
+  }
+}

@@ -1,0 +1,8 @@
+internal struct LastInputInfo
+{
+	/// <summary>
+	/// C# structs default to sequential layout, so field order matters.
+	/// </summary>
+	public uint FirstValue;
+	public uint SecondValue;
+}

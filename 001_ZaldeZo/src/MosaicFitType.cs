@@ -1,0 +1,11 @@
+namespace ZaldeZo
+{
+	public enum MosaicFitType
+	{
+		/// <summary>
+		/// Implicit values: Fill is 0 and the default.
+		/// </summary>
+		Fill,
+		Fit,
+	}
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace ZaldeZo
+{
+	[Serializable]
+	public enum ScreensaverQualities
+	{
+		/// <summary>
+		/// High is 0, so a default value means High.
+		/// </summary>
+		High,
+		Medium,
+		Low
+	}
+}

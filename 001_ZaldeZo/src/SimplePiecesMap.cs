@@ -1,0 +1,61 @@
+using System.Drawing;
+
+namespace ZaldeZo
+{
+	/// <summary>
+	/// Mosaic maps of tiles and query them based on a given color.
+	/// </summary>
+	public class SimplePiecesMap : IPiecesMap
+	{
+		PieceCollection list = new PieceCollection();
+
+		/// <summary>
+		/// Creates a new instance of SimplePiecesMap
+		/// </summary>
+		public SimplePiecesMap()
+		{
+		}
+
+		public IPhoto GetSimilarPiece(LabColor index, bool useRandomness)
+		{
+			double dist;
+			double minDist = double.MaxValue;
+			MosaicPiece bestPiece = null;
+
+			lock (this.list)
+			{
+				foreach (MosaicPiece data in this.list.Pieces)
+				{
+					dist = index.ComputeDistance(data.Color);
+					if (dist < minDist)
+					{
+						minDist = dist;
+						bestPiece = data;
+					}
+				}
+			}
+			return bestPiece.Photo;
+		}
+
+		public void AddPiece(LabColor index, IPhoto piece)
+		{
+			lock (this.list)
+			{
+				this.list.Pieces.Add(new MosaicPiece(piece, index));
+			}
+		}
+
+		public int Count
+		{
+			get
+			{
+				return this.list.Pieces.Count;
+			}
+		}
+
+		public void Clear()
+		{
+			this.list = new PieceCollection();
+		}
+	}
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Xml;
+using System.Xml.Serialization;
+using System.Xml.Schema;
+
+namespace ZaldeZo
+{
+	[Serializable]
+	public class StaisticsResponseBase {
+		[XmlAttribute("status", Form = XmlSchemaForm.Unqualified)]
+		public StaisticsResponseStatus Status;
+
+		[XmlElement("error", Form = XmlSchemaForm.Unqualified)]
+		public StaisticsResponseError Error;
+
+		/// <summary>
+		/// NonSerialized affects only binary serialization; XmlAnyElement still collects unmapped
+		/// child elements.
+		/// </summary>
+		[NonSerialized]
+		[XmlAnyElement]
+		public XmlElement[] AllElements;
+	}
+}

@@ -1,0 +1,61 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace ZaldeZo
+{
+    /// <summary>
+    /// Provides information about how long the user has been idle
+    /// </summary>
+    public class UserIdleTime
+    {
+        /// <summary>
+        /// The function that gets the last input information
+        /// </summary>
+        /// <param name="plii">The struct containing information about the last input</param>
+        /// <returns>A system call value</returns>
+        [DllImport("User32.dll")]
+        private static extern bool GetLastInputInfo(ref LastInputInfo plii);
+
+        /// <summary>
+        /// The function that gets the error code for the system
+        /// </summary>
+        /// <returns>The last error</returns>
+        [DllImport("Kernel32.dll")]
+        private static extern uint GetLastError();
+
+        /// <summary>
+        /// Gets the amount of time (in ms) that the last input occured.
+        /// </summary>
+        /// <returns>The amount of time in ms</returns>
+        public static uint GetIdleTime()
+        {
+            LastInputInfo lastInPut = new LastInputInfo();
+            // cbSize must hold the struct size before the call, or GetLastInputInfo fails and
+            // leaves dwTime unset.
+            lastInPut.cbSize = (uint)Marshal.SizeOf(lastInPut);
+            // The return value is ignored here, so on failure dwTime keeps its default of zero.
+            GetLastInputInfo(ref lastInPut);
+
+            // Both values are tick counts in ms, and the uint subtraction wraps, so the result
+            // stays right after TickCount rolls over past the uint range.
+            return ((uint)Environment.TickCount - lastInPut.dwTime);
+        }
+
+        /// <summary>
+        /// Gets the time of the last input occured.
+        /// </summary>
+        /// <returns>The time of the last input occured</returns>
+        public static long GetLastInputTime()
+        {
+            LastInputInfo lastInPut = new LastInputInfo();
+            lastInPut.cbSize = (uint)Marshal.SizeOf(lastInPut);
+            if (!GetLastInputInfo(ref lastInPut))
+            {
+                // The message holds only the numeric Win32 error code.
+                throw new Exception(GetLastError().ToString());
+            }
+
+            return lastInPut.dwTime;
+        }
+    }
+}

@@ -1,0 +1,536 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using ZaldeZo;
+
+/// <summary>
+/// Screensaver-dedicated mosaic class. Builds the mosaic of a photo level by level and chooses the area to zoom into.
+/// </summary>
+internal sealed partial class MosaicBuilder
+{
+	#region Variables
+	private FactoryContainer configuration;
+	private IPiecesMap elsalorPiecesMap;
+	private Size previousTileSize;
+	private Size previousPieceSize;
+
+	private Point elsalorScrollOffsetPoint;
+	private IPhoto[,] elsalorPiecestructure;
+	private Size elsalorAreaStructure;
+	private int[,] elsalorPieceEnviroment;
+
+	private AnimationSettings elsalorUtilitiesClass;
+	private PiecesCacheManager piecesManager;
+
+	private IPhoto croppedPhoto;
+	private IPhoto thumbnail;
+	private int level;
+	private Size tileSize;
+	private Size pieceSize;
+	private Rectangle elsalorCanvas;
+	private PointF elsalorPointFactor;
+
+	private Random rand = new Random(Environment.TickCount);
+	private Queue<ScoredCell> indexPointsBuffer = new Queue<ScoredCell>(5);
+	private object syncLock = new Object();
+	private readonly static Point InvalidPoint = new Point(-1, -1);
+
+	public IPhoto GetCroppedPhoto()
+	{
+		return croppedPhoto;
+	}
+	internal void SetCroppedPhoto(IPhoto value)
+	{
+		this.croppedPhoto = value;
+	}
+
+	public IPhoto GetThumbnail()
+	{
+		return thumbnail;
+	}
+	internal void SetThumbnail(IPhoto value)
+	{
+		this.thumbnail = value;
+	}
+
+	public int GetLevel()
+	{
+		return level;
+	}
+	internal void SetLevel(int value)
+	{
+		this.level = value;
+	}
+
+	public Size GetTileSize()
+	{
+		return tileSize;
+	}
+	internal void SetTileSize(Size value)
+	{
+		this.tileSize = value;
+	}
+
+	public Size GetPieceSize()
+	{
+		return pieceSize;
+	}
+	internal void SetPieceSize(Size value)
+	{
+		this.pieceSize = value;
+	}
+
+	public Rectangle GetSelection()
+	{
+		return this.elsalorCanvas;
+	}
+	internal void SetSelection(Rectangle value)
+	{
+		this.elsalorCanvas = value;
+	}
+
+	public PointF GetCellRatio()
+	{
+		return this.elsalorPointFactor;
+	}
+	internal void SetCellRatio(PointF value)
+	{
+		this.elsalorPointFactor = value;
+	}
+	#endregion
+
+	#region Constructors
+
+	public MosaicBuilder(IPhoto sourcePhoto, FactoryContainer configuration, IPiecesMap piecesMap, Point initPointIndex)
+	{
+		elsalorPiecesMap = piecesMap;
+		this.configuration = configuration;
+
+		// Animation settings
+		this.elsalorUtilitiesClass = configuration.GetDataStore();
+
+		// Piece size
+		SetPieceSize(new Size(1, 1));
+
+		// Pieces cache manager 
+		piecesManager = new PiecesCacheManager(configuration.GetPhotoFactory());
+
+		// Initialize first mosaic
+		StartAt(sourcePhoto, initPointIndex);
+	}
+	#endregion
+
+	#region Elsalor Mosaic
+
+	/// <summary>
+	/// Returns the thumbnail corresponding to the specified point in input.
+	/// </summary>
+	public IPhoto GetPieceAtPoint(Point point)
+	{
+		return GetPieceInArea(point, GetSelection());
+	}
+
+	/// <summary>
+	/// Returns the thumbnail corresponding to the specified point and rectangle in input.
+	/// </summary>
+	public IPhoto GetPieceInArea(Point point, Rectangle rectangle)
+	{
+		// Integer division maps a pixel inside the rectangle to its grid cell. A point left of or
+		// above the rectangle gives a negative index and throws.
+		return this.elsalorPiecestructure[(point.X - rectangle.Left) / GetTileSize().Width,
+									(point.Y - rectangle.Top) / GetTileSize().Height];
+	}
+
+	/// <summary>
+	/// Goes to the next level of the mosaic at a chosen location, or starts over with the given photo.
+	/// </summary>
+	public bool PlaceAuto(IPhoto matchingSpotPoint)
+	{
+		return PlaceAt(matchingSpotPoint, InvalidPoint);
+	}
+
+	/// <summary>
+	/// Goes to the next level of the mosaic at the given location; starts over with the given photo when there is no next level.
+	/// </summary>
+	public bool PlaceAt(IPhoto source, Point movePosition)
+	{
+		bool isVisible = ComputeStructureDetails(GetLevel() + 1, movePosition);
+		if (isVisible)
+			CreateMosaic(source);
+		else
+			isVisible = StartAt(source, movePosition);
+
+		return isVisible;
+	}
+
+	/// <summary>
+	/// Starts a new mosaic with the given photo at a chosen location.
+	/// </summary>
+	public void StartWithPhoto(IPhoto source)
+	{
+		StartAt(source, InvalidPoint);
+	}
+
+	/// <summary>
+	/// Starts a new mosaic with the given photo at its first level.
+	/// </summary>
+	public bool StartAt(IPhoto source, Point movePosition)
+	{
+		Size structure = elsalorUtilitiesClass.GetSurfaceSize();
+		Point pointFactor = elsalorUtilitiesClass.GetOrigin();
+		// Grid cells at the start: surface size divided by origin raised to the quality exponent.
+		// With a 1024-wide surface, origin X of 2 and quality 3, that gives 1024 / 8 = 128 cells
+		// across.
+		elsalorAreaStructure = new Size((int)(structure.Width / Math.Pow(pointFactor.X, (int)elsalorUtilitiesClass.GetQuality())),
+			(int)(elsalorUtilitiesClass.GetSurfaceSize().Height / Math.Pow(elsalorUtilitiesClass.GetOrigin().Y, (int)elsalorUtilitiesClass.GetQuality())));
+
+		bool isVisible = ComputeStructureDetails(1, movePosition);
+		CreateMosaic(source);
+		return isVisible;
+	}
+
+	public RectangleF GetPieceBounds(Rectangle rectangle, int left, int top, Point offsetPoint)
+	{
+		int widthFactor = elsalorUtilitiesClass.GetScaleFactor();
+
+		return new RectangleF((left - rectangle.Left) * GetCellRatio().X * widthFactor,
+							(offsetPoint.Y + (top - rectangle.Top) * GetCellRatio().Y) * widthFactor,
+							GetPieceSize().Width * widthFactor, GetPieceSize().Height * widthFactor);
+	}
+
+	/// <summary>
+	/// Crops the selected area of the thumbnail at full scale when the second level is reached.
+	/// </summary>
+	private void RefreshCroppedPhoto()
+	{
+		DisposeMosaicIfNeeded();
+		// The full-scale crop is made only when entering level 2. At every other level the
+		// previous crop is only disposed.
+		if (GetLevel() == 2)
+		{
+			int scale = elsalorUtilitiesClass.GetScaleFactor();
+			Size structure = elsalorUtilitiesClass.GetSurfaceSize();
+			Bitmap croppedBitmap = new Bitmap(structure.Width * scale, structure.Height * scale);
+			using (Graphics graphics = Graphics.FromImage(croppedBitmap))
+			{
+				Rectangle selection = GetSelection();
+				graphics.DrawImage(GetThumbnail().RawImage, new Rectangle(0, 0, croppedBitmap.Width, croppedBitmap.Height),
+					new Rectangle(new Point(selection.Location.X * scale, selection.Location.Y * scale), new Size(selection.Size.Width * scale, selection.Size.Height * scale)),
+					GraphicsUnit.Pixel);
+			}
+			SetCroppedPhoto(configuration.GetPhotoFactory().GetPhoto(croppedBitmap));
+		}
+	}
+
+	/// <summary>
+	/// Disposes of actual cropped photo if needed then sets it to null.
+	/// </summary>
+	private void DisposeMosaicIfNeeded()
+	{
+		if (GetCroppedPhoto() != null)
+		{
+			GetCroppedPhoto().Dispose();
+			SetCroppedPhoto(null);
+		}
+	}
+
+	/// <summary>
+	/// Computes the grid of the given level and selects the area to show.
+	/// </summary>
+	/// <param name="scale">Level to compute the grid for.</param>
+	/// <param name="indexPoint">Location to select, or InvalidPoint for a chosen one.</param>
+	private bool ComputeStructureDetails(int scale, Point indexPoint)
+	{
+		Size structure = elsalorUtilitiesClass.GetSurfaceSize();
+		Size displayStructure = elsalorUtilitiesClass.GetHalfSize();
+
+		// Levels run from 1 to level count minus quality. Anything outside that range returns
+		// false without touching state.
+		if (scale > 0 && scale <= elsalorUtilitiesClass.GetLevelCount() - (int)elsalorUtilitiesClass.GetQuality())
+		{
+			SetLevel(scale);
+			// The level must be set first, because the crop checks for level 2.
+			RefreshCroppedPhoto();
+
+			Size previousAreaStructure = elsalorAreaStructure;
+
+			// Get adaptated grid regarding current scale
+			elsalorAreaStructure = new Size((int)(displayStructure.Width / Math.Pow(elsalorUtilitiesClass.GetOrigin().X, scale - 1 + (int)elsalorUtilitiesClass.GetQuality())),
+				(int)(displayStructure.Height / Math.Pow(elsalorUtilitiesClass.GetOrigin().Y, scale - 1 + (int)elsalorUtilitiesClass.GetQuality())));
+
+			// Clamp to at least one cell so that the tile and piece divisions below never divide
+			// by zero.
+			if (elsalorAreaStructure.Height == 0)
+				elsalorAreaStructure.Height = 1;
+			if (elsalorAreaStructure.Width == 0)
+				elsalorAreaStructure.Width = 1;
+
+			// If this is the same structure, no update needed
+			if (previousAreaStructure == elsalorAreaStructure)
+				return false;
+
+			// The previous piece size must be saved before the new sizes are set.
+			// GetOffsetPointFromPoint and the level copy in CreateMosaic index into the old grid
+			// with it.
+			previousTileSize = GetTileSize();
+			previousPieceSize = GetPieceSize();
+
+			SetTileSize(new Size(displayStructure.Width / elsalorAreaStructure.Width, displayStructure.Height / elsalorAreaStructure.Height));
+			SetPieceSize(new Size(structure.Width / elsalorAreaStructure.Width, structure.Height / elsalorAreaStructure.Height));
+			// Ratio of old cells to new cells per axis. Going from 64 to 32 cells gives 2, so each
+			// old piece spans two new cell widths when bounds are computed.
+			SetCellRatio(new PointF((float)previousAreaStructure.Width / (float)elsalorAreaStructure.Width, (float)previousAreaStructure.Height / (float)elsalorAreaStructure.Height));
+
+			// Selects closest mosaic grid position regarding pointIndex reference
+			if (indexPoint == InvalidPoint)
+				elsalorScrollOffsetPoint = GetRandomElsalorScrollOffsetPoint();
+			else
+				elsalorScrollOffsetPoint = GetOffsetPointFromPoint(indexPoint.X, indexPoint.Y);
+
+			SetSelection(new Rectangle(elsalorScrollOffsetPoint, elsalorUtilitiesClass.GetHalfSize()));
+			return true;
+		}
+
+		return false;
+	}
+
+	/// <summary>
+	/// Builds the mosaic pieces of the selected area from the specified photo.
+	/// </summary>
+	/// <param name="sourcePhoto">Source Photo object to analyse.</param>
+	private void CreateMosaic(IPhoto sourcePhoto)
+	{
+		// The previous thumbnail is disposed before its replacement is made, so between the two
+		// the field holds a disposed photo.
+		if (GetThumbnail() != null)
+			GetThumbnail().Dispose();
+
+		// Protected mode is held while the photo is rotated and resized, and released at the end
+		// of this method.
+		sourcePhoto.EnterProtectedMode();
+
+		// Photo to analyse
+		Size source = elsalorUtilitiesClass.GetSurfaceSize();
+
+		// Photo resized and converted
+		IPhotoFactory photoFactory = configuration.GetPhotoFactory();
+		ImageHelper.FixPhotoRotation(ref sourcePhoto, configuration.GetPhotoFactory());
+		IPhoto photoConvert = photoFactory.GetPhoto(ThumbnailCreator.FromImage(sourcePhoto.RawImage, new ThumbnailAttributes(source, ThumbnailFitTypes.Fill)));
+
+		Rectangle hr = GetSelection();
+		// The cell count in the selection comes from integer division by the tile size, so any
+		// remainder pixels are not analysed.
+		Size sizeToAnalyse = new Size(hr.Width / GetTileSize().Width, hr.Height / GetTileSize().Height);
+
+		// Gets piece matching each grid cell and the contrast around it
+		IPhoto[,] pieceStructure = new IPhoto[sizeToAnalyse.Width, sizeToAnalyse.Height];
+
+		int[,] bufferPieceEnviroment = new int[sizeToAnalyse.Width, sizeToAnalyse.Height];
+		int[,] bufferPieceEnviroment2 = new int[sizeToAnalyse.Width, sizeToAnalyse.Height];
+
+		// Only level 1 samples the photo. Deeper levels reuse the pieces and contrast scores of
+		// the previous level's grid.
+		if (GetLevel() == 1)
+		{
+			for (int x = 0, x_ind = 0; x < hr.Width; x += GetTileSize().Width, x_ind++)
+			{
+				for (int y = 0, y_ind = 0; y < hr.Height; y += GetTileSize().Height, y_ind++)
+				{
+					IStatisticsFactory statisticsFactory = configuration.GetStatisticsFactory();
+					LabColor enviromentColorDisplayed = statisticsFactory.ComputeAreaColor(photoConvert, new Rectangle(x + hr.Left, y + hr.Top, GetTileSize().Width, GetTileSize().Height));
+					ExtendedColor photoConvert00Pixel = photoConvert.GetPixelColor(new Point(x + hr.Left, y + hr.Top));
+					// Neighbour samples are clamped to the selection's last row or column, so edge
+					// cells compare against themselves and score low.
+					ExtendedColor photoConvert01Pixel = photoConvert.GetPixelColor(new Point(Math.Min(x + hr.Left + GetTileSize().Width, hr.Right - 1), y + hr.Top));
+					ExtendedColor photoConvert10Pixel = photoConvert.GetPixelColor(new Point(x + hr.Left, Math.Min(y + hr.Top + GetTileSize().Height, hr.Bottom - 1)));
+
+					pieceStructure[x_ind, y_ind] = elsalorPiecesMap.GetSimilarPiece(enviromentColorDisplayed, true);
+
+					int greyRightOffset = Math.Abs(photoConvert00Pixel.ToGreyscale() - photoConvert01Pixel.ToGreyscale());
+					int greyBottomOffset = Math.Abs(photoConvert00Pixel.ToGreyscale() - photoConvert10Pixel.ToGreyscale());
+					// Contrast is the Euclidean length of the right and bottom grey differences.
+					// Differences of 3 and 4 give 5.
+					int greyOffset = (int)Math.Sqrt(greyRightOffset * greyRightOffset + greyBottomOffset * greyBottomOffset);
+					bufferPieceEnviroment[x_ind, y_ind] = greyOffset;
+				}
+			}
+			int shadowSize = 5;
+			for (int x = 0; x < sizeToAnalyse.Width; x++)
+			{
+				for (int y = 0; y < sizeToAnalyse.Height; y++)
+				{
+					int nearSum = 0;
+					// Sums a 10x10 window (from -5 to +4) of cell contrast values. Indices are
+					// clamped, so border cells count edge values several times.
+					for (int xx = x - shadowSize; xx < x + shadowSize; xx++)
+					{
+						for (int yy = y - shadowSize; yy < y + shadowSize; yy++)
+						{
+							int vv = Math.Min(Math.Max(xx, 0), sizeToAnalyse.Width - 1);
+							int ww = Math.Min(Math.Max(yy, 0), sizeToAnalyse.Height - 1);
+
+							nearSum += bufferPieceEnviroment[vv, ww];
+						}
+					}
+
+					bufferPieceEnviroment2[x, y] = nearSum;
+				}
+			}
+		}
+		else
+		{
+			// Pieces are copied from the old grid starting at the selection origin divided by the
+			// previous piece size. The selection was aligned to that size in
+			// GetOffsetPointFromPoint.
+			int minX = hr.X / previousPieceSize.Width;
+			int minY = hr.Y / previousPieceSize.Height;
+			int maxX = minX + hr.Width / GetTileSize().Width;
+			int maxY = minY + hr.Height / GetTileSize().Height;
+			for (int x = minX; x < maxX; x++)
+				for (int y = minY; y < maxY; y++)
+				{
+					pieceStructure[x - minX, y - minY] = this.elsalorPiecestructure[x, y];
+					bufferPieceEnviroment2[x - minX, y - minY] = this.elsalorPieceEnviroment[x, y];
+				}
+		}
+
+		// The new grid replaces the old one only after the copy, because the copy reads from the
+		// old grid.
+		this.elsalorPiecestructure = pieceStructure;
+		this.elsalorPieceEnviroment = bufferPieceEnviroment2;
+
+		// With a scale above 1, the analysis-size image is discarded and a second, scaled
+		// thumbnail is made for drawing. At scale 1 the analysis image itself becomes the
+		// thumbnail.
+		if (elsalorUtilitiesClass.GetScaleFactor() > 1)
+		{
+			// Dispose of useless objects
+			photoConvert.Dispose();
+			photoConvert = null;
+
+			// Thumbnail at full scale
+			SetThumbnail(photoFactory.GetPhoto(ThumbnailCreator.FromImage(sourcePhoto.RawImage, new ThumbnailAttributes(new Size(source.Width * elsalorUtilitiesClass.GetScaleFactor(), source.Height * elsalorUtilitiesClass.GetScaleFactor()), ThumbnailFitTypes.Fill))));
+		}
+		else
+		{
+			SetThumbnail(photoConvert);
+		}
+
+		sourcePhoto.ExitProtectedMode(false);
+	}
+
+	/// <summary>
+	/// Returns a new Point location inside Mosaic structure workspace, chosen among the most contrasted areas.
+	/// </summary>
+	private Point GetRandomElsalorScrollOffsetPoint()
+	{
+		Size structure = elsalorUtilitiesClass.GetSurfaceSize();
+		int x, y;
+		// Before any contrast map exists, a uniformly random point is used.
+		if (this.elsalorPieceEnviroment == null)
+		{
+			x = this.rand.Next(0, structure.Width - 1);
+			y = this.rand.Next(0, structure.Height - 1);
+			return GetOffsetPointFromPoint(x, y);
+		}
+
+		List<ScoredCell> environmentBuffer = new List<ScoredCell>();
+		for (x = 0; x < elsalorPieceEnviroment.GetLength(0); x++)
+		{
+			for (y = 0; y < elsalorPieceEnviroment.GetLength(1); y++)
+			{
+				environmentBuffer.Add(new ScoredCell(this.elsalorPieceEnviroment[x, y], new Point(x, y)));
+			}
+		}
+		// The sort is ascending by score, so the last entries are the most contrasted cells.
+		environmentBuffer.Sort();
+
+		// Get one of the highest spots in list, avoiding recently used ones
+		int maxSample = Math.Min(environmentBuffer.Count, 5);
+		ScoredCell selection = null;
+		for (int i = 0; i < 5; i++)
+		{
+			// The exclusive upper bound means the very last entry is never picked. The draw
+			// retries up to 5 times to avoid the last 5 picks, but keeps the final pick even if it
+			// is a repeat.
+			selection = environmentBuffer[rand.Next(environmentBuffer.Count - maxSample, environmentBuffer.Count - 1)];
+			if (!indexPointsBuffer.Contains(selection))
+				break;
+		}
+		// Clear buffer
+		environmentBuffer.Clear();
+		environmentBuffer = null;
+
+		// Keep track of pieces indexes
+		indexPointsBuffer.Enqueue(selection);
+		// Only the 5 most recent picks are remembered.
+		if (indexPointsBuffer.Count > 5)
+			indexPointsBuffer.Dequeue();
+
+		int randMovementMin = -5;
+		int randMovementMax = 5;
+		// Random jitter of -5% to +4% of the surface size, added to the centred spot.
+		int xxx = (int)(((float)rand.Next(randMovementMin, randMovementMax)) / 100 * structure.Width);
+		int yyy = (int)(((float)rand.Next(randMovementMin, randMovementMax)) / 100 * structure.Height);
+		Point spot = new Point(selection.GetCell().X * previousPieceSize.Width - GetSelection().Width / 2 + xxx,
+										selection.GetCell().Y * previousPieceSize.Height - GetSelection().Height / 2 + yyy);
+
+		return GetOffsetPointFromPoint(spot.X, spot.Y);
+	}
+
+	/// <summary>
+	/// Converts a specified point to a point inside Mosaic structure workspace, aligned on the piece grid.
+	/// </summary>
+	private Point GetOffsetPointFromPoint(int x, int y)
+	{
+		Size structure = elsalorUtilitiesClass.GetSurfaceSize();
+		Size rectangleStructure = elsalorUtilitiesClass.GetHalfSize();
+
+		// Clamp the point so the half-size window stays inside the surface, then snap it down to a
+		// multiple of the previous piece size.
+		int yi = (Math.Min(Math.Max(x, 0), structure.Width - rectangleStructure.Width) / previousPieceSize.Width) * previousPieceSize.Width;
+		int yy = (Math.Min(Math.Max(y, 0), structure.Height - rectangleStructure.Height) / previousPieceSize.Height) * previousPieceSize.Height;
+
+		return new Point(yi, yy);
+	}
+
+	/// <summary>
+	/// Returns the piece located at the given point, buffered with the given number of pieces.
+	/// </summary>
+	/// <param name="point">Point location of a piece. This should be up-left edge of piece grid.</param>
+	/// <param name="pieceBufferSize">Number of pieces to buffer.</param>
+	public IPhoto GetPieceFromCache(Point point, int pieceBufferSize)
+	{
+		return piecesManager.GetPiece(GetPieceSize(), new GetPieceFromPointHandler(GetPieceAtPoint), point, pieceBufferSize);
+	}
+	#endregion
+
+	private sealed partial class ScoredCell : IComparable<ScoredCell>
+	{
+		private int score;
+		private Point cell;
+
+		public int GetScore()
+		{
+			return score;
+		}
+		internal void SetScore(int value)
+		{
+			score = value;
+		}
+
+		public Point GetCell()
+		{
+			return cell;
+		}
+		internal void SetCell(Point value)
+		{
+			cell = value;
+		}
+
+		public int CompareTo(ScoredCell other)
+		{
+			return GetScore().CompareTo(other.GetScore());
+		}
+	}
+}

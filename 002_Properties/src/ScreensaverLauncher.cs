@@ -1,0 +1,89 @@
+using System;
+using System.Threading;
+using ZaldeZo;
+using BravaFen.Properties;
+using System.Windows.Forms;
+
+internal static class ScreensaverLauncher
+{
+    /// <summary>
+    /// Entry point. Each argument is trimmed and cut at the first ':', then compared with switch
+    /// names from the string table.
+    /// </summary>
+    [STAThreadAttribute()]
+    private static void Main(string[] args)
+    {
+        System.Windows.Forms.Application.EnableVisualStyles();
+        System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
+        UsageStatisticsManager.ProductID = 2;
+        bool runSaver = true;
+        bool useIdle = true;
+        // Global handlers are installed only without a debugger, so exceptions still break into
+        // the debugger while debugging.
+        if (!System.Diagnostics.Debugger.IsAttached)
+        {
+            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(ElsalorUtilities.HandleUnhandledException);
+            System.Windows.Forms.Application.SetUnhandledExceptionMode(System.Windows.Forms.UnhandledExceptionMode.ThrowException);
+            System.Windows.Forms.Application.ThreadException += new System.Threading.ThreadExceptionEventHandler(ElsalorUtilities.HandleThreadException);
+        }
+        try
+        {
+            ZaldeZo.Configuration.InitializeFolders();
+            string key1;
+            int context1;
+            System.IntPtr mstr;
+            ScreensaverForm mform;
+            if (args.Length > 0)
+            {
+                for (int p = 0; p < args.Length; p++)
+                {
+                    key1 = args[p].Trim();
+                    context1 = key1.IndexOf(':');
+                    if (context1 > 0)
+                    {
+                        key1 = key1.Substring(0, context1);
+                    }
+                    if (key1 != null)
+                    {
+                        if (key1 == StringTable.LookupString(1264246976))
+                        {
+                            useIdle = false;
+                        }
+                        else if (key1 == StringTable.LookupString(1264247031))
+                        {
+                            System.Windows.Forms.Application.Run(new ScreenSaverConfigurationDialog());
+                            runSaver = false;
+                        }
+                        else if (key1 == StringTable.LookupString(1264247022))
+                        {
+                            // Reads the host window handle from the second argument, whatever
+                            // position the switch itself was in.
+                            mstr = new System.IntPtr(int.Parse(args[1].Trim()));
+                            System.Windows.Forms.Application.Run(new ScreensaverForm(mstr));
+                            runSaver = false;
+                        }
+                    }
+                }
+            }
+            // Runs full screen only when neither the settings dialog nor the preview has run.
+            if (runSaver && ElsalorUtilities.CanStartScreenSaver())
+            {
+                mform = new ScreensaverForm();
+                mform.SetPaused(useIdle);
+                System.Windows.Forms.Application.Run(mform);
+            }
+            ElsalorUtilities.FreeScreensaver();
+        }
+        catch (System.Exception ex)
+        {
+            if (System.Diagnostics.Debugger.IsAttached)
+            {
+                // Rethrows under a debugger instead of showing the crash report.
+                throw ex;
+            }
+            ElsalorUtilities.ShowCrashReport(ex);
+        }
+        // Runs after every outcome, including after a crash report.
+        ElsalorUtilities.KeepScreensaverLockAlive();
+    }
+}
