@@ -5,7 +5,7 @@ using System.Resources;
 namespace ZaldeZo
 {
 	/// <summary>
-	/// Builds translated lists of enum names, with resources looked up under category.EnumTypeName.
+	/// Builds translated lists of enum names, with resources looked up under category_EnumTypeName.
 	/// </summary>
 	public class LanguageUtils
 	{
@@ -14,7 +14,7 @@ namespace ZaldeZo
 		/// </summary>
 		/// <typeparam name="EnumType">type of the enum</typeparam>
 		/// <param name="resourceManager">resource manager in which the translation exists</param>
-		/// <param name="category">category name, the values will be look for under category.Enum.Name</param>
+		/// <param name="category">category name, the values will be look for under category_Enum_Name</param>
 		public static TranslatedValue[] GetTranslationsForEnum<EnumType>(ResourceManager resourceManager, string category)
 		{
 			Type enumType = typeof(EnumType);
@@ -25,7 +25,7 @@ namespace ZaldeZo
 			int i = 0;
 			foreach (var value in enumValues)
 			{
-				translationValues[i++] = TranslatedValue.FromResource(resourceManager, String.Format("{0}.{1}", category, enumType.Name), value);
+				translationValues[i++] = TranslatedValue.FromResource(resourceManager, String.Format("{0}_{1}", category, enumType.Name), value);
 			}
 
 			return translationValues;
@@ -47,7 +47,7 @@ namespace ZaldeZo
 			{
 				// item.ToString() gives the enum name, so the key matches that used by
 				// GetTranslationsForEnum.
-				translationValues[i++] = TranslatedValue.FromResource(resourceManager, String.Format("{0}.{1}", category, enumType.Name), item.ToString());
+				translationValues[i++] = TranslatedValue.FromResource(resourceManager, String.Format("{0}_{1}", category, enumType.Name), item.ToString());
 			}
 
 			return translationValues;

@@ -20,9 +20,9 @@ namespace ZaldeZo
             TranslatedValue value = new TranslatedValue();
 
             value.Name = name;
-            // The resource key is category and name joined by a dot. For example, "Fit" and
-            // "Stretch" look up "Fit.Stretch".
-            value.TranslatedString = resourceManager.GetString(string.Format("{0}.{1}", category, name));
+            // The resource key is category and name joined by an underscore. For example, "Fit" and
+            // "Stretch" look up "Fit_Stretch".
+            value.TranslatedString = resourceManager.GetString(string.Format("{0}_{1}", category, name));
             // A missing or empty resource falls back to the untranslated name, so the display text
             // is empty only when name is.
             if (string.IsNullOrEmpty(value.TranslatedString))

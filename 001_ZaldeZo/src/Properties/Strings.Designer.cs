@@ -48,7 +48,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Checking for updates..
+        ///   Looks up a localized string similar to Checking for updates....
         /// </summary>
         public static string AboutDialog_CheckingForUpdates {
             get {
@@ -57,7 +57,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Downloading update...\nThe update will be installed when you click ok..
+        ///   Looks up a localized string similar to Downloading update... {0}%.
         /// </summary>
         public static string AboutDialog_DownloadingUpdate {
             get {
@@ -66,7 +66,25 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Failed to Download Update.
+        ///   Looks up a localized string similar to https://elnevik.example/.
+        /// </summary>
+        public static string AboutDialog_ElneVikWebsite {
+            get {
+                return ResourceManager.GetString("AboutDialog_ElneVikWebsite", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to https://elsalor.example/.
+        /// </summary>
+        public static string AboutDialog_ElsalorWebsite {
+            get {
+                return ResourceManager.GetString("AboutDialog_ElsalorWebsite", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Failed to download the update..
         /// </summary>
         public static string AboutDialog_FailedToDownloadUpdate {
             get {
@@ -75,7 +93,8 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Installing...\nIt might take a few minutes..
+        ///   Looks up a localized string similar to Installing the update...
+        ///This might take a few minutes..
         /// </summary>
         public static string AboutDialog_Installing {
             get {
@@ -84,7 +103,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Starting to Download Update.
+        ///   Looks up a localized string similar to Starting to download the update....
         /// </summary>
         public static string AboutDialog_StartingToDownloadUpdate {
             get {
@@ -93,7 +112,8 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Was not able to update. Please make sure that you have an internet connection \n and try again later..
+        ///   Looks up a localized string similar to The update failed. Please make sure you are connected to the internet
+        ///and try again later..
         /// </summary>
         public static string AboutDialog_UpdateFailed {
             get {
@@ -102,7 +122,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Updating....
+        ///   Looks up a localized string similar to A new version is available. Updating....
         /// </summary>
         public static string AboutDialog_Updating {
             get {
@@ -111,7 +131,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to You&apos;re using the latest version..
+        ///   Looks up a localized string similar to You are using the latest version ({0})..
         /// </summary>
         public static string AboutDialog_UpToDate {
             get {
@@ -120,7 +140,16 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unless you have a lot of slow pictures or you counted them, you should try the light mode. You may also try keeping it full mode, and lowering minimum photos down to {0}, or download a proper connection. The screensaver should start faster now..
+        ///   Looks up a localized string similar to ElneVik.
+        /// </summary>
+        public static string CompanyName {
+            get {
+                return ResourceManager.GetString("CompanyName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The screensaver needs at least {0} photos. Please add more photo folders in the settings..
         /// </summary>
         public static string Configuration_MinPhotosNotReachedMessages {
             get {
@@ -129,11 +158,38 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to BMP|bmp|GIF|gif|JPEG|jpeg|jpg|image files|JPG|png|PNG|TIFF|tif|tiff.
+        ///   Looks up a localized string similar to Image Files (*.jpg, *.jpeg, *.png, *.bmp).
         /// </summary>
         public static string Configuration_SupportedImageTypes {
             get {
                 return ResourceManager.GetString("Configuration_SupportedImageTypes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Screensaver.
+        /// </summary>
+        public static string ConfigurationDialog_Menu_Screensaver {
+            get {
+                return ResourceManager.GetString("ConfigurationDialog_Menu_Screensaver", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Settings.
+        /// </summary>
+        public static string ConfigurationDialog_Menu_Settings {
+            get {
+                return ResourceManager.GetString("ConfigurationDialog_Menu_Settings", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Wallpaper.
+        /// </summary>
+        public static string ConfigurationDialog_Menu_Wallpaper {
+            get {
+                return ResourceManager.GetString("ConfigurationDialog_Menu_Wallpaper", resourceCulture);
             }
         }
         
@@ -147,7 +203,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Counting...\nCan you add up to 3333 ?.
+        ///   Looks up a localized string similar to Counting photos....
         /// </summary>
         public static string ScreenSaverConfigurationDialog_Counting {
             get {
@@ -156,7 +212,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Failed to save settings...\nMake sure you are running with Administrator privileges..
+        ///   Looks up a localized string similar to Failed to Save Settings.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_FailedToSaveConfigCaption {
             get {
@@ -165,7 +221,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Failed to save settings. Make sure you are running with Administrator privileges, and\ncheck the Settings.txt file in the screensaver directory for more info..
+        ///   Looks up a localized string similar to The settings could not be saved. Please make sure you are running with administrator privileges and try again..
         /// </summary>
         public static string ScreenSaverConfigurationDialog_FailedToSaveConfigMessage {
             get {
@@ -219,7 +275,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Please restart All programs you have running (IM programs, ...), and turn off Computer Protection if you use for the program to work properly.
+        ///   Looks up a localized string similar to Language Changed.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_LanguageChangedCaption {
             get {
@@ -228,10 +284,9 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Language Changed. 
+        ///   Looks up a localized string similar to The language has been changed.
         ///
-        ///
-        ///Please restart the screensaver configuration dialog for the changes to take effect..
+        ///Please restart the screensaver configuration dialog for the change to take effect..
         /// </summary>
         public static string ScreenSaverConfigurationDialog_LanguageChangedMessage {
             get {
@@ -267,7 +322,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Above 900K each.
+        ///   Looks up a localized string similar to High quality.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_ScreensaverQualities_High {
             get {
@@ -276,7 +331,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to 70K-90K each.
+        ///   Looks up a localized string similar to Low quality.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_ScreensaverQualities_Low {
             get {
@@ -285,7 +340,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to 350K-900K each.
+        ///   Looks up a localized string similar to Medium quality.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_ScreensaverQualities_Meidum {
             get {
@@ -294,7 +349,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Fast As 100ms/Frame.
+        ///   Looks up a localized string similar to Fast.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_ScreensaverSpeeds_High {
             get {
@@ -303,7 +358,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Average 200ms/Frame.
+        ///   Looks up a localized string similar to Normal.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_ScreensaverSpeeds_Normal {
             get {
@@ -312,7 +367,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Slow 300+ms/Frame.
+        ///   Looks up a localized string similar to Slow.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_ScreensaverSpeeds_Slow {
             get {
@@ -330,7 +385,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Extremely Big pieces.
+        ///   Looks up a localized string similar to Huge pieces.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_StillMosaicPieceSizeType_Huge {
             get {
@@ -339,7 +394,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Significant Pieces.
+        ///   Looks up a localized string similar to Medium pieces.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_StillMosaicPieceSizeType_Medium {
             get {
@@ -366,7 +421,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Squares.
+        ///   Looks up a localized string similar to Bricks.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_StillMosaicStylers_Bricks {
             get {
@@ -375,7 +430,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rectangles.
+        ///   Looks up a localized string similar to Classic.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_StillMosaicStylers_Classic {
             get {
@@ -384,7 +439,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rectangles With Filler.
+        ///   Looks up a localized string similar to Classic With Filler.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_StillMosaicStylers_ClassicFiller {
             get {
@@ -402,7 +457,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Photo Rings (with color outside).
+        ///   Looks up a localized string similar to Photo Inside Rings.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_StillMosaicStylers_PhotoInsideRings {
             get {
@@ -411,7 +466,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Photo Rings (with the original photo outside).
+        ///   Looks up a localized string similar to Photo Outside Rings.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_StillMosaicStylers_PhotoOutsideRings {
             get {
@@ -420,7 +475,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Polaroid Photos With Filler.
+        ///   Looks up a localized string similar to Polaroid Photos.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_StillMosaicStylers_PolaroidPhotos {
             get {
@@ -429,7 +484,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Polaroid Photos.
+        ///   Looks up a localized string similar to Polaroid Photos With Filler.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_StillMosaicStylers_PolaroidPhotosFiller {
             get {
@@ -447,7 +502,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Shadowed Photos With Filler.
+        ///   Looks up a localized string similar to Shadowed Photos.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_StillMosaicStylers_ShadowedPhotos {
             get {
@@ -456,7 +511,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Shadowed Photos.
+        ///   Looks up a localized string similar to Shadowed Photos With Filler.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_StillMosaicStylers_ShadowedPhotosFiller {
             get {
@@ -465,7 +520,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Photo Circles.
+        ///   Looks up a localized string similar to Simple Circles.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_StillMosaicStylers_SimpleCircles {
             get {
@@ -474,7 +529,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Photo Rings (with color only).
+        ///   Looks up a localized string similar to Simple Rings.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_StillMosaicStylers_SimpleRings {
             get {
@@ -492,7 +547,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Totalphotos.
+        ///   Looks up a localized string similar to Total photos.
         /// </summary>
         public static string ScreenSaverConfigurationDialog_TotalPhotos {
             get {
@@ -501,9 +556,18 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Please wait patiently, it shouldn&apos;t take too long.
+        ///   Looks up a localized string similar to https://share.example/{0}?product={1}&amp;version={2}&amp;source={3}.
+        /// </summary>
+        public static string SharingUrl {
+            get {
+                return ResourceManager.GetString("SharingUrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Downloading 3D components...
         ///
-        ///DOWNLOAD {0}/{1}MB.
+        ///About {0} seconds left..
         /// </summary>
         public static string SlimDXDownloadDialog_Downloading {
             get {
@@ -521,7 +585,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Was not able to download component files, please try again later .
+        ///   Looks up a localized string similar to The 3D components could not be downloaded. The download will now open in your web browser so you can install them yourself..
         /// </summary>
         public static string SlimDXDownloadDialog_FailedToDownload3dComponentsMessage {
             get {
@@ -530,7 +594,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Installation failed.
+        ///   Looks up a localized string similar to Installation Failed.
         /// </summary>
         public static string SlimDXDownloadDialog_InstallationFailedCaption {
             get {
@@ -539,7 +603,9 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Please try again later..
+        ///   Looks up a localized string similar to Installing the 3D components failed.
+        ///
+        ///Do you want to try again?.
         /// </summary>
         public static string SlimDXDownloadDialog_InstallationFailedMessage {
             get {
@@ -548,9 +614,9 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Installing {0}/{2}...
+        ///   Looks up a localized string similar to Installing 3D components...
         ///
-        ///Please wait.
+        ///Please wait..
         /// </summary>
         public static string SlimDXDownloadDialog_Installing {
             get {
@@ -559,7 +625,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Preparing component files to download.
+        ///   Looks up a localized string similar to Preparing to download 3D components....
         /// </summary>
         public static string SlimDXDownloadDialog_PreparingToDownload {
             get {
@@ -568,7 +634,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Preparing files to install.
+        ///   Looks up a localized string similar to Preparing to install 3D components....
         /// </summary>
         public static string SlimDXDownloadDialog_PreparingToInstall {
             get {
@@ -586,7 +652,9 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Leaving this page now will not compelete component installation. Elsalor might create weird unexpected results..
+        ///   Looks up a localized string similar to If you stop now, the 3D components will not be installed and Elsalor might not work properly.
+        ///
+        ///Do you want to stop the installation?.
         /// </summary>
         public static string SlimDXDownloadDialog_StopInstallationMessage {
             get {
@@ -595,7 +663,7 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Preparing Elsalor to change your wallpaper....
+        ///   Looks up a localized string similar to Preparing the next style.
         /// </summary>
         public static string WallpaperFirstTimeDialog_Preparing {
             get {
@@ -604,7 +672,16 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to TURN ON BRAVAFEN.
+        ///   Looks up a localized string similar to Please wait... {0}.
+        /// </summary>
+        public static string WallpaperFirstTimeDialog_PreparingFormat {
+            get {
+                return ResourceManager.GetString("WallpaperFirstTimeDialog_PreparingFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Turn On Elsalor.
         /// </summary>
         public static string WallpaperFirstTimeDialog_TurnOnElsalorCaption {
             get {
@@ -613,11 +690,29 @@ namespace ZaldeZo.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Please Turn On Bravafen. To Do that, click on window then click Ok button, then turn on Elsalor from drop down list menu..
+        ///   Looks up a localized string similar to Your original wallpaper has been restored. You can turn on Elsalor again at any time from its icon in the notification area..
         /// </summary>
         public static string WallpaperFirstTimeDialog_TurnOnElsalorMessage {
             get {
                 return ResourceManager.GetString("WallpaperFirstTimeDialog_TurnOnElsalorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Copyright {2} {0}. {1}.
+        /// </summary>
+        public static string WallpaperGenerator_Copyright {
+            get {
+                return ResourceManager.GetString("WallpaperGenerator_Copyright", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All rights reserved..
+        /// </summary>
+        public static string WallpaperGenerator_RightReserved {
+            get {
+                return ResourceManager.GetString("WallpaperGenerator_RightReserved", resourceCulture);
             }
         }
     }
