@@ -255,8 +255,9 @@ namespace ZaldeZo
 			}
 
 			mTiffOffset = mReader.BaseStream.Position; // Save this location as a base for offset calculations
-			// From here on, every multi-byte read is decoded according to this flag.
-			mBigEndian = ReadString(2) == "MM";
+			// From here on, every multi-byte read is decoded according to this flag, which the
+			// converters read as false for "MM" (big-endian) data.
+			mBigEndian = ReadString(2) != "MM";
 			if (ReadUshort() != 42) { // 0x002A
 				throw new Exception("Incorrect formatting in the JPEG header");
 			}

@@ -167,4 +167,26 @@ internal sealed partial class GridMosaicStyler : IStillMosaicStyler
     // Returns the resource bitmap scaled to the requested size.
     return CoreConfigurationManager.GetPhotoFactory().GetPhoto((System.Drawing.Image) bitmap).Clone(size);
   }
+
+  private enum TilePosition
+  {
+    TopLeft,
+    Top,
+    TopRight,
+    HorizontalEvenTop,
+    HorizontalOddTop,
+    HorizontalOddCenter,
+    HorizontalEvenCenter,
+    HorizontalOddBottom,
+    HorizontalEvenBottom,
+    VerticalEvenLeft,
+    VerticalEvenRight,
+    VerticalOddLeft,
+    VerticalOddRight,
+    BottomLeft,
+    Bottom,
+    BottomRight,
+    Center,
+    Common,
+  }
 }

@@ -3,6 +3,6 @@ internal struct LastInputInfo
 	/// <summary>
 	/// C# structs default to sequential layout, so field order matters.
 	/// </summary>
-	public uint FirstValue;
-	public uint SecondValue;
+	public uint cbSize;
+	public uint dwTime;
 }

@@ -270,4 +270,11 @@ namespace ZaldeZo
 			_EditorService.CloseDropDown();
 		}
 	}
+
+	/// <summary>
+	/// Design-time designer for a PanelsHost; the hosted panels are handled by HostedPanelDesigner.
+	/// </summary>
+	public sealed class PanelsHostDesigner : ParentControlDesigner
+	{
+	}
 }

@@ -245,4 +245,13 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
   }
 
   public PieceStylerBase.PieceStyle GetStyle() => this.style;
+
+  public enum PieceStyle
+  {
+    Color,
+    Frame,
+    FramedPiece,
+    FramedColorPiece,
+    ClippedPiece,
+  }
 }
