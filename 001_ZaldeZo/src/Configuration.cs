@@ -1,4 +1,3 @@
-using calleRen.Helpers;
 using System;
 using System.IO;
 using System.Collections.Generic;

@@ -7,6 +7,9 @@ namespace ZaldeZo {
 	public class ElsalorSoftwareUpdater : SoftwareUpdater {
 		private static ElsalorSoftwareUpdater instance;
 
+		public ElsalorSoftwareUpdater() : base(Services.ServerAddress("ELSALOR_UPDATE_URL", null), new Version(Application.ProductVersion)) {
+		}
+
 		public void BeginCheckForUpdates(bool force) {
 			if (force) {
 				base.BeginCheckForUpdates();

@@ -19,6 +19,11 @@ namespace ZaldeZo
         #region Static Fields
 
         /// <summary>
+        /// Name of the program's folders under the program files and local application data.
+        /// </summary>
+        public static readonly string ShortName = "Elsalor";
+
+        /// <summary>
         /// Holding this handle open keeps the named mutex alive, so any later open of the same name
         /// in any process reports that it was not created.
         /// </summary>

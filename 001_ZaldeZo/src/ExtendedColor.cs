@@ -10,6 +10,14 @@ namespace ZaldeZo
 		private byte _ExtG;
 		private byte _ExtB;
 
+		public ExtendedColor(byte a, byte r, byte g, byte b)
+		{
+			_ExtA = a;
+			_ExtR = r;
+			_ExtG = g;
+			_ExtB = b;
+		}
+
 		/// <summary>
 		/// Gets the empty color.
 		/// </summary>

@@ -59,7 +59,7 @@ internal sealed partial class GridMosaicStyler : IStillMosaicStyler
     // pixel.
     IPhoto piece2 = pieces.GetPiece(location, new Size(this.tileSize.Width, this.tileSize.Height));
     Bitmap bitmap = new Bitmap(this.tileSize.Width, this.tileSize.Height);
-    IPhoto photo = CoreConfigurationManager.GetPhotoFactory().GetPhoto((System.Drawing.Image) bitmap);
+    IPhoto photo = CoreConfigurationManager.GetPhotoFactory().GetPhoto(bitmap);
     photo.EnterProtectedMode();
     piece2.EnterProtectedMode();
     for (int x = 0; x < this.tileSize.Width; ++x)
@@ -165,7 +165,7 @@ internal sealed partial class GridMosaicStyler : IStillMosaicStyler
   private IPhoto LoadTile(Bitmap bitmap, Size size)
   {
     // Returns the resource bitmap scaled to the requested size.
-    return CoreConfigurationManager.GetPhotoFactory().GetPhoto((System.Drawing.Image) bitmap).Clone(size);
+    return CoreConfigurationManager.GetPhotoFactory().GetPhoto(bitmap).Clone(size);
   }
 
   private enum TilePosition

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using ZaldeZo.Helpers;
 
 namespace ZaldeZo
 {

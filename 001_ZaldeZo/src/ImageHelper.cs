@@ -175,7 +175,7 @@ namespace ZaldeZo
 			throw new ArgumentException("Could not recognise image format.");
 		}
 
-		public static unsafe float GetPixelIntensity(byte* pixel32ARGB)
+		public static unsafe byte GetPixelIntensity(byte* pixel32ARGB)
 		{
 			// Weighted luminance of a BGRA pixel in memory order: blue at offset 0, green 1, red
 			// 2. White gives 255.

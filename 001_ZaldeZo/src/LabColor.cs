@@ -13,6 +13,13 @@ namespace ZaldeZo
         private double _L;
         private double _A;
         private double _B;
+
+        public LabColor(double l, double a, double b)
+        {
+            this._L = l;
+            this._A = a;
+            this._B = b;
+        }
         /// <summary>
         /// The XYZ values of a D65 standard illumination observer
         /// </summary>
@@ -139,7 +146,7 @@ namespace ZaldeZo
         /// </summary>
         public static LabColor FromExtendedColor(ExtendedColor color)
         {
-            return LabColor.FromRgb(color.R, color.G, color.B);
+            return LabColor.FromRgb(color.Red, color.Green, color.Blue);
         }
         /// <summary>
         /// Compute distance between two colors

@@ -37,6 +37,17 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 
 	private EventHandler disposedHandlers;
 
+	/// <summary>
+	/// Without a size, the thumbnail that colour statistics read is the smallest thumbnail size.
+	/// </summary>
+	public LazyPhoto(Bitmap bitmap) : this(bitmap, new Size((int)ThumbnailSize.VeryLow, (int)ThumbnailSize.VeryLow))
+	{
+	}
+
+	public LazyPhoto(string path) : this(path, new Size((int)ThumbnailSize.VeryLow, (int)ThumbnailSize.VeryLow))
+	{
+	}
+
 	public LazyPhoto(Bitmap bitmap, Size size_to_scale_to)
 	{
 		this.size = size_to_scale_to;
@@ -91,7 +102,7 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 	{
 		byte* ptr = this.GetPixelBuffer().GetPixelPointer(point.X, point.Y);
 		// The buffer stores bytes in B, G, R, A order, so the offsets are read in reverse.
-		return ExtendedColor.FromArgb((int)(*(ptr + 3)), (int)(*(ptr + 2)), (int)(*(ptr + 1)), (int)(*ptr));
+		return ExtendedColor.FromArgb(*(ptr + 3), *(ptr + 2), *(ptr + 1), *ptr);
 	}
 
 	public void SetPixelPointer(int x, int y, byte alpha, byte red, byte green, byte blue)

@@ -7,5 +7,7 @@ namespace ZaldeZo
 		/// </summary>
 		Fill,
 		Fit,
+		Center,
+		FitHeight,
 	}
 }

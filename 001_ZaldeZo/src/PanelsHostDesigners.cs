@@ -112,6 +112,10 @@ namespace ZaldeZo
 
 	public sealed partial class HostedPanelDesignerActionList : DesignerActionList
 	{
+		public HostedPanelDesignerActionList(IComponent component) : base(component)
+		{
+		}
+
 		/// <summary>
 		/// Builds the smart-tag items; the names "SelectedPanel" and "SelectHost" must match the
 		/// members below because they are resolved by reflection.

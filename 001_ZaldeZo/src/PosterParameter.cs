@@ -8,6 +8,12 @@ namespace ZaldeZo
         public string Value { get; private set; }
         public string ContentType { get; private set; }
 
+        public PosterParameter(string value, string contentType)
+        {
+            this.Value = value;
+            this.ContentType = contentType;
+        }
+
         /// <summary>
         /// A bare string converts implicitly to a parameter whose ContentType is left null.
         /// </summary>

@@ -5,6 +5,16 @@ namespace ZaldeZo
 {
 	public static class Services
 	{
+		/// <summary>
+		/// A server's address: the environment variable named points it elsewhere, such as at
+		/// this machine; without it, the address given.
+		/// </summary>
+		public static string ServerAddress(string variable, string address)
+		{
+			string setting = System.Environment.GetEnvironmentVariable(variable);
+			return string.IsNullOrEmpty(setting) ? address : setting;
+		}
+
 		public static bool IsConnectionAvailable(string server)
 		{
 			string statusDescription;

@@ -29,7 +29,7 @@ namespace ZaldeZo
         private int mosaicTime; //In milliseconds
         IStylerPiecesHandler stylerPiecesHandler;
                       
-		public StillPhotoMosaicGenerator(IPhotoFactory photoFactory, IStatisticsFactory statsFactory,IPhotoRepository repository)
+		public StillPhotoMosaicGenerator(IPhotoFactory photoFactory, IStatisticsFactory statsFactory,IPhotoRepository repository) : base(true)
 		{
 			this.photoFactory = photoFactory;
 			this.repository=repository;

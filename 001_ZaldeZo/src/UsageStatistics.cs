@@ -9,6 +9,12 @@ namespace ZaldeZo
     /// </summary>
     public class UsageParameter
     {
+        public UsageParameter(string name, string value)
+        {
+            SetName(name);
+            SetValue(value);
+        }
+
         /// <summary>
         /// Gets name of the statistic output parameter.
         /// </summary>
@@ -45,6 +51,10 @@ namespace ZaldeZo
     /// </summary>
     public static class UsageStatisticsManager
     {
+        public const string ParameterSocialNetworkName = "SocialNetworkName";
+        public const string ParameterSharingSource = "SharingSource";
+        public const string StyleIdentifierParameter = "StyleIdentifier";
+
         /// <summary>
         /// This replaces the process-wide ServicePointManager callback, so it affects every HTTPS
         /// request in the app domain, not only statistics. It runs on first use of this class.

@@ -13,6 +13,11 @@ namespace ZaldeZo
     /// </summary>
     public class WallpaperGenerator : StillPhotoMosaicGenerator
     {
+        public WallpaperGenerator(IPhotoFactory photoFactory, IStatisticsFactory statsFactory, IPhotoRepository repository)
+            : base(photoFactory, statsFactory, repository)
+        {
+        }
+
         /// <summary>
         /// Generates the mosaic for the given photo and sets it as the wallpaper.
         /// </summary>
@@ -47,7 +52,7 @@ namespace ZaldeZo
             // Add copyright
             Font copyrigthFont = new Font("Segoe UI Light", 8, FontStyle.Bold);
             string copyrightString = string.Format(Strings.WallpaperGenerator_Copyright, Strings.CompanyName, Strings.WallpaperGenerator_RightReserved, DateTime.Now.Year);
-            this.AddWatermark(finalPhoto.RawImage, WallpaperGenerator.DrawRectangle, copyrightString, copyrigthFont, Color.White, true);
+            this.AddWatermark(finalPhoto.RawImage, this.DrawRectangle, copyrightString, copyrigthFont, Color.White, true);
 
             // Debug details are drawn on the image only while a debugger is attached.
             if (Debugger.IsAttached)

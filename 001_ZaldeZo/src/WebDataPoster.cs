@@ -42,6 +42,13 @@ namespace ZaldeZo
         public WebDataPoster() { }
 
         /// <summary>
+        /// Sends multipart form data to pageUrl, with the default timeout.
+        /// </summary>
+        public WebDataPoster(string pageUrl) : this(pageUrl, 30000) { }
+
+        public WebDataPoster(string pageUrl, int timeout) : this(pageUrl, "multipart/form-data", timeout) { }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="WebDataPoster"/> class.
         /// </summary>
         /// <param name="pageUrl">The page to send POST requests to.</param>
@@ -427,6 +434,8 @@ namespace ZaldeZo
         /// </summary>
         public partial class ParameterNameExistsException : ParameterException
         {
+            public ParameterNameExistsException(string parameterName) : base(parameterName) { }
+
             /// <summary>
             /// Gets the exception message.
             /// </summary>
@@ -441,6 +450,8 @@ namespace ZaldeZo
         /// </summary>
         public partial class ParameterNameNotExistsException : ParameterException
         {
+            public ParameterNameNotExistsException(string parameterName) : base(parameterName) { }
+
             /// <summary>
             /// Gets the exception message.
             /// </summary>

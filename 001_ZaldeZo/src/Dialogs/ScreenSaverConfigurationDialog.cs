@@ -4,11 +4,11 @@ using System.Drawing;
 
 using ZaldeZo.Properties;
 
-namespace ZaldeZo.Dialogs {
+namespace ZaldeZo {
 	/// <summary>
 	/// The dialog that appears when Settings is clicked from the context menu
 	/// </summary>
-	public class ConfigurationDialog : Form {
+	public class ScreenSaverConfigurationDialog : Form {
 		private System.ComponentModel.IContainer components;
 		private ComboBox comboBoxAutoUpdate;
 		private Label labelAutoUpdate;
@@ -20,6 +20,26 @@ namespace ZaldeZo.Dialogs {
 		private ZaldeZo.Controls.ScreensaverPanel screensaverPanel;
 		private PictureBox pictureBoxLogo;
 		private ZaldeZo.Controls.ElsalorTabs controlTabs;
+		private Configuration configuration;
+
+		public ScreenSaverConfigurationDialog() {
+			InitializeComponent();
+		}
+
+		/// <summary>
+		/// The configuration as edited in the dialog; callers read it after OK.
+		/// </summary>
+		public Configuration Configuration {
+			get { return configuration; }
+		}
+
+		public bool CanShowDialog() {
+			return true;
+		}
+
+		public void Release() {
+			this.Dispose();
+		}
 
 		protected override void Dispose(bool disposing) {
 			if (disposing) {
@@ -52,7 +72,7 @@ namespace ZaldeZo.Dialogs {
 
 		#region Form Setup
 		private void InitializeComponent() {
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ConfigurationDialog));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ScreenSaverConfigurationDialog));
 			this.comboBoxAutoUpdate = new System.Windows.Forms.ComboBox();
 			this.labelAutoUpdate = new System.Windows.Forms.Label();
 			this.checkBoxAutoStart = new System.Windows.Forms.CheckBox();
@@ -142,7 +162,7 @@ namespace ZaldeZo.Dialogs {
 			resources.ApplyResources(this.screensaverPanel, "screensaverPanel");
 			this.screensaverPanel.Name = "screensaverPanel";
 			// 
-			// ConfigurationDialog
+			// ScreenSaverConfigurationDialog
 			// 
 			this.AcceptButton = this.buttonOK;
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
@@ -159,7 +179,7 @@ namespace ZaldeZo.Dialogs {
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
-			this.Name = "ConfigurationDialog";
+			this.Name = "ScreenSaverConfigurationDialog";
 			((System.ComponentModel.ISupportInitialize)(this.pictureBoxLogo)).EndInit();
 			this.controlTabs.ResumeLayout(false);
 			this.panelMain.ResumeLayout(false);
