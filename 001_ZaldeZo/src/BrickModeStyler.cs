@@ -145,7 +145,7 @@ namespace ZaldeZo
 
         public Size DetectPieceSize(Size surfaceSize, StillMosaicPieceSizeType pieceSizeType)
         {
-            return PieceSizing.GetPieceSize(surfaceSize, pieceSizeType);
+            return PieceSizing.DetectPieceSize(surfaceSize, pieceSizeType);
         }
 
         public bool UseRandomness

@@ -94,7 +94,7 @@ internal sealed partial class GridMosaicStyler : IStillMosaicStyler
     Size photo_size,
     StillMosaicPieceSizeType size_selected)
   {
-    return PieceSizing.gz(photo_size, size_selected, this.GetDefaultSizeTable());
+    return PieceSizing.DetectPieceSize(photo_size, size_selected, this.GetDefaultSizeTable());
   }
 
   protected PieceSizer GetDefaultSizeTable()
