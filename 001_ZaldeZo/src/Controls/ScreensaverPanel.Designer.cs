@@ -1,6 +1,6 @@
 namespace ZaldeZo.Controls
 {
-    public class ScreensaverPanel : System.Windows.Forms.UserControl
+    public partial class ScreensaverPanel : System.Windows.Forms.UserControl
     {
         /// <summary> 
         /// Required designer variable.

@@ -1,6 +1,6 @@
 namespace ZaldeZo.Controls
 {
-    public class WallpaperPanel : System.Windows.Forms.UserControl
+    public partial class WallpaperPanel : System.Windows.Forms.UserControl
     {
         /// <summary> 
         /// Required designer variable.
