@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 
@@ -20,10 +21,32 @@ namespace ZaldeZo {
 		private ZaldeZo.Controls.ScreensaverPanel screensaverPanel;
 		private PictureBox pictureBoxLogo;
 		private ZaldeZo.Controls.ElsalorTabs controlTabs;
+		private ComboBox comboBoxLanguage;
 		private Configuration configuration;
+		private List<string> folders;
 
 		public ScreenSaverConfigurationDialog() {
 			InitializeComponent();
+			// The controls show the live configuration, which is only written on OK, so the
+			// next wallpaper uses what was confirmed and Cancel changes nothing.
+			configuration = Configuration.Instance;
+			folders = new List<string>(configuration.PicturesFolders.Folders);
+			wallpaperPanel.LoadConfiguration(configuration, folders);
+			screensaverPanel.LoadConfiguration(configuration, folders);
+			checkBoxAutoStart.Checked = configuration.LoadOnStartup;
+
+			comboBoxLanguage = new ComboBox();
+			comboBoxLanguage.Name = "comboBoxLanguage";
+			comboBoxLanguage.DropDownStyle = ComboBoxStyle.DropDownList;
+			comboBoxLanguage.Bounds = new Rectangle(comboBoxAutoUpdate.Right + 10, comboBoxAutoUpdate.Top, comboBoxAutoUpdate.Width, comboBoxAutoUpdate.Height);
+			foreach (string language in Configuration.SupportedLanguages) {
+				CultureOption option = new CultureOption(language);
+				comboBoxLanguage.Items.Add(option);
+				if (option.GetCultureName() == configuration.Language)
+					comboBoxLanguage.SelectedItem = option;
+			}
+			this.Controls.Add(comboBoxLanguage);
+			controlTabs_TabChanged(controlTabs, EventArgs.Empty);
 		}
 
 		/// <summary>
@@ -39,6 +62,25 @@ namespace ZaldeZo {
 
 		public void Release() {
 			this.Dispose();
+		}
+
+		private void buttonOK_Click(object sender, EventArgs e) {
+			wallpaperPanel.SaveConfiguration(configuration);
+			screensaverPanel.SaveConfiguration(configuration);
+			configuration.PicturesFolders.Folders = folders.ToArray();
+			configuration.LoadOnStartup = checkBoxAutoStart.Checked;
+			configuration.Language = ((CultureOption)comboBoxLanguage.SelectedItem).GetCultureName();
+			configuration.ConfigDialogShown = true;
+			configuration.Save();
+			// Close also ends the dialog when it runs as the screensaver's settings window
+			// rather than modally.
+			this.DialogResult = DialogResult.OK;
+			this.Close();
+		}
+
+		private void pictureBoxLogo_Click(object sender, EventArgs e) {
+			using (ZaldeZo.Dialogs.AboutDialog about = new ZaldeZo.Dialogs.AboutDialog())
+				about.ShowDialog(this);
 		}
 
 		protected override void Dispose(bool disposing) {
@@ -123,6 +165,7 @@ namespace ZaldeZo {
 			resources.ApplyResources(this.buttonOK, "buttonOK");
 			this.buttonOK.Name = "buttonOK";
 			this.buttonOK.UseVisualStyleBackColor = true;
+			this.buttonOK.Click += new System.EventHandler(this.buttonOK_Click);
 			// 
 			// pictureBoxLogo
 			// 
@@ -131,6 +174,7 @@ namespace ZaldeZo {
 			resources.ApplyResources(this.pictureBoxLogo, "pictureBoxLogo");
 			this.pictureBoxLogo.Name = "pictureBoxLogo";
 			this.pictureBoxLogo.TabStop = false;
+			this.pictureBoxLogo.Click += new System.EventHandler(this.pictureBoxLogo_Click);
 			// 
 			// controlTabs
 			// 
