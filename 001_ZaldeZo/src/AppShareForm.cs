@@ -18,6 +18,14 @@ namespace ZaldeZo
         private PictureBox facebookShare;
 
         /// <summary>
+        /// Creates the dialog.
+        /// </summary>
+        public AppShareForm()
+        {
+            this.InitializeComponent();
+        }
+
+        /// <summary>
         /// Designer components are disposed only on an explicit Dispose, before the base form.
         /// </summary>
         protected override void Dispose(bool disposing)

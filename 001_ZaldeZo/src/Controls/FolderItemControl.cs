@@ -11,6 +11,14 @@ namespace ZaldeZo.Controls
         private EventHandler deleteItemHandler;
 
 		/// <summary>
+		/// Creates the control.
+		/// </summary>
+		public FolderItemControl()
+        {
+            InitializeComponent();
+        }
+
+		/// <summary>
 		/// The event raised when the delete link is clicked
 		/// </summary>
 		public event EventHandler Delete

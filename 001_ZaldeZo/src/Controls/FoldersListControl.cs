@@ -16,6 +16,14 @@ namespace ZaldeZo.Controls
         private List<string> foldersList;
 
 		/// <summary>
+		/// Creates the control.
+		/// </summary>
+		public FoldersListControl()
+        {
+            InitializeComponent();
+        }
+
+		/// <summary>
 		/// The event raised when a folder is deleted.
 		/// </summary>
 		public event EventHandler FolderDeleted

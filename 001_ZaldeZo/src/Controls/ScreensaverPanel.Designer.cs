@@ -2,6 +2,14 @@ namespace ZaldeZo.Controls
 {
     public class ScreensaverPanel : System.Windows.Forms.UserControl
     {
+        /// <summary>
+        /// Creates the panel.
+        /// </summary>
+        public ScreensaverPanel()
+        {
+            InitializeComponent();
+        }
+
         /// <summary> 
         /// Required designer variable.
         /// </summary>

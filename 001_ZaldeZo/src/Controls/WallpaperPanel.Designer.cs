@@ -2,6 +2,14 @@ namespace ZaldeZo.Controls
 {
     public class WallpaperPanel : System.Windows.Forms.UserControl
     {
+        /// <summary>
+        /// Creates the panel.
+        /// </summary>
+        public WallpaperPanel()
+        {
+            InitializeComponent();
+        }
+
         /// <summary> 
         /// Required designer variable.
         /// </summary>
