@@ -10,6 +10,10 @@ namespace ZaldeZo
 		/// </summary>
 		High,
 		Medium,
-		Low
+		Low,
+		/// <summary>
+		/// One step above High: the screensaver's value before it applies the configured quality.
+		/// </summary>
+		Best = -1
 	}
 }

@@ -7,5 +7,6 @@ namespace ZaldeZo
         Low,
         Medium,
         High,
+        Exclamation,
     }
 }

@@ -7,6 +7,14 @@ namespace ZaldeZo {
     /// Stores all of the resources that need to be passed to a threaded section method.
     /// </summary>
     public class ThreadedSectionData {
+        public ThreadedSectionData(Rectangle zoomBounds, Bitmap outputSurface, int totalSections, int sectionId, Point drawingOffset) {
+            this.zoomBounds = zoomBounds;
+            this.outputSurface = outputSurface;
+            this.totalSections = totalSections;
+            this.sectionId = sectionId;
+            this.drawingOffset = drawingOffset;
+        }
+
         #region " Accessors "
         /// <summary>
         /// Gets the output <see cref="Bitmap"/> that will contain the section data.
