@@ -379,34 +379,34 @@ internal sealed class AnimationSettings
         {
             case AnimationType.Linear:
                 return value;
-            case AnimationType.PopOutFirstPartPhase:
+            case AnimationType.EaseOut:
                 // This is 1 - (1 - v)^2, which starts fast and slows down. Abs has no effect on an
                 // even power; for example, v = 0.5 gives 0.75.
                 return (float)(-Math.Abs(Math.Pow(value - 1, 2)) + 1);
-            case AnimationType.PopOutSecondPartPhase:
+            case AnimationType.EaseIn:
                 return (float)Math.Pow(value, 2);
-            case AnimationType.PunchOutFirstPartPhase:
+            case AnimationType.FastEaseOut:
                 // This is 1 - (1 - v)^4, a sharper version of the curve above; for example, v =
                 // 0.5 gives 0.9375.
                 return (float)(-Math.Abs(Math.Pow(value - 1, 4)) + 1);
-            case AnimationType.PunchOutSecondPartPhase:
+            case AnimationType.FastEaseIn:
                 return (float)Math.Pow(value, 4);
             case AnimationType.EaseInOut:
                 // The value is split at the halfway point, and each half is remapped to 0 to 1,
                 // eased, then scaled back into its half. At 0.5 both branches meet at 0.5, so the
                 // curve has no jump.
                 if (value <= 0.5)
-                    return ApplyEasing(value * 2, AnimationType.PopOutFirstPartPhase) / 2;
+                    return ApplyEasing(value * 2, AnimationType.EaseOut) / 2;
                 else
-                    return ApplyEasing((value - 0.5f) * 2, AnimationType.PopOutSecondPartPhase) / 2 + 0.5f;
+                    return ApplyEasing((value - 0.5f) * 2, AnimationType.EaseIn) / 2 + 0.5f;
 
             case AnimationType.EaseOutIn:
                 // This reverses EaseInOut: it is slow at both ends, fast through the middle, and
                 // passes through 0.5 at 0.5. For example, v = 0.25 gives 0.5^2 / 2 = 0.125.
                 if (value <= 0.5)
-                    return ApplyEasing(value * 2, AnimationType.PopOutSecondPartPhase) / 2;
+                    return ApplyEasing(value * 2, AnimationType.EaseIn) / 2;
                 else
-                    return ApplyEasing((value - 0.5f) * 2, AnimationType.PopOutFirstPartPhase) / 2 + 0.5f;
+                    return ApplyEasing((value - 0.5f) * 2, AnimationType.EaseOut) / 2 + 0.5f;
             default:
                 // EaseInOut and EaseOutIn call back into this method only with the four phase
                 // types, so the recursion always ends.

@@ -13,6 +13,13 @@ internal sealed class FactoryContainer {
 
     private AnimationSettings dataStore;
 
+    public FactoryContainer(IStatisticsFactory statisticsFactory, IPhotoProvider store, IPhotoFactory photoFactory, AnimationSettings dataStore) {
+        this.statisticsFactory = statisticsFactory;
+        this.store = store;
+        this.photoFactory = photoFactory;
+        this.dataStore = dataStore;
+    }
+
     public IStatisticsFactory GetStatisticsFactory() {
         return statisticsFactory;
     }

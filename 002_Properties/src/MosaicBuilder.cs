@@ -510,6 +510,12 @@ internal sealed partial class MosaicBuilder
 		private int score;
 		private Point cell;
 
+		public ScoredCell(int score, Point cell)
+		{
+			this.score = score;
+			this.cell = cell;
+		}
+
 		public int GetScore()
 		{
 			return score;

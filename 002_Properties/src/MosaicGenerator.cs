@@ -268,7 +268,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 		picture = elsalorConfiguration.GetPhotoFactory().GetPhoto(mosaicBitmap);
 		ThreadedSectionData data = localData.Data as ThreadedSectionData;
 
-		IPhoto result = elsalorConfiguration.GetStore().RenderSection(elsalorMosaic, elsalorConfiguration, data);
+		IPhoto result = elsalorConfiguration.GetStore().GetPhoto(elsalorMosaic, elsalorConfiguration, data);
 
 		// Draw new picture to sections
 		lock (mosaicBitmap)

@@ -376,7 +376,7 @@ public sealed partial class ScreensaverForm : Form
             // folders are scanned.
             this.InitializeDrawer();
             this.drawer.SetSource(factories);
-            this.drawer.SetRightToLeft(this.configuration.IsRtlLanguage);
+            this.drawer.SetShadow(this.configuration.IsRtlLanguage);
             this.drawer.DrawText(LocalizedStrings.GetLocalizedString6(), Color.White);
 
             RepositorySettings repSettings;
@@ -520,6 +520,11 @@ public sealed partial class ScreensaverForm : Form
         /// The exception generated when things when wrong.
         /// </summary>
         private PlayerLoadException exception;
+
+        public PlayerLoadEventArgs(PlayerLoadException exception)
+        {
+            this.SetException(exception);
+        }
 
         /// <summary>
         /// Gets the exception.

@@ -1,7 +1,7 @@
 using ZaldeZo;
 
 internal sealed class TiledPhotoComposer : IPhotoProvider {
-    public IPhoto Draw(
+    public IPhoto GetPhoto(
         MosaicBuilder builder,
         FactoryContainer container,
         ThreadedSectionData data
