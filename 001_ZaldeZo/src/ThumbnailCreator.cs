@@ -113,8 +113,10 @@ namespace ZaldeZo
 
             thumbnailImage = new Bitmap(thumbnailSize.Width, thumbnailSize.Height);
             // DrawImageUnscaled draws at the image's physical size. Matching the source DPI keeps
-            // those draws at one pixel per pixel.
-            thumbnailImage.SetResolution(sourceImage.HorizontalResolution, sourceImage.VerticalResolution);
+            // those draws at one pixel per pixel. A source that reports no resolution (0 DPI, as
+            // an in-memory bitmap can under libgdiplus) leaves the thumbnail's own.
+            if (sourceImage.HorizontalResolution > 0 && sourceImage.VerticalResolution > 0)
+                thumbnailImage.SetResolution(sourceImage.HorizontalResolution, sourceImage.VerticalResolution);
             Graphics graphics = Graphics.FromImage(thumbnailImage);
             graphics.InterpolationMode = thumbnailAttributes.InterpolationMode;
             if (thumbnailAttributes.BackgroundBrush != null)
