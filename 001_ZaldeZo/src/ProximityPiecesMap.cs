@@ -37,6 +37,13 @@ namespace ZaldeZo
          
         #endregion
 
+        public ProximityPiecesMap()
+        {
+            _proximityGroupSize = DEFAULT_PROXMITY_GROUP_SIZE;
+            _lightness = DEFAULT_LIGHTNESS_WEIGHT_RATIO;
+            Create();
+        }
+
         void Create()
         {
             // L spans 0 to 100 and A and B span 0 to 255 after shifting, so with a group size of 4
