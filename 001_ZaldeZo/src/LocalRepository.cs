@@ -32,6 +32,8 @@ namespace ZaldeZo
         /// </summary>
         public int QueueProcessingDueTime;
 
+        public QueueProcessingMode QueueProcessingMode;
+
         public LocalRepository(RepositorySettings settings) : base(true)
         {
             this.settings = settings;
@@ -92,6 +94,12 @@ namespace ZaldeZo
                 this.queue.Clear();
             }
             this.Load(files);
+            // A round ends with the loading time; in Backlog mode the files left wait another due
+            // time.
+            if (this.QueueProcessingMode == QueueProcessingMode.Backlog && this.queue.Count > 0)
+            {
+                this.InitializeQueueProcessor();
+            }
         }
 
         /// <summary>

@@ -7,5 +7,9 @@ namespace ZaldeZo
 		/// </summary>
 		Time,
 		Idle,
+		/// <summary>
+		/// The queue processor starts itself again while files are left, one round per due time.
+		/// </summary>
+		Backlog,
 	}
 }

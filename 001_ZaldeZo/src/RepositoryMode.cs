@@ -7,5 +7,9 @@ namespace ZaldeZo
 		/// </summary>
 		Simple,
 		Full,
+		/// <summary>
+		/// Like Simple, photos are only listed; their colours are not added to the pieces map.
+		/// </summary>
+		Gentle,
 	}
 }
