@@ -55,7 +55,7 @@ public sealed class ImageViewerForm : Form
 			try
 			{
 				zoomPictureBox.Image = Image.FromFile(imagePath);
-				zoomPictureBox.Fit(ZoomBoxFitType.Larger);
+				zoomPictureBox.Fit(ZoomBoxFitType.Fit);
 				// The track bar counts in percent, so a fitted minimum zoom of 0.25 becomes 25.
 				zoomTrackBar.Minimum = (int)(zoomPictureBox.ActualMinimumZoom * 100f);
 			}
@@ -274,7 +274,7 @@ public sealed class ImageViewerForm : Form
 		};
 		base.Shown += delegate
 		{
-			zoomPictureBox.Fit(ZoomBoxFitType.Larger);
+			zoomPictureBox.Fit(ZoomBoxFitType.Fit);
 		};
 		buttonPanel.ResumeLayout(false);
 		buttonPanel.PerformLayout();

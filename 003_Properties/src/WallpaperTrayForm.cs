@@ -1483,7 +1483,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 
 			case BalloonAction.PromoteSharing:
 				// Picks either network with even odds.
-				SharingManager.Share(this.random.Next() % 2 == 0 ? SocialNetworks.Facebook : SocialNetworks.Twitter, SharingManager.Sources.AfterWallpaperGeneration);
+				SharingManager.Share(this.random.Next() % 2 == 0 ? SocialNetworks.Facebook : SocialNetworks.Twitter, SharingManager.Sources.TrayIcon);
 				break;
 
 			case BalloonAction.RefreshInhibited:
