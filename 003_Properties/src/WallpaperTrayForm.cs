@@ -800,7 +800,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 
 			Configuration.Instance.OriginalWallpaperPath = path;
 			Configuration.Instance.OriginalWallpaperStyle = wallpaperLayout;
-			Configuration.Instance.OriginalWallpaperStyle = wallpaperStyle;
+			Configuration.Instance.OriginalWallpaperTile = wallpaperStyle;
 		}
 	}
 
