@@ -201,6 +201,14 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	{
 		this.InitializeComponent();
 		this.programArguments = args;
+		// The thumbnails are the cached pieces and the cached photo data; both are rebuilt as the
+		// repositories load.
+		if ((args & StartupFlags.ClearThumbnails) != 0)
+		{
+			System.IO.Directory.Delete(Configuration.CachedPiecesFolder, true);
+			System.IO.Directory.Delete(Configuration.CachedDataFolder, true);
+			Configuration.InitializeFolders();
+		}
 		this.Text = SingleInstance.WindowTitle;
 		this.CreateIcon();
 		this.InitializeTimer();
@@ -1207,7 +1215,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 		// Update checks are skipped under the debugger.
 		if (!Debugger.IsAttached)
 		{
-			this.updater.BeginCheckForUpdates();
+			this.updater.BeginCheckForUpdates((this.programArguments & StartupFlags.UpdateCheck) != 0);
 		}
 	}
 
