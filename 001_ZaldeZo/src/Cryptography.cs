@@ -273,6 +273,9 @@ namespace ZaldeZo
 
             byte[] Key = System.Text.Encoding.ASCII.GetBytes(SecureStringToString(encryptionKey));
             byte[] IV = System.Text.Encoding.ASCII.GetBytes(SecureStringToString(encryptionIV)); // will give an array of bytes
+            // Rijndael-256 takes a 32-byte key and IV: the key is padded with zeros, the IV cut.
+            Array.Resize(ref Key, 32);
+            Array.Resize(ref IV, 32);
 
             ICryptoTransform Decryptor = RijndaelCipher.CreateDecryptor(Key, IV);
 
@@ -303,6 +306,9 @@ namespace ZaldeZo
 
             byte[] Key = System.Text.Encoding.ASCII.GetBytes(SecureStringToString(encryptionKey));
             byte[] IV = System.Text.Encoding.ASCII.GetBytes(SecureStringToString(encryptionIV)); // will give an array of bytes
+            // Rijndael-256 takes a 32-byte key and IV: the key is padded with zeros, the IV cut.
+            Array.Resize(ref Key, 32);
+            Array.Resize(ref IV, 32);
 
             ICryptoTransform Encryptor = RijndaelCipher.CreateEncryptor(Key, IV);
 
