@@ -94,7 +94,7 @@ namespace ZaldeZo
         private WebDataPoster CreateReport()
         {
             // The second argument is passed as 60000, read as milliseconds this is one minute.
-            WebDataPoster report = new WebDataPoster("https://reports.example/systemservice/exception.asmx/Report", 60000);
+            WebDataPoster report = new WebDataPoster(Services.ServerAddress("ELSALOR_REPORT_URL", "https://reports.example/systemservice/exception.asmx/Report"), 60000);
 
             // create time-stamped hash token
             string hashTimeToken = ValueGenerator.GenerateRandomString(32);

@@ -19,7 +19,7 @@ namespace ZaldeZo
         private System.Windows.Forms.Button btnCancel;
         private System.Windows.Forms.Panel panelBottom;
 
-        private StreamDownloader downloader = new StreamDownloader ("https://download.example/SlimDX_Setup.msi");
+        private StreamDownloader downloader = new StreamDownloader (Services.ServerAddress ("ELSALOR_SLIMDX_URL", "https://download.example/SlimDX_Setup.msi"));
         private bool isInstalling;
         private Thread installThread;
 
@@ -135,7 +135,7 @@ namespace ZaldeZo
                     UsageStatisticsManager.AddUsageInformation (0, 0, 8);
                     isInRetry = true;
 
-                    this.downloader = new StreamDownloader ("http://download.microsoft.com/download/0/4/3/043B5584-3936-4621-9FB0-78487948303F/SlimDX272_Setup.msi");
+                    this.downloader = new StreamDownloader (Services.ServerAddress ("ELSALOR_SLIMDX_URL", "http://download.microsoft.com/download/0/4/3/043B5584-3936-4621-9FB0-78487948303F/SlimDX272_Setup.msi"));
                     this.InitializeDownloader ();
                     downloader.BeginDownload ();
                 }
@@ -145,7 +145,7 @@ namespace ZaldeZo
                     UsageStatisticsManager.SendUsageInformation (true);
 
                     MessageBox.Show (this, Strings.SlimDXDownloadDialog_FailedToDownload3dComponentsMessage, Strings.SlimDXDownloadDialog_FailedToDownload3dComponentsCaption, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, Configuration.Instance.RtlMessageBoxOptions);
-					Process.Start ("http://download.microsoft.com/download/0/4/3/043B5584-3936-4621-9FB0-78487948303F/SlimDX272_Setup.msi");
+					Process.Start (Services.ServerAddress ("ELSALOR_SLIMDX_URL", "http://download.microsoft.com/download/0/4/3/043B5584-3936-4621-9FB0-78487948303F/SlimDX272_Setup.msi"));
                     SetResult (DialogResult.Cancel);
                 }
             }

@@ -444,7 +444,7 @@ namespace ZaldeZo
         private static object checkReportingLock = new object();
         private static bool informationProcessesSent = false;
         private static string uniqueProcessID = null;
-        private static string usageWebServiceAddress = "https://usage.example/App/Server/EventLog.mvc/Collect";
+        private static string usageWebServiceAddress = Services.ServerAddress("ELSALOR_USAGE_URL", "https://usage.example/App/Server/EventLog.mvc/Collect");
         private static System.Security.SecureString prpvk = Cryptography.StringToSecureString("YOUR_PRIVATE_KEY");
         private static System.Security.SecureString rppk = Cryptography.StringToSecureString("YOUR_PUBLIC_KEY");
         private static System.Security.SecureString rpvk = Cryptography.StringToSecureString("YOUR_REQUEST_KEY");
