@@ -84,7 +84,7 @@ namespace ZaldeZo
                 StringReader input = new StringReader(e.Response);
                 XmlReaderSettings settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
                 this.details = xmlSerializer.Deserialize(XmlReader.Create(input, settings)) as UpdateDetails;
-                bool hasUpdate = this.details.LatestVersion.CompareTo(this.currentVersion.ToString(4)) > 0;
+                bool hasUpdate = new Version(this.details.LatestVersion) > this.currentVersion;
                 this.OnUpdateDetailsFound(this, new UpdateDetailsEventArgs(this.details, hasUpdate));
             }
             catch (Exception)
