@@ -80,6 +80,7 @@ public class ServerJobsTests
             Directory.CreateDirectory(Path.Combine(server.Folder, "update"));
             File.WriteAllText(Path.Combine(server.Folder, "update", "ElsalorSetup_99.0.0.0.exe"), "new setup");
             Environment.SetEnvironmentVariable("ELSALOR_UPDATE_URL", server.Address + "update");
+            // Configuration reads its program files folder from this variable.
             Environment.SetEnvironmentVariable("IqoqKNfjjagn", Environment.GetEnvironmentVariable("IqoqKNfjjagn") ?? Path.GetTempPath());
             ElsalorSoftwareUpdater updater = new ElsalorSoftwareUpdater();
             UpdateDetailsEventArgs found = null;
