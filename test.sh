@@ -6,7 +6,10 @@ dotnet build tests/ZaldeZo.Tests -nologo -v q
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 export MONO_IOMAP=all
 # The configuration file and caches go to a fresh data folder, and the program files folder is
-# read from the environment variable the library asks for.
+# read from the environment variable the library asks for. Mono keeps the registry under HOME.
 export XDG_DATA_HOME="$(mktemp -d)"
 export IqoqKNfjjagn="$XDG_DATA_HOME"
-xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/ZaldeZo.Tests/bin/Debug/net48/ZaldeZo.Tests.dll "$@"
+export ELSALOR_SHELL_STATE="$XDG_DATA_HOME/shell"
+# Test classes run one after another, as the dialogs run message loops of their own, and from
+# the build folder, where Mono finds the shell stand-in beside the library.
+HOME="$XDG_DATA_HOME" timeout 1200 xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/ZaldeZo.Tests/bin/Debug/net48/ZaldeZo.Tests.dll -parallel none -noshadow "$@"

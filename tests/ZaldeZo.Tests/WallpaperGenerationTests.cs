@@ -62,10 +62,9 @@ public class WallpaperGenerationTests
         generator.GenerateWallpaper(CoreConfigurationManager.GetPhotoFactory().GetPhoto(source));
 
         string path = WallpaperGenerator.GetCurrentWallpaperPath();
-        string wallpaper;
-        int style, tile;
-        Assert.True(ElsalorUtilities.GetCurrentWallaperSettings(out wallpaper, out style, out tile));
-        Assert.Equal(path, wallpaper);
+        // What the shell stand-in was given as the desktop wallpaper.
+        string state = Environment.GetEnvironmentVariable("ELSALOR_SHELL_STATE") ?? "/tmp/elsalor-shell";
+        Assert.Equal(path, File.ReadAllText(Path.Combine(state, "wallpaper")));
         using (Bitmap mosaic = new Bitmap(path))
         {
             Assert.Equal(Screen.PrimaryScreen.Bounds.Size, mosaic.Size);
