@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using ZaldeZo;
@@ -55,5 +56,59 @@ public class TrayStartTests
 
         photos.AddFromPath(Path.Combine(root, "Samples"), Configuration.StandardPictureTypes, true, true);
         Assert.Equal(5, photos.Count);
+    }
+
+    /// <summary>
+    /// The tray as Program starts it for /clearthumbnails: the cached pieces and data are gone,
+    /// and the icon's menu holds every style and size under its translated name.
+    /// </summary>
+    [Fact]
+    public void TrayStartsWithItsMenusAndClearsTheThumbnails()
+    {
+        Configuration.InitializeFolders();
+        string piece = Path.Combine(Configuration.CachedPiecesFolder, "piece.png");
+        string data = Path.Combine(Configuration.CachedDataFolder, "colors.xml");
+        File.WriteAllText(piece, "");
+        File.WriteAllText(data, "");
+
+        using (WallpaperTrayForm tray = new WallpaperTrayForm(StartupFlags.ClearThumbnails))
+        {
+            Assert.False(File.Exists(piece));
+            Assert.False(File.Exists(data));
+            Assert.True(Directory.Exists(Configuration.CachedPiecesFolder));
+            NotifyIcon icon = WallpaperGenerationTests.Field<NotifyIcon>(tray, "touchyIcon");
+            Assert.True(icon.Visible);
+            Assert.Equal(AppText.ApplicationName(), icon.Text);
+            ToolStripMenuItem style = WallpaperGenerationTests.Field<ToolStripMenuItem>(tray, "styleToolStripMenuItem1");
+            ToolStripMenuItem size = WallpaperGenerationTests.Field<ToolStripMenuItem>(tray, "sizeMenuItem");
+            Assert.Equal(StillMosaicStylersManager.Stylers.Count, style.DropDownItems.Count);
+            Assert.Equal(Enum.GetValues(typeof(StillMosaicPieceSizeType)).Length, size.DropDownItems.Count);
+            foreach (ToolStripItem item in style.DropDownItems)
+                Assert.False(string.IsNullOrEmpty(item.Text));
+        }
+    }
+
+    /// <summary>
+    /// Locking auto refresh is saved, and the timer's refresh then does nothing until unlocked.
+    /// </summary>
+    [Fact]
+    public void AutoRefreshLockIsSavedAndHoldsTheTimer()
+    {
+        TrayTestSetup.MakePhotos();
+        using (WallpaperTrayForm tray = new WallpaperTrayForm(StartupFlags.None))
+        {
+            ToolStripMenuItem autoRefresh = WallpaperGenerationTests.Field<ToolStripMenuItem>(tray, "enableAutoRefreshMenuItem");
+            ToolStripMenuItem refresh = WallpaperGenerationTests.Field<ToolStripMenuItem>(tray, "refreshMenuItem");
+            MethodInfo tick = typeof(WallpaperTrayForm).GetMethod("AutoRefreshWallpaperCallback", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.False(autoRefresh.Checked);
+            autoRefresh.PerformClick();
+            Configuration.ForceReload();
+            Assert.False(Configuration.Instance.EnableWallpaperRefresh);
+            tick.Invoke(tray, new object[] { null });
+            Assert.True(refresh.Enabled);
+            autoRefresh.PerformClick();
+            Configuration.ForceReload();
+            Assert.True(Configuration.Instance.EnableWallpaperRefresh);
+        }
     }
 }

@@ -1,7 +1,8 @@
 using System;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -9,59 +10,48 @@ using ZaldeZo;
 
 public class WallpaperGenerationTests
 {
-    static WallpaperGenerationTests()
+    internal static T Field<T>(object owner, string name)
     {
-        if (Environment.GetEnvironmentVariable("IqoqKNfjjagn") == null)
-            Environment.SetEnvironmentVariable("IqoqKNfjjagn", Path.GetTempPath());
+        return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
     }
 
-    private static readonly Color[] Colours = { Color.Red, Color.Lime, Color.Blue, Color.Red };
-
     /// <summary>
-    /// The tray's Refresh now: the pieces repository as WallpaperTrayForm fills it, then
-    /// WallpaperGenerator on a photo whose quarters are red, green, blue and red.
+    /// The tray's Refresh now, on pictures whose quarters are red, green, blue and red and on
+    /// samples pieces of those colours.
     /// </summary>
     [Fact]
-    public void RefreshWritesAScreenSizedMosaicOfThePhotosAndSetsIt()
+    public void RefreshNowWritesAScreenSizedMosaicOfThePhotosAndSetsIt()
     {
-        string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        for (int i = 0; i < 24; i++)
-            using (Bitmap piece = new Bitmap(48, 48))
-            {
-                using (Graphics g = Graphics.FromImage(piece))
-                    g.Clear(Colours[i % 3]);
-                piece.Save(Path.Combine(folder, i + ".png"), ImageFormat.Png);
-            }
-        string source = Path.Combine(folder, "source.bmp");
-        using (Bitmap photo = new Bitmap(400, 300))
-        {
-            using (Graphics g = Graphics.FromImage(photo))
-                for (int q = 0; q < 4; q++)
-                    using (Brush brush = new SolidBrush(Colours[q]))
-                        g.FillRectangle(brush, q % 2 * 200, q / 2 * 150, 200, 150);
-            photo.Save(source, ImageFormat.Bmp);
-        }
-        Configuration.InitializeFolders();
+        TrayTestSetup.MakePhotos();
         // The desktop settings key, created under the name the code opens.
         Registry.CurrentUser.CreateSubKey("ACGGociq{JZp{q~spb>E`Cj`q~Ebf~·").Close();
         Configuration.Instance.StillMosaicStyle = StillMosaicStylers.Classic;
         Configuration.Instance.WallpaperGradientStyle = GradientStyles.None;
-
-        CoreConfigurationManager.GetPiecesMap().Clear();
-        LocalRepository pieces = new LocalRepository(new RepositorySettings
-        {
-            PhotoFactory = CoreConfigurationManager.GetPhotoFactory(),
-            StatsFactory = CoreConfigurationManager.GetStatisticsFactory(),
-            MinimumPhotos = 192,
-            MaximumPhotos = 4096,
-            MaximumLoadingTime = 3000,
-        });
-        pieces.AddFromPaths(new string[] { folder }, Configuration.StandardPictureTypes, false, false);
-        WallpaperGenerator generator = new WallpaperGenerator(CoreConfigurationManager.GetPhotoFactory(), CoreConfigurationManager.GetStatisticsFactory(), pieces);
-        generator.GenerateWallpaper(CoreConfigurationManager.GetPhotoFactory().GetPhoto(source));
-
+        Configuration.Instance.WelcomeDialogShown = true;
         string path = WallpaperGenerator.GetCurrentWallpaperPath();
+        File.Delete(path);
+
+        bool progressShown = false;
+        using (WallpaperTrayForm tray = new WallpaperTrayForm(StartupFlags.None))
+        {
+            // The generation threads report back through the form's window.
+            IntPtr handle = tray.Handle;
+            ToolStripMenuItem refresh = Field<ToolStripMenuItem>(tray, "refreshMenuItem");
+            NotifyIcon icon = Field<NotifyIcon>(tray, "touchyIcon");
+            refresh.PerformClick();
+            Assert.False(refresh.Enabled);
+            for (DateTime end = DateTime.Now.AddSeconds(90); !refresh.Enabled && DateTime.Now < end; Thread.Sleep(10))
+            {
+                Application.DoEvents();
+                progressShown |= icon.Text.EndsWith("%");
+            }
+            Assert.True(refresh.Enabled);
+            // Mono's icon closes its balloon through the message loop, which is gone by the time
+            // a finalizer would do it.
+            icon.Visible = false;
+        }
+        Assert.True(progressShown);
+
         // What the shell stand-in was given as the desktop wallpaper.
         string state = Environment.GetEnvironmentVariable("ELSALOR_SHELL_STATE") ?? "/tmp/elsalor-shell";
         Assert.Equal(path, File.ReadAllText(Path.Combine(state, "wallpaper")));
@@ -71,7 +61,7 @@ public class WallpaperGenerationTests
             for (int q = 0; q < 4; q++)
             {
                 Color pixel = mosaic.GetPixel(mosaic.Width * (1 + q % 2 * 2) / 4, mosaic.Height * (1 + q / 2 * 2) / 4);
-                Assert.Equal(Colours[q].ToArgb() & 0xFFFFFF, pixel.ToArgb() & 0xFFFFFF);
+                Assert.Equal(TrayTestSetup.Quarters[q].ToArgb() & 0xFFFFFF, pixel.ToArgb() & 0xFFFFFF);
             }
         }
     }
