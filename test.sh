@@ -10,6 +10,7 @@ export MONO_IOMAP=all
 export XDG_DATA_HOME="$(mktemp -d)"
 export IqoqKNfjjagn="$XDG_DATA_HOME"
 export ELSALOR_SHELL_STATE="$XDG_DATA_HOME/shell"
+export MONO_REGISTRY_PATH="$XDG_DATA_HOME/registry"
 # The tests run as a program of their own, one class after another (the dialogs run message loops
 # of their own), from the build folder, where Mono finds the shell stand-in beside the library.
 HOME="$XDG_DATA_HOME" timeout 1200 xvfb-run -a mono tests/ZaldeZo.Tests/bin/Debug/net48/ZaldeZo.Tests.exe \

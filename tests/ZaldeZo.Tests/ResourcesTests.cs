@@ -21,7 +21,8 @@ public class ResourcesTests
         FoldersListControl folders = new FoldersListControl();
         folders.Folders = new List<string> { Path.GetTempPath() };
         Control[] forms = { new AboutDialog(), new AppShareForm(), new ScreenSaverConfigurationDialog(),
-            new CrashReportingDialog(new Exception("test")), new SlimDXDownloadDialog(), new WallpaperFirstTimeDialog(), folders };
+            new CrashReportingDialog(new Exception("test")), new SlimDXDownloadDialog(), new WallpaperFirstTimeDialog(), folders,
+            new ImageViewerForm(), new ScreensaverForm() };
         foreach (Control form in forms)
         {
             if (form is Form)
@@ -50,6 +51,9 @@ public class ResourcesTests
         foreach (PropertyInfo text in typeof(Strings).GetProperties(BindingFlags.Public | BindingFlags.Static))
             if (text.PropertyType == typeof(string))
                 Assert.True(text.GetValue(null) != null, text.Name);
+        foreach (MethodInfo text in typeof(AppText).GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
+            if (text.ReturnType == typeof(string) && text.GetParameters().Length == 0)
+                Assert.True(text.Invoke(null, null) != null, text.Name);
         Type images = typeof(Strings).Assembly.GetType("ImageResources");
         foreach (MethodInfo image in images.GetMethods(BindingFlags.NonPublic | BindingFlags.Static))
             if (image.Name.StartsWith("GetBitmap"))

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using ZaldeZo;
@@ -110,5 +111,21 @@ public class TrayStartTests
             Configuration.ForceReload();
             Assert.True(Configuration.Instance.EnableWallpaperRefresh);
         }
+    }
+
+    /// <summary>
+    /// Only the first copy of the tray takes the instance lock; a second one is refused until
+    /// the first lets it go.
+    /// </summary>
+    [Fact]
+    public void SecondCopyOfTheTrayIsRefused()
+    {
+        Assert.True(SingleInstance.TryAcquireLock());
+        bool second = true;
+        Thread copy = new Thread(() => second = SingleInstance.TryAcquireLock());
+        copy.Start();
+        copy.Join();
+        Assert.False(second);
+        SingleInstance.ReleaseInstanceLock();
     }
 }
