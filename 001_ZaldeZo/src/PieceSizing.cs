@@ -36,19 +36,22 @@ internal static class PieceSizing
 			default:
 				throw new ArgumentOutOfRangeException("type", type, "Unknown piece size type.");
 		}
-		// A default PieceSizer holds zeros, which would divide by zero.
-		if (count <= 0)
-		{
-			throw new ArgumentException("The size table has no value for " + type + ".", "table");
-		}
 		int side = Math.Max(1, Math.Max(surface.Width, surface.Height) / count);
 		return new Size(side, side);
 	}
 
 	/// <summary>
-	/// For stylers without a table of their own: uses the 120/90/60/40/20 default table.
+	/// For stylers without a table of their own: uses the default table.
 	/// </summary>
 	public static Size DetectPieceSize(Size surface, StillMosaicPieceSizeType type)
+	{
+		return DetectPieceSize(surface, type, DefaultTable());
+	}
+
+	/// <summary>
+	/// The 120/90/60/40/20 table that the grid styler also uses.
+	/// </summary>
+	public static PieceSizer DefaultTable()
 	{
 		PieceSizer table = new PieceSizer();
 		table.Value1 = 120;
@@ -56,6 +59,6 @@ internal static class PieceSizing
 		table.Value3 = 60;
 		table.Value4 = 40;
 		table.Value5 = 20;
-		return DetectPieceSize(surface, type, table);
+		return table;
 	}
 }

@@ -59,12 +59,6 @@ internal sealed class WindowStyler : MosaicStylerBase
 
 	protected override PieceSizer CreatePieceSizer()
 	{
-		PieceSizer sizer = new PieceSizer();
-		sizer.Value1 = 120;
-		sizer.Value2 = 90;
-		sizer.Value3 = 60;
-		sizer.Value4 = 40;
-		sizer.Value5 = 20;
-		return sizer;
+		return PieceSizing.DefaultTable();
 	}
 }
