@@ -65,4 +65,45 @@ public class WallpaperGenerationTests
             }
         }
     }
+
+    /// <summary>
+    /// Each style of the Style menu and each size of the Size menu gives a mosaic of its own.
+    /// </summary>
+    [Fact]
+    public void EveryStyleAndSizeMakesItsOwnMosaic()
+    {
+        string pictures = TrayTestSetup.MakePhotos();
+        CoreConfigurationManager.GetPiecesMap().Clear();
+        LocalRepository pieces = new LocalRepository(new RepositorySettings
+        {
+            PhotoFactory = CoreConfigurationManager.GetPhotoFactory(),
+            StatsFactory = CoreConfigurationManager.GetStatisticsFactory(),
+            MinimumPhotos = 192,
+            MaximumPhotos = 4096,
+            MaximumLoadingTime = 3000,
+        });
+        pieces.AddFromPaths(new string[] { pictures, Configuration.SamplePiecesFolder }, Configuration.StandardPictureTypes, false, true);
+        WallpaperGenerator generator = new WallpaperGenerator(CoreConfigurationManager.GetPhotoFactory(), CoreConfigurationManager.GetStatisticsFactory(), pieces);
+        IPhoto photo = CoreConfigurationManager.GetPhotoFactory().GetPhoto(Path.Combine(pictures, "0.png"));
+        Func<string> mosaic = () =>
+        {
+            generator.GenerateWallpaper(photo);
+            return Convert.ToBase64String(System.Security.Cryptography.MD5.Create().ComputeHash(File.ReadAllBytes(WallpaperGenerator.GetCurrentWallpaperPath())));
+        };
+        Registry.CurrentUser.CreateSubKey("ACGGociq{JZp{q~spb>E`Cj`q~Ebf~·").Close();
+        Configuration.Instance.MosaicSize = StillMosaicPieceSizeType.Medium;
+        System.Collections.Generic.HashSet<string> styles = new System.Collections.Generic.HashSet<string>();
+        foreach (StillMosaicStylers style in StillMosaicStylersManager.Stylers)
+        {
+            Configuration.Instance.StillMosaicStyle = style;
+            Assert.True(styles.Add(mosaic()), style.ToString());
+        }
+        Configuration.Instance.StillMosaicStyle = StillMosaicStylers.Classic;
+        System.Collections.Generic.HashSet<string> sizes = new System.Collections.Generic.HashSet<string>();
+        foreach (StillMosaicPieceSizeType size in Enum.GetValues(typeof(StillMosaicPieceSizeType)))
+        {
+            Configuration.Instance.MosaicSize = size;
+            Assert.True(sizes.Add(mosaic()), size.ToString());
+        }
+    }
 }
