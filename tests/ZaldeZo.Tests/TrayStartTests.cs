@@ -128,4 +128,27 @@ public class TrayStartTests
         Assert.False(second);
         SingleInstance.ReleaseInstanceLock();
     }
+
+    /// <summary>
+    /// Launch screensaver starts the program registered as the screensaver, found where the code
+    /// looks for it: a value under the registry key names it opens.
+    /// </summary>
+    [Fact]
+    public void LaunchScreensaverStartsTheRegisteredProgram()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        string saver = Path.Combine(folder, "saver.sh");
+        File.WriteAllText(saver, "#!/bin/sh\necho \"$@\" > " + folder + "/started\n");
+        System.Diagnostics.Process.Start("chmod", "+x " + saver).WaitForExit();
+        string root = IntPtr.Size == 8 ? "ABCRQAB|CZdpubfh|KDQ" : "ABCRQAB|KDQ";
+        using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(root + "\\GYI|1~|zClh|GZdpubfh|DRP"))
+            key.SetValue("0efertxcv0", saver);
+
+        using (WallpaperTrayForm tray = new WallpaperTrayForm(StartupFlags.None))
+            WallpaperGenerationTests.Field<ToolStripMenuItem>(tray, "launchScreenSaverMenuItem").PerformClick();
+        for (DateTime end = DateTime.Now.AddSeconds(10); !File.Exists(Path.Combine(folder, "started")) && DateTime.Now < end; )
+            Thread.Sleep(50);
+        Assert.True(File.Exists(Path.Combine(folder, "started")));
+    }
 }
