@@ -53,16 +53,9 @@ namespace ZaldeZo
             List<KeyValuePair<string, bool>> files = new List<KeyValuePair<string, bool>>();
             foreach (string path in paths)
             {
-                if (!Directory.Exists(path))
+                foreach (string file in Files.ListFilesRaw(path, types, includeSubFolders ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
                 {
-                    continue;
-                }
-                foreach (string type in types)
-                {
-                    foreach (string file in Directory.GetFiles(path, type, includeSubFolders ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
-                    {
-                        files.Add(new KeyValuePair<string, bool>(file, skipCriteria));
-                    }
+                    files.Add(new KeyValuePair<string, bool>(file, skipCriteria));
                 }
             }
             this.Load(files);
