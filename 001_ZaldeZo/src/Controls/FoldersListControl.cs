@@ -104,8 +104,7 @@ namespace ZaldeZo.Controls
 				// Craete the folder item control with this folder's info
 				FolderItemControl folderInfoControl = new FolderItemControl();
 				folderInfoControl.FolderName = directoryInfo.Name;
-				// The full path is shown wrapped in parentheses; deletion strips them again to
-				// recover the list entry.
+				// The full path is shown wrapped in parentheses.
 				folderInfoControl.FolderFullName = "(" + directoryInfo.FullName + ")";
 				// Set the height appropriately
 				folderInfoControl.Height = 20;
@@ -115,9 +114,7 @@ namespace ZaldeZo.Controls
 				folderInfoControl.Delete += (x, b) =>
 				{
 					var theFolder = x as FolderItemControl;
-					// Trim removes every leading and trailing parenthesis, so a path that itself
-					// ends with ")" will not match its entry and stays in the list.
-					Folders.Remove(theFolder.FolderFullName.Trim(new char[] { '(', ')' }));
+					Folders.Remove(folder);
 					// Docking to the top places each new item above earlier ones, so the list
 					// shows the newest first.
 					this.folderDisplayPanel.Controls.Remove(theFolder);
