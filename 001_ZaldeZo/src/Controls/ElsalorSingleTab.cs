@@ -30,6 +30,7 @@ namespace ZaldeZo.Controls
             set
             {
                 icon = value;
+                this.UpdateSize();
                 this.Invalidate();
             }
         }
@@ -105,7 +106,8 @@ namespace ZaldeZo.Controls
             e.Graphics.FillRectangle(midBrush, new Rectangle(xPos, 0, TextSize.Width, middleImage.Height));
             // Unselected text is drawn at alpha 150 of the fore color, selected text fully opaque;
             // the vertical offset centres the measured text in the middle image height.
-            e.Graphics.DrawString(this.Text, this.Font, new SolidBrush(Color.FromArgb(selected ? 255 : 150, this.ForeColor)), new PointF(xPos, (middleImage.Height - TextSize.Height) / 2));
+            using (SolidBrush textBrush = new SolidBrush(Color.FromArgb(selected ? 255 : 150, this.ForeColor)))
+                e.Graphics.DrawString(this.Text, this.Font, textBrush, new PointF(xPos, (middleImage.Height - TextSize.Height) / 2));
             xPos += TextSize.Width;
 
             e.Graphics.DrawImageUnscaled(rightImage, new Point(xPos, 0));
