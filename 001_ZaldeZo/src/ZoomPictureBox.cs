@@ -207,6 +207,7 @@ namespace ZaldeZo
 			}
 			else if (image == null && initalImage != null)
 			{
+				base.OnPaintBackground(e);
 				e.Graphics.InterpolationMode = interpolationMode;
 				Rectangle r = new Rectangle((Width - initalImage.Width)/2, (Height - initalImage.Height)/2, initalImage.Width, initalImage.Height);
 				e.Graphics.DrawImage(initalImage, r, new Rectangle(0, 0, initalImage.Width, initalImage.Height), GraphicsUnit.Pixel);
@@ -222,11 +223,13 @@ namespace ZaldeZo
 				// Keeps the offset at or below 0 and the far edge inside; a smaller image is
 				// centred. Width 800 and scaled 1000 allow x from -200 to 0.
 				visibleAreaStart = new Point(Math.Max(Math.Min(visibleAreaStart.X, 0), (int) ((Width - targetW)/(Width > targetW ? 2 : 1))), Math.Max(Math.Min(visibleAreaStart.Y, 0), (int) ((Height - targetH)/(Height > targetH ? 2 : 1))));
+				base.OnPaintBackground(e);
 				Matrix m = new Matrix(z, 0, 0, z, 0, 0);
 				// Translate prepends, so it runs in image units; dividing by z yields the screen
 				// offset.
 				m.Translate(visibleAreaStart.X/z, visibleAreaStart.Y/z);
 				e.Graphics.Transform = m;
+				m.Dispose();
 				e.Graphics.InterpolationMode = interpolationMode;
 				e.Graphics.DrawImage(image, new Rectangle(0, 0, image.Width, image.Height), 0, 0, image.Width, image.Height, GraphicsUnit.Pixel);
 				base.OnPaint(e);
