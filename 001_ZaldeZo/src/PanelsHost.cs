@@ -144,8 +144,6 @@ namespace ZaldeZo
       /// </summary>
       protected override void OnControlAdded(ControlEventArgs e)
       {
-         // Controls that are not HostedPanel never reach base.OnControlAdded, so the ControlAdded
-         // event is not raised for them.
          if (e.Control is HostedPanel)
          {
             e.Control.Move += Control_Move;
@@ -156,22 +154,23 @@ namespace ZaldeZo
             // raised on later changes.
             Control_SizeChanged(e.Control, EventArgs.Empty);
             Control_Move(e.Control, EventArgs.Empty);
-            
-            base.OnControlAdded(e);
          }
+
+         base.OnControlAdded(e);
       }
 
       /// <summary>Overide for selecting a new HostedPanel when the selected one is removed.
       /// </summary>
       protected override void OnControlRemoved(ControlEventArgs e)
       {
-         // Runs before base removes the control, so Controls[0] may be the panel being removed;
-         // the setter then sees the same panel and does nothing, so the old selection is kept.
+         // The removed panel is no longer selected; the first child takes its place when it is
+         // another hosted panel.
          if (SelectedPanel == e.Control)
          {
+            _selectedPanel = null;
             if (this.Controls.Count > 0)
             {
-               if((Controls[0] != null))
+               if((Controls[0] is HostedPanel) && Controls[0] != e.Control)
                   SelectedPanel = (HostedPanel)Controls[0];
             }
          }
