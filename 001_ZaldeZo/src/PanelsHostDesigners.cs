@@ -71,8 +71,9 @@ namespace ZaldeZo
 			bounds.Size = size;
 
 			// Alpha 50 of 255 keeps the outline faint so it does not hide the panel's own content.
-			Pen gridPen = new Pen(new SolidBrush(Color.FromArgb(50, Color.Black)), 1);
-			pe.Graphics.DrawRectangle(gridPen, bounds);
+			using (SolidBrush gridBrush = new SolidBrush(Color.FromArgb(50, Color.Black)))
+			using (Pen gridPen = new Pen(gridBrush, 1))
+				pe.Graphics.DrawRectangle(gridPen, bounds);
 		}
 
 		public void OnSelectHostedPanel(object sender, EventArgs e)
@@ -243,10 +244,6 @@ namespace ZaldeZo
 					host = (PanelsHost)context.Instance;
 				}
 
-				// This is set before the list is filled, so the preselection does not find the
-				// current panel in the list.
-				_ListBox.SelectedItem = host.SelectedPanel;
-
 				foreach (Control control in host.Controls)
 				{
 					if (control is HostedPanel)
@@ -255,6 +252,8 @@ namespace ZaldeZo
 						_ListBox.Items.Add(panel);
 					}
 				}
+
+				_ListBox.SelectedItem = host.SelectedPanel;
 
 				// Blocks until the drop-down closes.
 				_EditorService.DropDownControl(_ListBox);
