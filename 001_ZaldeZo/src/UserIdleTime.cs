@@ -13,7 +13,7 @@ namespace ZaldeZo
         /// </summary>
         /// <param name="plii">The struct containing information about the last input</param>
         /// <returns>A system call value</returns>
-        [DllImport("User32.dll")]
+        [DllImport("User32.dll", SetLastError = true)]
         private static extern bool GetLastInputInfo(ref LastInputInfo plii);
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace ZaldeZo
             if (!GetLastInputInfo(ref lastInPut))
             {
                 // The message holds only the numeric Win32 error code.
-                throw new Exception(GetLastError().ToString());
+                throw new Exception(Marshal.GetLastWin32Error().ToString());
             }
 
             return lastInPut.dwTime;
