@@ -149,5 +149,19 @@ namespace ZaldeZo.Controls
             // brushes.
             base.OnResize(e);
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                m_TopProtectingBrush.Dispose();
+                m_BottomBorderBrush.Dispose();
+                m_LeftProtectingBrush.Dispose();
+                m_RightBorderBrush.Dispose();
+                m_TopLeftSample.Dispose();
+                m_Label.Font.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

@@ -148,11 +148,10 @@ namespace ZaldeZo.Controls
 		/// </summary>
 		private void CreateTabControls()
         {
-            // Old tab controls are removed from Controls but not disposed, and their Click handler
-            // stays attached.
             foreach (var tabControl in tabControls)
             {
                 this.Controls.Remove(tabControl);
+                tabControl.Dispose();
             }
             tabControls.Clear();
             for (int i = 0; i < tabsList.Length; i++)
