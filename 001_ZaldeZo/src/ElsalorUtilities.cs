@@ -97,13 +97,16 @@ namespace ZaldeZo
         /// </summary>
         public static string GetScreensaverPath()
         {
-            RegistryKey key = GetSoftwareRoot().OpenSubKey(("GYI|1~|zClh|GZdpubfh|DRP"), false);
-            if (key == null)
+            using (RegistryKey root = GetSoftwareRoot())
+            using (RegistryKey key = root.OpenSubKey(("GYI|1~|zClh|GZdpubfh|DRP"), false))
             {
-                return null;
-            }
+                if (key == null)
+                {
+                    return null;
+                }
 
-            return (string)key.GetValue(("0efertxcv0"));
+                return (string)key.GetValue(("0efertxcv0"));
+            }
         }
 
         /// <summary>
@@ -334,13 +337,15 @@ namespace ZaldeZo
 
             try
             {
-                RegistryKey deskRegistry = Registry.CurrentUser.OpenSubKey(("ACGGociq{JZp{q~spb>E`Cj`q~Ebf~·"), true);
-                if (deskRegistry != null)
+                using (RegistryKey deskRegistry = Registry.CurrentUser.OpenSubKey(("ACGGociq{JZp{q~spb>E`Cj`q~Ebf~·"), true))
                 {
-                    // Int32.Parse throws when a value is absent. That is caught, so the method
-                    // returns false and wallpaper stays null.
-                    style = Int32.Parse((string)deskRegistry.GetValue(("OriZfeqB?Qtw")));
-                    tile = Int32.Parse((string)deskRegistry.GetValue(("FiRofptSzqxr")));
+                    if (deskRegistry != null)
+                    {
+                        // Int32.Parse throws when a value is absent. That is caught, so the method
+                        // returns false and wallpaper stays null.
+                        style = Int32.Parse((string)deskRegistry.GetValue(("OriZfeqB?Qtw")));
+                        tile = Int32.Parse((string)deskRegistry.GetValue(("FiRofptSzqxr")));
+                    }
                 }
 
                 // Zero-filled 260-character buffer; only the text before the first NUL is kept.
