@@ -121,8 +121,7 @@ internal sealed class AnimationSettings
             // otherwise it is drawn at 1:1.
             this.SetScaleFactor(Math.Max(GetOrigin().X, GetOrigin().Y));
         }
-        // The animationType argument is not used here; the easing is always set to EaseOutIn.
-        this.SetAnimationType(AnimationType.EaseOutIn);
+        this.SetAnimationType(animationType);
         this.SetRepeatStages(repeatStages);
         // The quality is set to Best here, so callers must call SetQuality after construction to
         // change it, as the form does.
