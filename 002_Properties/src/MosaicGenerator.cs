@@ -107,8 +107,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 
 						if (elsalorConfiguration.GetDataStore().GetDelay() > 0)
 							waitNextMosaicTime = true;
-						else
-							lastScroll = Environment.TickCount;
+						lastScroll = Environment.TickCount;
 					}
 				}
 			}
