@@ -1310,12 +1310,21 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 				method(args[1]);
 			}
 		}
-		catch (Exception)
+		catch (Exception e)
 		{
 			// On any failure the repositories are dropped and the refresh menu is restored. The
-			// callback is not run.
+			// callback is not run. Unless aborted, refreshes are taken again and the timer restarts,
+			// as at the end of a generation.
 			this.DisposeRepository();
 			this.WallpaperGenerationCompleted(this, EventArgs.Empty);
+			if (!(e is ThreadAbortException))
+			{
+				lock (this)
+				{
+					this.wallpaperGenerationRunning = false;
+				}
+				this.InitializeTimer();
+			}
 		}
 	}
 
