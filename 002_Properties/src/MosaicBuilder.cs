@@ -193,7 +193,7 @@ internal sealed partial class MosaicBuilder
 	{
 		int widthFactor = elsalorUtilitiesClass.GetScaleFactor();
 
-		return new RectangleF((left - rectangle.Left) * GetCellRatio().X * widthFactor,
+		return new RectangleF((offsetPoint.X + (left - rectangle.Left) * GetCellRatio().X) * widthFactor,
 							(offsetPoint.Y + (top - rectangle.Top) * GetCellRatio().Y) * widthFactor,
 							GetPieceSize().Width * widthFactor, GetPieceSize().Height * widthFactor);
 	}
