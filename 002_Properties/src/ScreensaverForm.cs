@@ -607,6 +607,7 @@ public sealed partial class ScreensaverForm : Form
                 //the startup dialog was shown.
                 return this.LoadConfiguration();
             }
+            return false;
         }
 
         try
