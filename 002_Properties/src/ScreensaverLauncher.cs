@@ -56,9 +56,9 @@ internal static class ScreensaverLauncher
                         }
                         else if (key1 == StringTable.LookupString(1264247022))
                         {
-                            // Reads the host window handle from the second argument, whatever
-                            // position the switch itself was in.
-                            mstr = new System.IntPtr(int.Parse(args[1].Trim()));
+                            // Reads the host window handle after the ':' of the switch, or else
+                            // from the argument that follows it.
+                            mstr = new System.IntPtr(int.Parse(context1 > 0 ? args[p].Trim().Substring(context1 + 1) : args[p + 1].Trim()));
                             System.Windows.Forms.Application.Run(new ScreensaverForm(mstr));
                             runSaver = false;
                         }
