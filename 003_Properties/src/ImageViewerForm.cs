@@ -54,6 +54,11 @@ public sealed class ImageViewerForm : Form
 		{
 			try
 			{
+				// The previous image is released first, so its file is no longer held.
+				if (zoomPictureBox.Image != null)
+				{
+					zoomPictureBox.Image.Dispose();
+				}
 				zoomPictureBox.Image = Image.FromFile(imagePath);
 				zoomPictureBox.Fit(ZoomBoxFitType.Fit);
 				// The track bar counts in percent, so a fitted minimum zoom of 0.25 becomes 25.
