@@ -29,7 +29,7 @@ internal sealed class PreviewCanvas : ViewBase {
 
         visualizationGraphics.ResetTransform();
         visualizationGraphics.Clear(Color.Black);
-        visualizationGraphics.Clip = new Region(GetBounds());
+        visualizationGraphics.SetClip(GetBounds());
 
         // Font height scales with the longer side, e.g. 1920 wide gives 1920 / 45 ≈ 42.7.
         float size = Math.Max(GetBounds().Width, GetBounds().Height);
@@ -54,8 +54,12 @@ internal sealed class PreviewCanvas : ViewBase {
 
         // Shadow pass: half-transparent grey, offset one pixel down and right, drawn before the
         // tinted caption so the caption sits on top.
-        visualizationGraphics.DrawString(GetCaption(), font, new SolidBrush(Color.FromArgb(128, 128, 128, 128)), new Point(point.X + 1, point.Y + 1), format);
-        visualizationGraphics.DrawString(GetCaption(), font, new SolidBrush(GetTint()), point, format);
+        using (SolidBrush shadow = new SolidBrush(Color.FromArgb(128, 128, 128, 128)), tint = new SolidBrush(GetTint())) {
+            visualizationGraphics.DrawString(GetCaption(), font, shadow, new Point(point.X + 1, point.Y + 1), format);
+            visualizationGraphics.DrawString(GetCaption(), font, tint, point, format);
+        }
+        font.Dispose();
+        if (format != null) format.Dispose();
     }
 
     private void DrawScreensaverPhoto(Graphics visualizationGraphics) {
@@ -86,7 +90,7 @@ internal sealed class PreviewCanvas : ViewBase {
                 float stretchHeight = minimumSide1 * currentSide2 / numberOfZoomedPhotos;
 
                 visualizationGraphics.ResetTransform();
-                visualizationGraphics.Clip = new Region(GetBounds());
+                visualizationGraphics.SetClip(GetBounds());
 
                 // Shifts the selected cell's top-left to the origin, scaled by the same per-cell
                 // size as the zoom.
