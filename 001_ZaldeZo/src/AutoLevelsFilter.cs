@@ -31,12 +31,13 @@ namespace ZaldeZo
             {
                 cumulative[level] = cumulative[level - 1] + histogram[level];
             }
+            // An empty or all-black photo has no levels to spread and is left as it is.
+            if (totalPixels == cumulative[0])
+                return;
             for (int level = 0; level < 256; level++)
             {
                 // Maps each level to its cumulative share, excluding intensity-0 pixels. For
                 // example, cumulative[0]=0, total 100, cumulative[128]=50 gives 50*255/100 = 127.
-                // An empty or all-black photo makes the divisor 0 and throws
-                // DivideByZeroException.
                 levels[level] = ((cumulative[level] - cumulative[0]) * (levelCount - 1)) / (totalPixels - cumulative[0]);
             }
             byte requestedRadius = 50;
