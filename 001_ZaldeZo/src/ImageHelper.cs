@@ -67,8 +67,6 @@ namespace ZaldeZo
 
 			foreach (var kvPair in ImageHelper.extractors)
 			{
-				// A file shorter than a signature makes ArraysEqual throw
-				// IndexOutOfRangeException.
 				if (ArraysEqual(magicBytes, kvPair.Key))
 				{
 					// Seeks back to just after the signature, so each reader starts at a fixed
@@ -82,10 +80,13 @@ namespace ZaldeZo
 		}
 
 		/// <summary>
-		/// Compares only the first a2.Length bytes, so a2 is the signature and a1 may be longer.
+		/// Compares only the first a2.Length bytes, so a2 is the signature and a1 may be longer;
+		/// a shorter a1 does not match.
 		/// </summary>
 		private static bool ArraysEqual(byte[] a1, byte[] a2)
 		{
+			if (a1.Length < a2.Length)
+				return false;
 			for (int n = 0; n < a2.Length; n++)
 			{
 				if (a1[n] != a2[n])
@@ -158,7 +159,9 @@ namespace ZaldeZo
 				byte marker = binaryReader.ReadByte();
 				ushort chunkLength = SwapUInt16(binaryReader);
 
-				if (marker == 0xc0)
+				// Any start-of-frame marker (baseline, progressive and the rarer ones) carries the
+				// size; 0xc4, 0xc8 and 0xcc in that range are other segments.
+				if (marker >= 0xc0 && marker <= 0xcf && marker != 0xc4 && marker != 0xc8 && marker != 0xcc)
 				{
 					// Skips the sample-precision byte, which comes before height and width.
 					binaryReader.ReadByte();
@@ -277,6 +280,7 @@ namespace ZaldeZo
 																				gradientStyle);
 
 				graphics.FillRectangle(topToBottomBrush, rect);
+				topToBottomBrush.Dispose();
 			}
 		}
 	}
