@@ -73,11 +73,10 @@ namespace ZaldeZo
             double red = (double)r / 255.0,
                     green = (double)g / 255.0,
                     blue = (double)b / 255.0;
-            // Gamma expansion uses the exponent 2.2 instead of 2.4, while ToRgb uses 1/2.4; a
-            // round trip may not return the exact input.
-            double tmp = red > 0.04045 ? Math.Pow((red + 0.055) / 1.055, 2.2) : red / 12.92;
-            double tmp2 = green > 0.04045 ? Math.Pow((green + 0.055) / 1.055, 2.2) : green / 12.92;
-            double tmp3 = blue > 0.04045 ? Math.Pow((blue + 0.055) / 1.055, 2.2) : blue / 12.92;
+            // sRGB gamma expansion with the exponent 2.4, the inverse of the 1/2.4 in ToRgb.
+            double tmp = red > 0.04045 ? Math.Pow((red + 0.055) / 1.055, 2.4) : red / 12.92;
+            double tmp2 = green > 0.04045 ? Math.Pow((green + 0.055) / 1.055, 2.4) : green / 12.92;
+            double tmp3 = blue > 0.04045 ? Math.Pow((blue + 0.055) / 1.055, 2.4) : blue / 12.92;
             double X = tmp * 0.4124 + tmp2 * 0.3576 + tmp3 * 0.1805;
             double Y = tmp * 0.2126 + tmp2 * 0.7152 + tmp3 * 0.0722;
             double Z = tmp * 0.0193 + tmp2 * 0.1192 + tmp3 * 0.9505;
@@ -103,7 +102,7 @@ namespace ZaldeZo
             double zr = fz > flt ? D65[2] * (fz * fz * fz) : (3 * flt * flt * (fz - 4.0 / 29.0) * D65[2]);
             double[] rgb = new double[3];
             rgb[0] = xr * 3.241 - yr * 1.5374 - zr * 0.4986;
-            rgb[1] = -xr * 0.9692 + yr * 1.876 - zr * 0.0416;
+            rgb[1] = -xr * 0.9692 + yr * 1.876 + zr * 0.0416;
             rgb[2] = xr * 0.0556 - yr * 0.204 + zr * 1.057;
             for (int n = 0; n < 3; n++)
             {
