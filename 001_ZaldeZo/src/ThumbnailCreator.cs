@@ -268,6 +268,8 @@ namespace ZaldeZo
                     graphics.DrawImage(patternImage, new Rectangle(0, 0, thumbnailSize.Width, thumbnailSize.Height), 0, 0, patternImage.Width, patternImage.Height, GraphicsUnit.Pixel, tileFlipAttributes);
                 }
             }
+            graphics.Dispose();
+            tileFlipAttributes.Dispose();
             // The DPI is reset only after all drawing, so the output always reports 96 whatever
             // the source had.
             thumbnailImage.SetResolution(96, 96);
