@@ -369,11 +369,11 @@ namespace ZaldeZo
 						result = (T)(object)BuildArray<sbyte>(vals, sizeof_T, ToSByte);
 					}
 					return true;
-				case 7: // undefined
+				case 7: // undefined, bytes whose meaning depends on the tag
 					if (length == 1) {
-						result = (T)(object)ToUint(vals);
+						result = (T)(object)vals[0];
 					} else {
-						result = (T)(object)BuildArray<uint>(vals, sizeof_T, ToUint);
+						result = (T)(object)vals;
 					}
 					return true;
 				case 8: // short
@@ -467,12 +467,12 @@ namespace ZaldeZo
 				case 1: // byte
 				case 2: // ascii
 				case 6: // sByte
+				case 7: // undefined
 					return 1;
 				case 3: // ushort
 				case 8: // short
 					return 2;
 				case 4: // uint (32-bits)
-				case 7: // undefined
 				case 9: // int (32-bits)
 				case 11: // float (32-bits)
 					return 4;
