@@ -38,6 +38,12 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 	private EventHandler disposedHandlers;
 
 	/// <summary>
+	/// Why the file last failed to load. RawImage then returns null, while Thumbnail, Clone and
+	/// the pixel calls throw this.
+	/// </summary>
+	private Exception loadError;
+
+	/// <summary>
 	/// Without a size, the thumbnail that colour statistics read is the smallest thumbnail size.
 	/// </summary>
 	public LazyPhoto(Bitmap bitmap) : this(bitmap, new Size((int)ThumbnailSize.VeryLow, (int)ThumbnailSize.VeryLow))
@@ -118,6 +124,7 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 		lock (this)
 		{
 			this.LoadBitmap();
+			if (this.managed_bitmap == null) throw this.loadError;
 			Bitmap bitmap = this.ResizeBitmap(this.managed_bitmap, newSize.Width, newSize.Height);
 			result = new LazyPhoto(bitmap);
 		}
@@ -175,6 +182,7 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 				if (this.thumbnail == null)
 				{
 					this.LoadBitmap();
+					if (this.managed_bitmap == null) throw this.loadError;
 					Bitmap managed_bitmap = this.ResizeBitmap(this.managed_bitmap, this.size.Width, this.size.Height);
 					this.thumbnail = new LazyPhoto(managed_bitmap);
 					// When the thumbnail is disposed, the cached reference is cleared so that the
@@ -320,6 +328,7 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 				{
 					this.pixelBuffer = new PixelBuffer(this.managed_bitmap, new Rectangle(0, 0, this.managed_bitmap.Width, this.managed_bitmap.Height), true);
 				}
+				else throw this.loadError;
 			}
 			if (!this.pixelBuffer.IsLocked())
 			{
@@ -350,8 +359,9 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 					this.cacheFlusher.Flush();
 				}
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				this.loadError = e;
 				if (this.stream != null)
 				{
 					this.stream.Dispose();
@@ -371,7 +381,8 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 		// The larger ratio is used as the scale. For a 400x300 source resized to 100x100, the
 		// ratios are 0.25 and 0.333, so the scale is 0.333 and Bicubic interpolation is used.
 		float scale = Math.Max((float)width / (float)source.Width, (float)height / (float)source.Height);
-		if (scale == 1f)
+		// Only a request for the source's own size is answered with a plain copy.
+		if (width == source.Width && height == source.Height)
 		{
 			return source.Clone() as Bitmap;
 		}
