@@ -28,8 +28,11 @@ namespace ZaldeZo
 
 		public LabColor GetColor(string key)
 		{
-			// Reads without taking the lock, unlike AddColor. Returns null for an unknown key.
-			return (m_Colors.ContainsKey(key)) ? this.m_Colors[key] : null;
+			// Reads under the same lock as AddColor. Returns null for an unknown key.
+			lock (m_Colors)
+			{
+				return (m_Colors.ContainsKey(key)) ? this.m_Colors[key] : null;
+			}
 		}
 
 		public XmlSchema GetSchema()

@@ -555,11 +555,13 @@ namespace ZaldeZo
         {
             get
             {
-                if (s_Instance == null)
+                // Read once, so a ForceReload on another thread cannot make this return null.
+                Configuration instance = s_Instance;
+                if (instance == null)
                 {
-                    s_Instance = Configuration.Load();
+                    instance = s_Instance = Configuration.Load();
                 }
-                return s_Instance;
+                return instance;
             }
         }
 

@@ -121,7 +121,7 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
   {
     LabColor labColor = LabColor.FromLab(color);
     labColor.SetL(labColor.L * 1.1);
-    // Pieces with a side under 4 px are skipped entirely, which leaves the cell empty.
+    // Pieces with a side under 4 px get no photo, only the frame outline drawn below.
     if ((double) Math.Min(pieceSize.Width, pieceSize.Height) >= 4.0)
     {
       IPhoto piece = pieces.GetPiece(location, pieceSize);
@@ -132,6 +132,7 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
       canvas.FillPath((Brush) textureBrush, path);
       path.Dispose();
     }
+    canvas.DrawEllipse(new Pen((Brush) new SolidBrush(labColor.ToRgb())), position.X, position.Y, pieceSize.Width, pieceSize.Height);
   }
 
   private void DrawFramedColorPiece(

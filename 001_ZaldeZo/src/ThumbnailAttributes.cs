@@ -132,14 +132,18 @@ namespace ZaldeZo {
             // Revert the pattern's background brush since it's useless.
             patternAttributes.BackgroundBrush = null;
 
+            // The file is loaded before the path is recorded, so a file that fails to load is
+            // neither indexed nor added, and a later call can add it.
+            Bitmap pattern = ThumbnailCreator.FromFile(patternPath, patternAttributes);
+            if (pattern == null)
+                return;
+
             // Append the pattern path to the pattern path index.
             Array.Resize(ref patternIndex, patternIndex.Length + 1);
-            // The path is recorded before the file is loaded, so if FromFile throws, the path
-            // stays in the index and later calls skip it without adding the pattern.
             patternIndex[patternIndex.Length - 1] = patternPath;
 
             // Add the pattern to the collection.
-            Patterns.Add(ThumbnailCreator.FromFile(patternPath, patternAttributes));
+            Patterns.Add(pattern);
         }
 
         /// <summary>

@@ -53,6 +53,7 @@ namespace ZaldeZo
             Font copyrigthFont = new Font("Segoe UI Light", 8, FontStyle.Bold);
             string copyrightString = string.Format(Strings.WallpaperGenerator_Copyright, Strings.CompanyName, Strings.WallpaperGenerator_RightReserved, DateTime.Now.Year);
             this.AddWatermark(finalPhoto.RawImage, this.DrawRectangle, copyrightString, copyrigthFont, Color.White, true);
+            copyrigthFont.Dispose();
 
             // Debug details are drawn on the image only while a debugger is attached.
             if (Debugger.IsAttached)
@@ -61,10 +62,15 @@ namespace ZaldeZo
             }
 
             // Now save it
-            SaveAndSetResultWallpaper(finalPhoto.RawImage);
-
-            // Dispose the image to save memory / GC
-            finalPhoto.Dispose();
+            try
+            {
+                SaveAndSetResultWallpaper(finalPhoto.RawImage);
+            }
+            finally
+            {
+                // Dispose the image to save memory / GC, also when saving or setting it failed
+                finalPhoto.Dispose();
+            }
         }
 
         /// <summary>
