@@ -132,8 +132,8 @@ namespace ZaldeZo
             //Phase 3 : décoration finale de la mosaique (par exemple pour un cadre de ou un peu de noir dans les coins)
             properties.Styler.FinalizeMosaic();
 
-			// The result is released only on failure; on success it stays valid and ownership
-			// passes to the caller.
+			// The result only leaves protected mode here: a photo without a file keeps its bitmap
+			// when released, so it stays valid and ownership passes to the caller.
 			this.TerminateResources(originalPhoto, sourcePhoto, stillMosaic);
 
             mosaicTime = Environment.TickCount - startTime;
@@ -151,8 +151,8 @@ namespace ZaldeZo
 		{
 			if (sourceThumbnail!=null) sourceThumbnail.ExitProtectedMode(true);
 			if (source != null) source.ExitProtectedMode(true);
-            // Releases the result's resources; it is only reached for a partial result on the
-            // failure paths.
+            // A result photo has no file, so its release only unlocks its pixels and keeps the
+            // bitmap.
             if (dest != null) { dest.ExitProtectedMode(false); dest.Release(); };
             this.mosaicBuffer = null;
 		}
