@@ -108,7 +108,8 @@ namespace ZaldeZo
             cryptStream.Close();
             inputStream.Close();
 
-            return outputStream;
+            // Closing the crypto stream closed the memory stream too: its bytes go back in a new one.
+            return new MemoryStream(outputStream.ToArray());
         }
 
         public static void EncryptStream(Stream inputStream, string outputFilename, SecureString key)
@@ -196,9 +197,7 @@ namespace ZaldeZo
                 cryptStream = new CryptoStream(inputStream, decryptor, CryptoStreamMode.Read);
 
                 outputStream = new MemoryStream();
-                StreamWriter outputStreamWriter = new StreamWriter(outputStream);
-                outputStreamWriter.Write(new StreamReader(cryptStream).ReadToEnd());
-                outputStreamWriter.Flush();
+                cryptStream.CopyTo(outputStream);
                 outputStream.Position = 0;
             }
             catch
