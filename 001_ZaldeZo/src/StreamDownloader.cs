@@ -313,7 +313,9 @@ namespace ZaldeZo {
 
                 // Verify whether the request has been aborted.
                 if (downloadContext.aborted) {
-                    // Yes, signal the wait handle.
+                    // Yes, release the connection and signal the wait handle.
+                    downloadContext.response.Close();
+                    downloadContext.request.Abort();
                     SignalWaitHandle(true);
                     // An abort takes effect only between reads: the last block read is discarded
                     // and no further read is queued, so DownloadFinished is not raised.
@@ -373,6 +375,8 @@ namespace ZaldeZo {
         /// otherwise, <b>false</b>.
         /// </param>
         private void SignalWaitHandle(bool forceAbort) {
+            // The download is over, finished, failed or aborted, so another may begin.
+            isDownloading = false;
             // Wait handle is instantiated?
             if (requestWaitEvent != null) {
                 // This releases a caller blocked in BeginDownload(true); when no wait was
@@ -449,8 +453,8 @@ namespace ZaldeZo {
         public void BeginDownload(bool wait) {
             // Already downloading? 
             if (isDownloading) {
-                // One instance handles one download at a time; isDownloading is reset only on
-                // normal completion, so after a failure or an abort this check keeps throwing.
+                // One instance handles one download at a time; isDownloading is reset when the
+                // download finishes, fails or is aborted.
                 throw new Exception("A stream is already being downloaded.");
             }
 
@@ -488,8 +492,10 @@ namespace ZaldeZo {
 
                 // Begin the request.
                 try {
-                    // Begin downloading the stream.
-                    request.BeginGetResponse(DownloadRequestResultUpdated, context);
+                    // Begin downloading the stream. The request's timeout does not apply to an
+                    // asynchronous call, so the request is aborted when no response has come by then.
+                    IAsyncResult result = request.BeginGetResponse(DownloadRequestResultUpdated, context);
+                    ThreadPool.RegisterWaitForSingleObject(result.AsyncWaitHandle, delegate(object state, bool timedOut) { if (timedOut) ((HttpWebRequest)state).Abort(); }, request, request.Timeout, true);
 
                     // Wait until this stream has been downloaded.
                     if (wait) requestWaitEvent.WaitOne();
