@@ -67,6 +67,7 @@ namespace ZaldeZo
         #region downloader live cycle
         private void HandleWebPosterError(object sender, WebDataPoster.ExceptionEventArgs e)
         {
+            this.OnUpdateInstallationFailed(this, new UpdateFailedEventArgs(e.Exception));
         }
 
         void HandleDownloadFinished(object sender, EventArgs e)

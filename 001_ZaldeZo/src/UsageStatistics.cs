@@ -281,7 +281,15 @@ namespace ZaldeZo
             // send information
             if (wait)
             {
-                poster.Send();
+                // A synchronous send throws its error, which is handled as the event would be.
+                try
+                {
+                    poster.Send();
+                }
+                catch (Exception ex)
+                {
+                    poster_Error(poster, new WebDataPoster.ExceptionEventArgs(ex));
+                }
             }
             else
             {

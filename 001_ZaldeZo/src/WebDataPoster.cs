@@ -14,10 +14,10 @@ namespace ZaldeZo
     public sealed partial class WebDataPoster
     {
         /// <summary>
-        /// Stays null unless set by the parameterized constructor. DoSend then sends a content type
-        /// of just "; boundary=ElsalorWebRequest".
+        /// Multipart form data unless the parameterized constructor sets another. DoSend adds the
+        /// boundary to it.
         /// </summary>
-        private string contentType;
+        private string contentType = "multipart/form-data";
         private bool busy;
         /// <summary>
         /// Default of 30000 ms (30 seconds) when the parameterless constructor is used. It is
@@ -323,17 +323,21 @@ namespace ZaldeZo
             }
             catch (Exception ex)
             {
-                // Network and HTTP errors are reported through the event and not thrown, even for
-                // synchronous sends. The caller then gets an empty string.
+                // Network and HTTP errors are reported through the event for background sends and
+                // thrown to the caller of a synchronous send. GotResponse is not raised then.
+                if (!o.runAsync)
+                    throw;
                 OnError(this, new ExceptionEventArgs(ex));
+                return returndata;
             }
             finally
             {
-                // Runs on success, error and abort, so Busy is cleared whatever the outcome.
+                // Runs on success, error and abort, so Busy is cleared and the response with its
+                // stream closed whatever the outcome.
                 busy = false;
+                if (response != null)
+                    response.Close();
             }
-            // Also reached after an error, so GotResponse can fire with an empty response right
-            // after Error.
             if (GotResponse != null)
                 OnGotResponse(this, new ResponseEventArgs(returndata));
             return returndata;

@@ -63,8 +63,8 @@ public class ServerJobsTests
             Assert.Contains("Message: The mosaic broke.\r\n", report);
             Assert.Contains("UserID: user-guid\r\nUUID: \r\nProductID: 2\r\n", report);
         }
-        // With the server gone the post answers nothing, and anything but "0" is thrown.
-        Assert.Throws<Exception>(() => new ExceptionReporter(crash, 2, "user-guid", null).Send());
+        // With the server gone the post's error is thrown.
+        Assert.Throws<System.Net.WebException>(() => new ExceptionReporter(crash, 2, "user-guid", null).Send());
     }
 
     /// <summary>
