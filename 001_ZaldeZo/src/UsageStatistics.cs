@@ -136,8 +136,11 @@ namespace ZaldeZo
             information.AppendLine("|$|");
             
             // add event object to the list and save it
-            Configuration.Instance.Statistics.UsageInformationEvents += information.ToString();
-            Configuration.Instance.StatisticsDataChanged = true;
+            lock (objectLock)
+            {
+                Configuration.Instance.Statistics.UsageInformationEvents += information.ToString();
+                Configuration.Instance.StatisticsDataChanged = true;
+            }
 
             // check to report usage events
             CheckReportingUsageInformation();
@@ -363,17 +366,17 @@ namespace ZaldeZo
                                 Configuration.Instance.Statistics.SendAnonymousUsageData = false;
                                 break;
                             // The date is pushed back before adding the event, so the report check
-                            // inside AddUsageInformation does not send at once. It is stored as a
-                            // short date in the current culture.
+                            // inside AddUsageInformation does not send at once. It is stored with
+                            // the invariant culture, as the report check reads it.
                             case StatisticsResponseErrors.SuspendedForOneWeek:    // system is suspended and does not send its statistics
                                 // change time of next sendings of events
-                                Configuration.Instance.Statistics.DateToReportUsage = DateTime.Now.AddDays(7.0).ToShortDateString();
+                                Configuration.Instance.Statistics.DateToReportUsage = DateTime.Now.AddDays(7.0).ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 // add event information
                                 AddUsageInformation(0, 0, 3, new UsageParameter("Description", response.Error.Message));
                                 break;
                             case StatisticsResponseErrors.SuspendedForOneMonth:    // system is suspended and does not send its statistics
                                 // change time of next sendings of events
-                                Configuration.Instance.Statistics.DateToReportUsage = DateTime.Now.AddMonths(1).ToShortDateString();
+                                Configuration.Instance.Statistics.DateToReportUsage = DateTime.Now.AddMonths(1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 // add event information
                                 AddUsageInformation(0, 0, 4, new UsageParameter("Description", response.Error.Message));
                                 break;
