@@ -71,12 +71,12 @@ namespace ZaldeZo
                 reporter.Send();
 
                 this.SendUsageInformation();
-
-                finishCallback();
             }
             catch
             {
             }
+
+            finishCallback();
         }
 
         private void buttonClose_Click(object sender, EventArgs e)
