@@ -211,6 +211,9 @@ namespace ZaldeZo
 
                     Process p = Process.Start (psi);
                     p.WaitForExit ();
+                    // msiexec gives 0 on success, and 3010 or 1641 when a restart is needed or begun.
+                    if (p.ExitCode != 0 && p.ExitCode != 3010 && p.ExitCode != 1641)
+                        throw new InvalidOperationException (string.Format ("msiexec ended with {0}.", p.ExitCode));
 
                     if (File.Exists (tmpSlimDXRuntimeFileName)) File.Delete (tmpSlimDXRuntimeFileName);
                     isInstalling = false;
@@ -224,7 +227,7 @@ namespace ZaldeZo
 
                     if (dr == DialogResult.Yes)
                     {
-                        Installmsi ();
+                        this.Invoke (new MethodInvoker (Installmsi)); // it sets the controls, so it runs on the form's thread
                     }
                     else
                     {
