@@ -105,7 +105,7 @@ namespace ZaldeZo
             report.AddParameter("Hash", GenerateSecureHash(hashTimeToken, Cryptography.SecureStringToString(posId)));
 
             //Construct basic exception data
-            report.AddParameter("TimeThrown", DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"));
+            report.AddParameter("TimeThrown", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             // Lengths are cut to fixed limits, e.g. a 6000-character stack trace is sent as its
             // first 5000 characters.
             report.AddParameter("HelpLink", TruncateStringSafely(exceptionVictim.HelpLink, 50));
