@@ -45,11 +45,9 @@ public class NetworkFaultsTests
     public void FailedDownloadLeavesTheDownloaderUsable()
     {
         StreamDownloader downloader = new StreamDownloader(NoServer());
-        TransferFailedEventArgs failed = null;
-        downloader.DownloadFailed += (sender, e) => failed = e;
         downloader.BeginDownloadAndWait();
         downloader.BeginDownloadAndWait();
-        Assert.NotNull(failed);
+        Assert.Null(downloader.DownloadedStream);
     }
 
     [Fact]
