@@ -121,8 +121,9 @@ internal sealed class ScreensaverView : ViewBase
             float zoomY = ScaleFactor * ((GetFrameSource().GetCellRatio().Y - 1F) * GetZoom() + 1F) / localAspectRatio;
             Rectangle selection = GetFrameSource().GetSelection();
             Point selectionLocation = selection.Location;
-            // The selection's top-left is scaled by the same factors and moved onto GetOrigin, so
-            // the selected cell stays anchored there as the zoom changes.
+            // The selection's top-left is scaled by the full cell ratio times the zoom, so the
+            // selected cell slides from its place at zoom 0 onto GetOrigin at zoom 1, where it fills
+            // the view.
             Point anchorPoint = new Point(
                 (int)(-selectionLocation.X * (ScaleFactor * GetFrameSource().GetCellRatio().X * GetZoom()) + GetOrigin().X),
                 (int)(-GetFrameSource().GetSelection().Location.Y * (ScaleFactor * GetFrameSource().GetCellRatio().Y * GetZoom())) + GetOrigin().Y);
