@@ -71,12 +71,15 @@ namespace ZaldeZo
                 pg = GetNearestPiecesGorup(indexes[0], indexes[1], indexes[2], 3, useRandomness);
             #endregion
 
+            // An empty map has no piece to give.
+            if (pg.Pieces.Count == 0)
+                return null;
+
             if (pg.Pieces.Count == 1)
                 return pg.Pieces[0].Photo;
 
-            // The upper bound of Random.Next is exclusive, so with three pieces only the first two
-            // can be picked.
-            int index1 = _rand.Next(0, pg.Pieces.Count - 1);
+            // The upper bound of Random.Next is exclusive, so every piece of the group can be picked.
+            int index1 = _rand.Next(0, pg.Pieces.Count);
 
             return pg.Pieces[index1].Photo;
         }
@@ -122,8 +125,8 @@ namespace ZaldeZo
         {
             PieceCollection ret = new PieceCollection();
 
-            // Loops without end when the map holds no pieces at all.
-            while (ret.Pieces.Count == 0)
+            // Gives up with an empty collection when the map holds no pieces at all.
+            while (ret.Pieces.Count == 0 && _piecesCount > 0)
             {
                 int delta = (range - 1) / 2;
 
@@ -236,10 +239,11 @@ namespace ZaldeZo
         #region IPiecesMap Members
 
         /// <summary>
-        /// Replaces the grid with an empty one, and the piece count is not reset.
+        /// Replaces the grid with an empty one and resets the piece count.
         /// </summary>
         public void Clear()
         {
+            _piecesCount = 0;
             Create();
         }
 

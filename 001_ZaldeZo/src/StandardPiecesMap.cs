@@ -66,6 +66,11 @@ namespace ZaldeZo
                         closest = test;
                     }
                 }
+                // An empty map has no piece to give.
+                if (closest == -1)
+                {
+                    return null;
+                }
                 subset = this.index[range] = this.index[closest];
             }
             List<MosaicPiece> photos = subset.Pieces;
@@ -92,8 +97,8 @@ namespace ZaldeZo
                 while (candidates[pick][1] / minDistance > 1.5)
                 {
                     pick--;
-                    bestIndex = candidates[pick][0];
                 }
+                bestIndex = candidates[pick][0];
             }
 
             return photos[bestIndex].Photo;
