@@ -193,17 +193,19 @@ namespace ZaldeZo
 						}
 
 						
-						// Runs on every worker, and on an aborted one too, because
-						// ThreadAbortException is re-raised only after the catch and finally
-						// blocks run; the count is taken under the lock so only the last thread
-						// runs the end-of-process steps.
+						// Runs on every worker that returns; an aborted one never gets here,
+						// because ThreadAbortException is raised again at the end of its catch,
+						// so a hard abort ends the run itself. The count is taken under the lock so
+						// only the last thread runs the end-of-process steps.
 						lock (this)													// see if all the process threads are finished... if so, mark the whole process as done
 						{
+							// A late thread of an aborted run does not count toward a newer run.
+							if (gd != this.globalData)
+								return;
+
 							finishedThreads++;										// increase this for every thread completed
 
-							// Compares against the count stored in this run's GlobalData, not the
-							// shared field, so late threads from an aborted run only count toward
-							// their own run. With 4 threads, the fourth to finish runs this block.
+							// With 4 threads, the fourth to finish runs this block.
 							if (finishedThreads >= gd.TotalThreads)					// all process finished?
 							{
 								// TickCount wraps about every 24.9 days; Math.Max keeps a wrapped
@@ -323,6 +325,14 @@ namespace ZaldeZo
 						if (threads[a].IsAlive)										// wait until each one is gone, and with a timeout
 							threads[a].Join(3000);
 					}
+				}
+
+				// Aborted threads never count themselves, so the run ends here, and threads still
+				// finishing are left out of the count of any later run.
+				lock (this)
+				{
+					processing = false;
+					globalData = null;
 				}
 			}
 
