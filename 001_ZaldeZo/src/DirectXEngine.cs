@@ -188,8 +188,7 @@ namespace ZaldeZo
         /// <returns>Loaded texture resource</returns>
         private Texture FromFile(string imagePath)
         {
-            // Null or empty paths yield no texture; the caller still stores the null under the
-            // path key.
+            // Null or empty paths yield no texture.
             if (string.IsNullOrEmpty(imagePath))
             {
                 return null;
@@ -218,8 +217,7 @@ namespace ZaldeZo
             }
             catch
             {
-                // A null texture is returned so the caller's cache logic runs the same way on
-                // success and failure.
+                // A null texture tells the caller that the load failed.
                 Texture image = null;
                 return image;
             }
@@ -328,10 +326,10 @@ namespace ZaldeZo
         /// </summary>
         public void ResetDevice()
         {
-            // The sprite is told about the reset before the device itself is reset.
+            // The sprite lets go of its device resources before the device is reset, and takes
+            // them again after.
             if (directXSprite != null)
             {
-                directXSprite.OnResetDevice();
                 directXSprite.OnLostDevice();
             }
 
@@ -341,6 +339,11 @@ namespace ZaldeZo
             // The present parameters are rebuilt, so a new control size becomes the new back
             // buffer size.
             directXDevice.Reset(new PresentParameters[] { Presentation() });
+
+            if (directXSprite != null)
+            {
+                directXSprite.OnResetDevice();
+            }
         }
 
         /// <summary>
@@ -377,13 +380,13 @@ namespace ZaldeZo
         /// </summary>
         /// <param name="font">The font which is being derived.</param>
         /// <param name="text">The text which will be derived.</param>
-        /// <returns>The key identifying the text drawn with the font.</returns>
-        private string GetDerivate(Font font, string text)
+        /// <param name="style">The colour, shadow and direction the text is drawn with.</param>
+        /// <returns>The key identifying the text drawn with the font and style.</returns>
+        private string GetDerivate(Font font, string text, string style)
         {
-            // The key is the font's hash code followed by the text, e.g. hash 123 and text "Hi"
-            // give "123Hi". Colour, shadow and direction are not part of the key, so the same text
-            // and font drawn with another colour reuse the first rendering.
-            return font.GetHashCode().ToString() + text;
+            // The key is the font's hash code, then the style, then the text, so the same text
+            // drawn in another colour or style is rendered anew.
+            return font.GetHashCode().ToString() + style + text;
         }
 
         /// <summary>
@@ -401,7 +404,8 @@ namespace ZaldeZo
                                 bool shadowed, Color shadowColor, bool rightToLeft)
         {
             // Text is rendered to a texture only once per key; later calls just return the key.
-            string derivate = GetDerivate(font, text);
+            string derivate = GetDerivate(font, text, string.Format("|{0},{1},{2},{3}|",
+                                          color.ToArgb(), shadowed, shadowColor.ToArgb(), rightToLeft));
 
             if (!textTextures.ContainsKey(derivate))
             {
@@ -460,8 +464,18 @@ namespace ZaldeZo
                 // same truncated width and height.
                 textTexture.ImageSize = size.ToSize();
 
-                // Text textures are never evicted; this dictionary grows until ReprocessResources
-                // or ClearResources empties it.
+                // Changing text such as a counter would add a texture per string, so a full cache
+                // is emptied before the new text is added.
+                if (textTextures.Count >= resourcesSize)
+                {
+                    foreach (CachedText cachedText in textTextures.Values)
+                    {
+                        if (cachedText.TextureHandle != null) { cachedText.TextureHandle.Dispose(); }
+                    }
+
+                    textTextures.Clear();
+                }
+
                 textTextures.Add(derivate, textTexture);
                 // The bitmap is no longer needed once its pixels are in the texture.
                 textBitmap.Dispose();
@@ -793,9 +807,8 @@ namespace ZaldeZo
         /// <param name="imagePath">Path to the image acquiring texture trimming and premultipled alpha</param>
         public bool PreProcessImage(string imagePath)
         {
-            // The file is loaded before the cache check, so a cached path still loads a texture
-            // that the cache then does not take.
-            return PreProcessImage(imagePath, FromFile(imagePath));
+            // A cached path is not loaded again.
+            return textResources.ContainsKey(imagePath) || PreProcessImage(imagePath, FromFile(imagePath));
         }
 
         /// <summary>
@@ -825,14 +838,15 @@ namespace ZaldeZo
         /// </summary>
         /// <param name="resourcePath">The path to the resource being processed.</param>
         /// <param name="loadedImage">The loaded version of the image acquirred from respective file.</param>
-        /// <returns>Always true.</returns>
+        /// <returns>False if the image could not be loaded, true otherwise.</returns>
         private bool PreProcessImage(string resourcePath, Texture loadedImage)
         {
+            // A failed load is not cached, so nothing is drawn from it.
+            if (loadedImage == null) { return false; }
+
             // Existing entries are kept; a duplicate key leaves the cache unchanged.
             if (!textResources.ContainsKey(resourcePath))
             {
-                // A null texture from a failed load is cached too, so the key counts toward the
-                // limit.
                 textResources.Add(resourcePath, loadedImage);
 
                 // bundle it;
@@ -895,8 +909,8 @@ namespace ZaldeZo
                     textResourcesQueue.Dequeue();
                     textResources.Remove(resourcePath);
 
-                    // Reloading only works for path keys; bitmap hash keys are reloaded as file
-                    // paths.
+                    // Reloading only works for path keys; a bitmap hash key loads no file and is
+                    // left out, so the bitmap is converted again when it is next drawn.
                     PreProcessImage(resourcePath);
                 }
             }
@@ -927,7 +941,7 @@ namespace ZaldeZo
             {
                 foreach (KeyValuePair<string, Texture> kvp in textResources)
                 {
-                    // Failed loads are cached as null and have nothing to release.
+                    // A null entry has nothing to release.
                     if (kvp.Value == null) { continue; }
                     kvp.Value.Dispose();
                 }

@@ -62,11 +62,12 @@ namespace SlimDX.Direct3D9
 
     /// <summary>
     /// Draws textures with a transformation. The stand-in keeps the transformation and draws
-    /// nothing.
+    /// nothing. Like the real one, it cannot begin between OnLostDevice and OnResetDevice.
     /// </summary>
     public class Sprite : IDisposable
     {
         private Matrix transform = Matrix.Identity;
+        private bool lost;
 
         public Sprite(Device device)
         {
@@ -84,6 +85,10 @@ namespace SlimDX.Direct3D9
 
         public void Begin(SpriteFlags flags)
         {
+            if (lost)
+            {
+                throw new InvalidOperationException("The sprite has lost its device.");
+            }
         }
 
         /// <summary>
@@ -99,10 +104,12 @@ namespace SlimDX.Direct3D9
 
         public void OnLostDevice()
         {
+            lost = true;
         }
 
         public void OnResetDevice()
         {
+            lost = false;
         }
 
         public void Dispose()
