@@ -34,7 +34,8 @@ namespace ZaldeZo
 					}
 				}
 			}
-			return bestPiece.Photo;
+			// An empty map has no piece to give.
+			return bestPiece == null ? null : bestPiece.Photo;
 		}
 
 		public void AddPiece(LabColor index, IPhoto piece)

@@ -201,12 +201,17 @@ Par Telmelor Pritatix ©2009 .NET Works
                 StringFormat format = new StringFormat();
                 format.Alignment = StringAlignment.Near;
                 format.LineAlignment = StringAlignment.Near;
-                g.DrawString(txt, f, new SolidBrush(Color.Black), new Rectangle(DrawRectangle.X + 1, DrawRectangle.Y + 1, DrawRectangle.Width, DrawRectangle.Height), format);
-                g.DrawString(txt, f, new SolidBrush(Color.White), DrawRectangle, format);
+                using (SolidBrush black = new SolidBrush(Color.Black), white = new SolidBrush(Color.White))
+                {
+                    g.DrawString(txt, f, black, new Rectangle(DrawRectangle.X + 1, DrawRectangle.Y + 1, DrawRectangle.Width, DrawRectangle.Height), format);
+                    g.DrawString(txt, f, white, DrawRectangle, format);
+                }
+                format.Dispose();
             }
             finally
             {
                 if (g != null) g.Dispose();
+                f.Dispose();
             }
 		}
 
