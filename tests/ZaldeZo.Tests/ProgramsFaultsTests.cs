@@ -35,18 +35,8 @@ public class ProgramsFaultsTests
         settings.SetQuality(ScreensaverQualities.Low + 1);
         Assert.Equal(AnimationType.Linear, settings.GetAnimationType());
 
-        IPhotoFactory photoFactory = CoreConfigurationManager.GetPhotoFactory();
-        CoreConfigurationManager.GetPiecesMap().Clear();
-        LocalRepository repository = new LocalRepository(new RepositorySettings
-        {
-            PhotoFactory = photoFactory,
-            StatsFactory = CoreConfigurationManager.GetStatisticsFactory(),
-            MinimumPhotos = 16,
-            MaximumPhotos = 1024,
-            MaximumLoadingTime = 3000,
-        });
-        repository.AddFromPath(folder, Configuration.StandardPictureTypes, false, true);
-        FactoryContainer factories = new FactoryContainer(CoreConfigurationManager.GetStatisticsFactory(), new TiledPhotoComposer(), photoFactory, settings);
+        LocalRepository repository = ScreensaverMosaicTests.Repository(folder);
+        FactoryContainer factories = new FactoryContainer(CoreConfigurationManager.GetStatisticsFactory(), new TiledPhotoComposer(), CoreConfigurationManager.GetPhotoFactory(), settings);
         Bitmap picture = new Bitmap(surface.Width, surface.Height);
         MosaicGenerator generator = new MosaicGenerator(new PreviewCanvas(Graphics.FromImage(picture), formSize), repository, factories);
         Member(generator, "elsalorMosaic", new MosaicBuilder(repository[3], factories, repository.PiecesMap, new Point(100, 60)));

@@ -18,6 +18,24 @@ public class ScreensaverMosaicTests
     }
 
     /// <summary>
+    /// The screensaver's repository of the folder's photos, with an empty pieces map.
+    /// </summary>
+    internal static LocalRepository Repository(string folder)
+    {
+        CoreConfigurationManager.GetPiecesMap().Clear();
+        LocalRepository repository = new LocalRepository(new RepositorySettings
+        {
+            PhotoFactory = CoreConfigurationManager.GetPhotoFactory(),
+            StatsFactory = CoreConfigurationManager.GetStatisticsFactory(),
+            MinimumPhotos = 16,
+            MaximumPhotos = 1024,
+            MaximumLoadingTime = 3000,
+        });
+        repository.AddFromPath(folder, Configuration.StandardPictureTypes, false, true);
+        return repository;
+    }
+
+    /// <summary>
     /// Builds the screensaver's first mosaic the way ScreensaverForm and MosaicGenerator join the
     /// classes. MosaicGenerator.Start stops at a hidden string (LocalizedStrings in BravaFen_Init),
     /// so the test places the first MosaicBuilder as BravaFen_Init does and runs the generator's
@@ -48,16 +66,7 @@ public class ScreensaverMosaicTests
         IPhotoFactory photoFactory = CoreConfigurationManager.GetPhotoFactory();
         FactoryContainer factories = new FactoryContainer(CoreConfigurationManager.GetStatisticsFactory(), new TiledPhotoComposer(), photoFactory, settings);
 
-        CoreConfigurationManager.GetPiecesMap().Clear();
-        LocalRepository repository = new LocalRepository(new RepositorySettings
-        {
-            PhotoFactory = photoFactory,
-            StatsFactory = CoreConfigurationManager.GetStatisticsFactory(),
-            MinimumPhotos = 16,
-            MaximumPhotos = 1024,
-            MaximumLoadingTime = 3000,
-        });
-        repository.AddFromPath(folder, Configuration.StandardPictureTypes, false, true);
+        LocalRepository repository = Repository(folder);
         Assert.Equal(40, repository.Count);
 
         Bitmap picture = new Bitmap(locationSize.Width, locationSize.Height, PixelFormat.Format32bppRgb);
