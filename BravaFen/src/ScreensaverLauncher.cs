@@ -29,37 +29,37 @@ internal static class ScreensaverLauncher
         try
         {
             ZaldeZo.Configuration.InitializeFolders();
-            string key1;
-            int context1;
-            System.IntPtr mstr;
-            ScreensaverForm mform;
+            string switchName;
+            int colonIndex;
+            System.IntPtr parentHandle;
+            ScreensaverForm form;
             if (args.Length > 0)
             {
                 for (int p = 0; p < args.Length; p++)
                 {
-                    key1 = args[p].Trim();
-                    context1 = key1.IndexOf(':');
-                    if (context1 > 0)
+                    switchName = args[p].Trim();
+                    colonIndex = switchName.IndexOf(':');
+                    if (colonIndex > 0)
                     {
-                        key1 = key1.Substring(0, context1);
+                        switchName = switchName.Substring(0, colonIndex);
                     }
-                    if (key1 != null)
+                    if (switchName != null)
                     {
-                        if (key1 == StringTable.LookupString(1264246976))
+                        if (switchName == StringTable.LookupString(1264246976))
                         {
                             useIdle = false;
                         }
-                        else if (key1 == StringTable.LookupString(1264247031))
+                        else if (switchName == StringTable.LookupString(1264247031))
                         {
                             System.Windows.Forms.Application.Run(new ScreenSaverConfigurationDialog());
                             runSaver = false;
                         }
-                        else if (key1 == StringTable.LookupString(1264247022))
+                        else if (switchName == StringTable.LookupString(1264247022))
                         {
                             // Reads the host window handle after the ':' of the switch, or else
                             // from the argument that follows it.
-                            mstr = new System.IntPtr(int.Parse(context1 > 0 ? args[p].Trim().Substring(context1 + 1) : args[p + 1].Trim()));
-                            System.Windows.Forms.Application.Run(new ScreensaverForm(mstr));
+                            parentHandle = new System.IntPtr(int.Parse(colonIndex > 0 ? args[p].Trim().Substring(colonIndex + 1) : args[p + 1].Trim()));
+                            System.Windows.Forms.Application.Run(new ScreensaverForm(parentHandle));
                             runSaver = false;
                         }
                     }
@@ -68,9 +68,9 @@ internal static class ScreensaverLauncher
             // Runs full screen only when neither the settings dialog nor the preview has run.
             if (runSaver && ElsalorUtilities.CanStartScreenSaver())
             {
-                mform = new ScreensaverForm();
-                mform.SetPaused(useIdle);
-                System.Windows.Forms.Application.Run(mform);
+                form = new ScreensaverForm();
+                form.SetPaused(useIdle);
+                System.Windows.Forms.Application.Run(form);
             }
             ElsalorUtilities.FreeScreensaver();
         }
