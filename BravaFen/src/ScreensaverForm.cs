@@ -45,7 +45,7 @@ public sealed partial class ScreensaverForm : Form
     /// <summary>
     /// Determines whether the application is already being finalized.
     /// </summary>
-    private Boolean proccessorBeingDiminished = false;
+    private Boolean isFinalizing = false;
 
     /// <summary>
     /// Determines whether a permanent full screen error message is being 
@@ -256,11 +256,11 @@ public sealed partial class ScreensaverForm : Form
         // finalize. It is reset on every exit path, so a later event can finalize again.
         lock (this)
         {
-            if (this.proccessorBeingDiminished)
+            if (this.isFinalizing)
             {
                 return;
             }
-            this.proccessorBeingDiminished = true;
+            this.isFinalizing = true;
         }
         // When the error screen is showing, input opens the settings dialog instead of closing.
         // Accepting restarts loading, and cancelling falls through to Close.
@@ -274,12 +274,12 @@ public sealed partial class ScreensaverForm : Form
             if (this.ShowSettingsConfig())
             {
                 this.GenerateThread();
-                this.proccessorBeingDiminished = false;
+                this.isFinalizing = false;
                 return;
             }
         }
         this.Close();
-        this.proccessorBeingDiminished = false;
+        this.isFinalizing = false;
     }
 
     /// <summary>
@@ -595,7 +595,7 @@ public sealed partial class ScreensaverForm : Form
     {
         try
         {
-            this.LoadInstalationConfiguration();
+            this.LoadInstallationConfiguration();
         }
         catch (PlayerLoadException ex)
         {
@@ -712,7 +712,7 @@ public sealed partial class ScreensaverForm : Form
     /// <summary>
     /// Loads the installation configuration.
     /// </summary>
-    private void LoadInstalationConfiguration()
+    private void LoadInstallationConfiguration()
     {
         this.configuration = Configuration.Instance;
     }
