@@ -379,14 +379,12 @@ public sealed partial class ScreensaverForm : Form
             this.drawer.SetShadow(this.configuration.IsRtlLanguage);
             this.drawer.DrawText(LocalizedStrings.GetLocalizedString6(), Color.White);
 
-            RepositorySettings repSettings;
-
-            repSettings = new RepositorySettings
+            RepositorySettings repSettings = new RepositorySettings
             {
                 PhotoFactory = photoFactory,
                 StatsFactory = CoreConfigurationManager.GetStatisticsFactory(),
                 Criterias = new IRepositoryCriteria[] { new ScreenSaverCriteria() },
-                MinimumPhotos = this.isPreview ? 16 : 16,
+                MinimumPhotos = 16,
                 MaximumPhotos = this.isPreview ? 256 : 1024,
                 MaximumLoadingTime = this.isPreview ? 1000 : 3000,
             };
