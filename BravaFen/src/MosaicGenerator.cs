@@ -22,8 +22,8 @@ sealed class MosaicGenerator : MultiThreadedObject
 	private bool isProcessingPicture;
 	private Thread bravaFenThread;
 
-	private bool areThreadsStopped;
-	private bool bravaFenInit;
+	private bool isTickRunning;
+	private bool bravaFenStopped;
 
 	private Random rand = new Random(Environment.TickCount);
 	private int totalCores = Environment.ProcessorCount;
@@ -53,9 +53,9 @@ sealed class MosaicGenerator : MultiThreadedObject
 		lock (this)
 		{
 			// If function is already called, just return
-			if (areThreadsStopped)
+			if (isTickRunning)
 				return;
-			areThreadsStopped = true;
+			isTickRunning = true;
 		}
 		try
 		{
@@ -77,17 +77,17 @@ sealed class MosaicGenerator : MultiThreadedObject
 				// Progress is capped at the stage duration, so the easing input stays within 0 to
 				// 1.
 				double progression = Math.Min(tickDelay, elsalorConfiguration.GetDataStore().GetStageDuration());
-				float mosaixProgression = (float)(progression / elsalorConfiguration.GetDataStore().GetStageDuration());
-				float mosaixScroll = AnimationSettings.ApplyEasing(mosaixProgression, elsalorConfiguration.GetDataStore().GetAnimationType());
+				float mosaicProgression = (float)(progression / elsalorConfiguration.GetDataStore().GetStageDuration());
+				float mosaicScroll = AnimationSettings.ApplyEasing(mosaicProgression, elsalorConfiguration.GetDataStore().GetAnimationType());
 
-				bravaFen.Pan(elsalorMosaic, mosaixScroll, mosaixProgression);
+				bravaFen.Pan(elsalorMosaic, mosaicScroll, mosaicProgression);
 
 				// Go to next mosaic
 				if (progression >= elsalorConfiguration.GetDataStore().GetStageDuration())
 				{
 					// Guarantees that the final frame lands exactly on the end position before
 					// resources are released.
-					if (mosaixProgression < 1f)
+					if (mosaicProgression < 1f)
 						bravaFen.Pan(elsalorMosaic, 1f, 1f);
 
 					bravaFen.ReleaseResources(elsalorMosaic);
@@ -97,7 +97,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 					isProcessingPicture = false;
 
 					// Computes a new mosaic.
-					if (!bravaFenInit)
+					if (!bravaFenStopped)
 					{
 						// Advances a level from the just-built picture, or restarts the mosaic
 						// with it when no deeper level exists.
@@ -119,7 +119,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 		finally
 		{
 			lock (this)
-				areThreadsStopped = false;
+				isTickRunning = false;
 		}
 	}
 
@@ -179,7 +179,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 		// picture to show.
 		WaitForProcess();
 
-		if (!bravaFenInit)
+		if (!bravaFenStopped)
 		{
 			bravaFen.PreProcess(elsalorMosaic);
 
@@ -202,7 +202,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 	public void Start()
 	{
 		// Update mosaics
-		bravaFenInit = false;
+		bravaFenStopped = false;
 		bravaFenThread = new Thread(new ThreadStart(BravaFen_Init));
 		bravaFenThread.Start();
 	}
@@ -210,7 +210,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 	public void Stop()
 	{
 		// Setting this first stops any tick in progress from building a new mosaic.
-		bravaFenInit = true;
+		bravaFenStopped = true;
 
 		if (bravaFenThread != null)
 			if (bravaFenThread.ThreadState == ThreadState.Running)
