@@ -260,12 +260,12 @@ sealed class MosaicGenerator : MultiThreadedObject
 	/// <summary>
 	/// Processes one thread, rendering its section and copying it into the mosaic picture.
 	/// </summary>
-	protected override void ProcessThread(GlobalData threadData, ThreadData localData)
+	protected override void ProcessThread(GlobalData globalData, ThreadData threadData)
 	{
-		Bitmap mosaicBitmap = threadData.Data as Bitmap;
+		Bitmap mosaicBitmap = globalData.Data as Bitmap;
 		// Every thread reassigns the picture, all wrapping the same shared bitmap.
 		picture = elsalorConfiguration.GetPhotoFactory().GetPhoto(mosaicBitmap);
-		ThreadedSectionData data = localData.Data as ThreadedSectionData;
+		ThreadedSectionData data = threadData.Data as ThreadedSectionData;
 
 		IPhoto result = elsalorConfiguration.GetStore().GetPhoto(elsalorMosaic, elsalorConfiguration, data);
 
