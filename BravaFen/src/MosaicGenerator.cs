@@ -220,7 +220,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 				bravaFenThread = null;
 			}
 
-		elsalorUpdaterTimer.Change(-1, -1);
+		elsalorUpdaterTimer.Change(Timeout.Infinite, Timeout.Infinite);
 		bravaFen.Reset();
 
 		if (elsalorPhotoRepository is MultiThreadedObject)
@@ -252,9 +252,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 
 		Bitmap threadBitmap = new Bitmap(resizeSource.Width, resizeSource.Height, PixelFormat.Format32bppRgb);
 		Rectangle scrollBounds = elsalorMosaic.GetSelection();
-		ThreadedSectionData result = new ThreadedSectionData(Rectangle.FromLTRB(scrollBounds.Left, scrollBounds.Top + sectionHeight * threadIndex, scrollBounds.Right, scrollBounds.Top + sectionHeight * (threadIndex + 1)), threadBitmap, data.TotalThreads, threadIndex, new Point(0, pieceOffset));
-
-		return result;
+		return new ThreadedSectionData(Rectangle.FromLTRB(scrollBounds.Left, scrollBounds.Top + sectionHeight * threadIndex, scrollBounds.Right, scrollBounds.Top + sectionHeight * (threadIndex + 1)), threadBitmap, data.TotalThreads, threadIndex, new Point(0, pieceOffset));
 	}
 
 	/// <summary>
