@@ -9,7 +9,7 @@ using ZaldeZo;
 internal sealed partial class MosaicBuilder
 {
 	#region Variables
-	private FactoryContainer configuration;
+	private FactoryContainer factories;
 	private IPiecesMap elsalorPiecesMap;
 	private Size previousTileSize;
 	private Size previousPieceSize;
@@ -101,19 +101,19 @@ internal sealed partial class MosaicBuilder
 
 	#region Constructors
 
-	public MosaicBuilder(IPhoto sourcePhoto, FactoryContainer configuration, IPiecesMap piecesMap, Point initPointIndex)
+	public MosaicBuilder(IPhoto sourcePhoto, FactoryContainer factories, IPiecesMap piecesMap, Point initPointIndex)
 	{
 		elsalorPiecesMap = piecesMap;
-		this.configuration = configuration;
+		this.factories = factories;
 
 		// Animation settings
-		this.elsalorUtilitiesClass = configuration.GetDataStore();
+		this.elsalorUtilitiesClass = factories.GetDataStore();
 
 		// Piece size
 		SetPieceSize(new Size(1, 1));
 
 		// Pieces cache manager 
-		piecesManager = new PiecesCacheManager(configuration.GetPhotoFactory());
+		piecesManager = new PiecesCacheManager(factories.GetPhotoFactory());
 
 		// Initialize first mosaic
 		StartAt(sourcePhoto, initPointIndex);
@@ -218,7 +218,7 @@ internal sealed partial class MosaicBuilder
 					new Rectangle(new Point(selection.Location.X * scale, selection.Location.Y * scale), new Size(selection.Size.Width * scale, selection.Size.Height * scale)),
 					GraphicsUnit.Pixel);
 			}
-			SetCroppedPhoto(configuration.GetPhotoFactory().GetPhoto(croppedBitmap));
+			SetCroppedPhoto(factories.GetPhotoFactory().GetPhoto(croppedBitmap));
 		}
 	}
 
@@ -313,8 +313,8 @@ internal sealed partial class MosaicBuilder
 		Size source = elsalorUtilitiesClass.GetSurfaceSize();
 
 		// Photo resized and converted
-		IPhotoFactory photoFactory = configuration.GetPhotoFactory();
-		ImageHelper.FixPhotoRotation(ref sourcePhoto, configuration.GetPhotoFactory());
+		IPhotoFactory photoFactory = factories.GetPhotoFactory();
+		ImageHelper.FixPhotoRotation(ref sourcePhoto, factories.GetPhotoFactory());
 		IPhoto photoConvert = photoFactory.GetPhoto(ThumbnailCreator.FromImage(sourcePhoto.RawImage, new ThumbnailAttributes(source, ThumbnailFitTypes.Fill)));
 
 		Rectangle hr = GetSelection();
@@ -336,7 +336,7 @@ internal sealed partial class MosaicBuilder
 			{
 				for (int y = 0, y_ind = 0; y < hr.Height; y += GetTileSize().Height, y_ind++)
 				{
-					IStatisticsFactory statisticsFactory = configuration.GetStatisticsFactory();
+					IStatisticsFactory statisticsFactory = factories.GetStatisticsFactory();
 					LabColor enviromentColorDisplayed = statisticsFactory.ComputeAreaColor(photoConvert, new Rectangle(x + hr.Left, y + hr.Top, GetTileSize().Width, GetTileSize().Height));
 					ExtendedColor photoConvert00Pixel = photoConvert.GetPixelColor(new Point(x + hr.Left, y + hr.Top));
 					// Neighbour samples are clamped to the selection's last row or column, so edge

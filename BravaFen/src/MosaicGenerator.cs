@@ -12,7 +12,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 	#region Variables
 	private ISceneRenderer bravaFen;
 	private IPhotoRepository elsalorPhotoRepository;
-	private FactoryContainer elsalorConfiguration;
+	private FactoryContainer elsalorFactories;
 	private System.Threading.Timer elsalorUpdaterTimer;
 
 	private int lastScroll;
@@ -30,12 +30,12 @@ sealed class MosaicGenerator : MultiThreadedObject
 	#endregion
 
 	#region Constructors
-	public MosaicGenerator(ISceneRenderer bravaFen, IPhotoRepository elsalorPhotoRepository, FactoryContainer elsalorConfiguration)
+	public MosaicGenerator(ISceneRenderer bravaFen, IPhotoRepository elsalorPhotoRepository, FactoryContainer elsalorFactories)
 		: base(false)
 	{
 		this.bravaFen = bravaFen;
 		this.elsalorPhotoRepository = elsalorPhotoRepository;
-		this.elsalorConfiguration = elsalorConfiguration;
+		this.elsalorFactories = elsalorFactories;
 
 		// Updater for screensaver advancement
 		elsalorUpdaterTimer = new System.Threading.Timer(new TimerCallback(elsalorUpdaterTimer_TimerFunction), null, Timeout.Infinite, Timeout.Infinite);
@@ -65,7 +65,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 			if (waitNextMosaicTime)
 			{
 				// Wait before animating
-				int addedTimeToUse = isProcessingPicture ? elsalorConfiguration.GetDataStore().GetFirstStageDelay() : elsalorConfiguration.GetDataStore().GetDelay();
+				int addedTimeToUse = isProcessingPicture ? elsalorFactories.GetDataStore().GetFirstStageDelay() : elsalorFactories.GetDataStore().GetDelay();
 				if (tickDelay >= addedTimeToUse)
 				{
 					waitNextMosaicTime = false;
@@ -76,14 +76,14 @@ sealed class MosaicGenerator : MultiThreadedObject
 			{
 				// Progress is capped at the stage duration, so the easing input stays within 0 to
 				// 1.
-				double progression = Math.Min(tickDelay, elsalorConfiguration.GetDataStore().GetStageDuration());
-				float mosaicProgression = (float)(progression / elsalorConfiguration.GetDataStore().GetStageDuration());
-				float mosaicScroll = AnimationSettings.ApplyEasing(mosaicProgression, elsalorConfiguration.GetDataStore().GetAnimationType());
+				double progression = Math.Min(tickDelay, elsalorFactories.GetDataStore().GetStageDuration());
+				float mosaicProgression = (float)(progression / elsalorFactories.GetDataStore().GetStageDuration());
+				float mosaicScroll = AnimationSettings.ApplyEasing(mosaicProgression, elsalorFactories.GetDataStore().GetAnimationType());
 
 				bravaFen.Pan(elsalorMosaic, mosaicScroll, mosaicProgression);
 
 				// Go to next mosaic
-				if (progression >= elsalorConfiguration.GetDataStore().GetStageDuration())
+				if (progression >= elsalorFactories.GetDataStore().GetStageDuration())
 				{
 					// Guarantees that the final frame lands exactly on the end position before
 					// resources are released.
@@ -105,7 +105,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 						bravaFen.PreProcess(elsalorMosaic);
 						ComputeNewMosaic(totalCores);
 
-						if (elsalorConfiguration.GetDataStore().GetDelay() > 0)
+						if (elsalorFactories.GetDataStore().GetDelay() > 0)
 							waitNextMosaicTime = true;
 						lastScroll = Environment.TickCount;
 					}
@@ -131,7 +131,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 		if (picture != null)
 			picture.Dispose();
 
-		AnimationSettings settings = elsalorConfiguration.GetDataStore();
+		AnimationSettings settings = elsalorFactories.GetDataStore();
 		Size structure = settings.GetSurfaceSize();
 		Bitmap bitmap = new Bitmap(structure.Width * settings.GetScaleFactor(), structure.Height * settings.GetScaleFactor(), PixelFormat.Format32bppRgb);
 		BeginProcess(bitmap, Environment.ProcessorCount, false);
@@ -139,7 +139,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 
 	private Point GetRandomPoint()
 	{
-		Size structure = elsalorConfiguration.GetDataStore().GetSurfaceSize();
+		Size structure = elsalorFactories.GetDataStore().GetSurfaceSize();
 
 		int x = rand.Next(0, structure.Width - 1);
 		int y = rand.Next(0, structure.Height - 1);
@@ -172,7 +172,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 
 		// Gets first picture
 		int index = new Random(Environment.TickCount).Next(0, elsalorPhotoRepository.Count - 1);
-		elsalorMosaic = new MosaicBuilder(elsalorPhotoRepository[index], elsalorConfiguration, elsalorPhotoRepository.PiecesMap, GetRandomPoint());
+		elsalorMosaic = new MosaicBuilder(elsalorPhotoRepository[index], elsalorFactories, elsalorPhotoRepository.PiecesMap, GetRandomPoint());
 
 		ComputeNewMosaic(totalCores);
 		// The first mosaic is built synchronously before the timer starts, so the first Pan has a
@@ -184,7 +184,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 			bravaFen.PreProcess(elsalorMosaic);
 
 			lastScroll = Environment.TickCount;
-			if (elsalorConfiguration.GetDataStore().GetFirstStageDelay() > 0)
+			if (elsalorFactories.GetDataStore().GetFirstStageDelay() > 0)
 			{
 				// Shows the start position while the first-stage delay runs.
 				bravaFen.Pan(elsalorMosaic, 0f, 0f);
@@ -193,7 +193,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 
 			// A zero due time makes the first tick fire immediately, then one tick per frame
 			// delay.
-			elsalorUpdaterTimer.Change(0, (int)elsalorConfiguration.GetDataStore().GetFrameDelay());
+			elsalorUpdaterTimer.Change(0, (int)elsalorFactories.GetDataStore().GetFrameDelay());
 		}
 	}
 	#endregion
@@ -238,7 +238,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 	{
 		ElsalorUtilities.SetLanguage();
 
-		AnimationSettings settings = elsalorConfiguration.GetDataStore();
+		AnimationSettings settings = elsalorFactories.GetDataStore();
 		Size structure = settings.GetSurfaceSize();
 		// Each thread's bitmap is one horizontal band: the scaled height divided by the thread
 		// count.
@@ -262,10 +262,10 @@ sealed class MosaicGenerator : MultiThreadedObject
 	{
 		Bitmap mosaicBitmap = globalData.Data as Bitmap;
 		// Every thread reassigns the picture, all wrapping the same shared bitmap.
-		picture = elsalorConfiguration.GetPhotoFactory().GetPhoto(mosaicBitmap);
+		picture = elsalorFactories.GetPhotoFactory().GetPhoto(mosaicBitmap);
 		ThreadedSectionData data = threadData.Data as ThreadedSectionData;
 
-		IPhoto result = elsalorConfiguration.GetStore().GetPhoto(elsalorMosaic, elsalorConfiguration, data);
+		IPhoto result = elsalorFactories.GetStore().GetPhoto(elsalorMosaic, elsalorFactories, data);
 
 		// Draw new picture to sections
 		lock (mosaicBitmap)
