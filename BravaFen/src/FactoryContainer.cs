@@ -7,17 +7,17 @@ using ZaldeZo;
 internal sealed class FactoryContainer {
     private IStatisticsFactory statisticsFactory;
 
-    private IPhotoProvider store;
+    private IPhotoProvider photoProvider;
 
     private IPhotoFactory photoFactory;
 
-    private AnimationSettings dataStore;
+    private AnimationSettings animationSettings;
 
-    public FactoryContainer(IStatisticsFactory statisticsFactory, IPhotoProvider store, IPhotoFactory photoFactory, AnimationSettings dataStore) {
+    public FactoryContainer(IStatisticsFactory statisticsFactory, IPhotoProvider photoProvider, IPhotoFactory photoFactory, AnimationSettings animationSettings) {
         this.statisticsFactory = statisticsFactory;
-        this.store = store;
+        this.photoProvider = photoProvider;
         this.photoFactory = photoFactory;
-        this.dataStore = dataStore;
+        this.animationSettings = animationSettings;
     }
 
     public IStatisticsFactory GetStatisticsFactory() {
@@ -28,12 +28,12 @@ internal sealed class FactoryContainer {
         statisticsFactory = value;
     }
 
-    public IPhotoProvider GetStore() {
-        return store;
+    public IPhotoProvider GetPhotoProvider() {
+        return photoProvider;
     }
 
-    internal void SetStore(IPhotoProvider value) {
-        store = value;
+    internal void SetPhotoProvider(IPhotoProvider value) {
+        photoProvider = value;
     }
 
     public IPhotoFactory GetPhotoFactory() {
@@ -44,11 +44,11 @@ internal sealed class FactoryContainer {
         photoFactory = value;
     }
 
-    public AnimationSettings GetDataStore() {
-        return dataStore;
+    public AnimationSettings GetAnimationSettings() {
+        return animationSettings;
     }
 
-    internal void SetDataStore(AnimationSettings value) {
-        dataStore = value;
+    internal void SetAnimationSettings(AnimationSettings value) {
+        animationSettings = value;
     }
 }

@@ -107,7 +107,7 @@ internal sealed partial class MosaicBuilder
 		this.factories = factories;
 
 		// Animation settings
-		this.elsalorUtilitiesClass = factories.GetDataStore();
+		this.elsalorUtilitiesClass = factories.GetAnimationSettings();
 
 		// Piece size
 		SetPieceSize(new Size(1, 1));

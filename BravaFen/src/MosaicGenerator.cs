@@ -65,7 +65,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 			if (waitNextMosaicTime)
 			{
 				// Wait before animating
-				int addedTimeToUse = isProcessingPicture ? elsalorFactories.GetDataStore().GetFirstStageDelay() : elsalorFactories.GetDataStore().GetDelay();
+				int addedTimeToUse = isProcessingPicture ? elsalorFactories.GetAnimationSettings().GetFirstStageDelay() : elsalorFactories.GetAnimationSettings().GetDelay();
 				if (tickDelay >= addedTimeToUse)
 				{
 					waitNextMosaicTime = false;
@@ -76,14 +76,14 @@ sealed class MosaicGenerator : MultiThreadedObject
 			{
 				// Progress is capped at the stage duration, so the easing input stays within 0 to
 				// 1.
-				double progression = Math.Min(tickDelay, elsalorFactories.GetDataStore().GetStageDuration());
-				float mosaicProgression = (float)(progression / elsalorFactories.GetDataStore().GetStageDuration());
-				float mosaicScroll = AnimationSettings.ApplyEasing(mosaicProgression, elsalorFactories.GetDataStore().GetAnimationType());
+				double progression = Math.Min(tickDelay, elsalorFactories.GetAnimationSettings().GetStageDuration());
+				float mosaicProgression = (float)(progression / elsalorFactories.GetAnimationSettings().GetStageDuration());
+				float mosaicScroll = AnimationSettings.ApplyEasing(mosaicProgression, elsalorFactories.GetAnimationSettings().GetAnimationType());
 
 				bravaFen.Pan(elsalorMosaic, mosaicScroll, mosaicProgression);
 
 				// Go to next mosaic
-				if (progression >= elsalorFactories.GetDataStore().GetStageDuration())
+				if (progression >= elsalorFactories.GetAnimationSettings().GetStageDuration())
 				{
 					// Guarantees that the final frame lands exactly on the end position before
 					// resources are released.
@@ -105,7 +105,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 						bravaFen.PreProcess(elsalorMosaic);
 						ComputeNewMosaic(totalCores);
 
-						if (elsalorFactories.GetDataStore().GetDelay() > 0)
+						if (elsalorFactories.GetAnimationSettings().GetDelay() > 0)
 							waitNextMosaicTime = true;
 						lastScroll = Environment.TickCount;
 					}
@@ -131,7 +131,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 		if (picture != null)
 			picture.Dispose();
 
-		AnimationSettings settings = elsalorFactories.GetDataStore();
+		AnimationSettings settings = elsalorFactories.GetAnimationSettings();
 		Size structure = settings.GetSurfaceSize();
 		Bitmap bitmap = new Bitmap(structure.Width * settings.GetScaleFactor(), structure.Height * settings.GetScaleFactor(), PixelFormat.Format32bppRgb);
 		BeginProcess(bitmap, Environment.ProcessorCount, false);
@@ -139,7 +139,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 
 	private Point GetRandomPoint()
 	{
-		Size structure = elsalorFactories.GetDataStore().GetSurfaceSize();
+		Size structure = elsalorFactories.GetAnimationSettings().GetSurfaceSize();
 
 		int x = rand.Next(0, structure.Width - 1);
 		int y = rand.Next(0, structure.Height - 1);
@@ -184,7 +184,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 			bravaFen.PreProcess(elsalorMosaic);
 
 			lastScroll = Environment.TickCount;
-			if (elsalorFactories.GetDataStore().GetFirstStageDelay() > 0)
+			if (elsalorFactories.GetAnimationSettings().GetFirstStageDelay() > 0)
 			{
 				// Shows the start position while the first-stage delay runs.
 				bravaFen.Pan(elsalorMosaic, 0f, 0f);
@@ -193,7 +193,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 
 			// A zero due time makes the first tick fire immediately, then one tick per frame
 			// delay.
-			elsalorUpdaterTimer.Change(0, (int)elsalorFactories.GetDataStore().GetFrameDelay());
+			elsalorUpdaterTimer.Change(0, (int)elsalorFactories.GetAnimationSettings().GetFrameDelay());
 		}
 	}
 	#endregion
@@ -238,7 +238,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 	{
 		ElsalorUtilities.SetLanguage();
 
-		AnimationSettings settings = elsalorFactories.GetDataStore();
+		AnimationSettings settings = elsalorFactories.GetAnimationSettings();
 		Size structure = settings.GetSurfaceSize();
 		// Each thread's bitmap is one horizontal band: the scaled height divided by the thread
 		// count.
@@ -265,7 +265,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 		picture = elsalorFactories.GetPhotoFactory().GetPhoto(mosaicBitmap);
 		ThreadedSectionData data = threadData.Data as ThreadedSectionData;
 
-		IPhoto result = elsalorFactories.GetStore().GetPhoto(elsalorMosaic, elsalorFactories, data);
+		IPhoto result = elsalorFactories.GetPhotoProvider().GetPhoto(elsalorMosaic, elsalorFactories, data);
 
 		// Draw new picture to sections
 		lock (mosaicBitmap)

@@ -78,7 +78,7 @@ internal sealed class PreviewCanvas : ViewBase {
             // Draws only when this view's index matches the source's current level; otherwise the
             // surface is left untouched.
             if (GetIndex() == GetFrameSource().GetLevel()) {
-                int numberOfZoomedPhotos = GetContext().GetDataStore().GetScaleFactor();
+                int numberOfZoomedPhotos = GetContext().GetAnimationSettings().GetScaleFactor();
                 float minimumSide1 = ScaleFactor;
 
                 // Interpolates from 1 at zoom 0 to the full cell ratio at zoom 1, e.g. ratio 4 and

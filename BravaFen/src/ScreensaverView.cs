@@ -111,7 +111,7 @@ internal sealed class ScreensaverView : ViewBase
         if (GetFrameSource() != null && GetIndex() == GetFrameSource().GetLevel())
         {
             engine.PrePaint(eventArgs);
-            float localAspectRatio = GetContext().GetDataStore().GetScaleFactor();
+            float localAspectRatio = GetContext().GetAnimationSettings().GetScaleFactor();
             float localInitialScale = ScaleFactor;
             PointF localCropAnchorPoint = GetFrameSource().GetCellRatio();
             // Each zoom factor moves from 1 toward the cell ratio as GetZoom grows, then is

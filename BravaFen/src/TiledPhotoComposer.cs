@@ -16,7 +16,7 @@ internal sealed class TiledPhotoComposer : IPhotoProvider {
         // edge is still drawn.
         for (int x = outputBounds.Left; x < outputBounds.Right; x += inputSize.Width) {
             for (int y = outputBounds.Top; y < outputBounds.Bottom; y += inputSize.Height) {
-                IPhoto inputPhoto = builder.GetPieceFromCache(new System.Drawing.Point(x, y), container.GetDataStore().GetScaleFactor());
+                IPhoto inputPhoto = builder.GetPieceFromCache(new System.Drawing.Point(x, y), container.GetAnimationSettings().GetScaleFactor());
 
                 System.Drawing.RectangleF area;
                 // Serialises drawing on the shared Graphics and each tile's protected mode between

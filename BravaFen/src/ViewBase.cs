@@ -136,12 +136,12 @@ internal abstract class ViewBase : ISceneRenderer
   {
     // Compares the canvas against the mosaic's native size. When they already match, the mosaic is
     // drawn unscaled and only centred.
-    Size size = GetContext().GetDataStore().GetSurfaceSize();
+    Size size = GetContext().GetAnimationSettings().GetSurfaceSize();
     if (CanvasSize != size)
     {
       int larger = Math.Max(CanvasSize.Width, CanvasSize.Height);
       int smaller = Math.Min(size.Width, size.Height);
-      if (GetContext().GetDataStore().GetRepeatStages())
+      if (GetContext().GetAnimationSettings().GetRepeatStages())
       {
         // Scales by the canvas's longer side over the mosaic's shorter side, so the mosaic covers
         // the whole canvas and may be cropped. Example: for a 1920x1080 canvas and a 640x480
