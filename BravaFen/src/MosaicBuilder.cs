@@ -19,7 +19,7 @@ internal sealed partial class MosaicBuilder
 	private Size elsalorAreaStructure;
 	private int[,] elsalorPieceEnviroment;
 
-	private AnimationSettings elsalorUtilitiesClass;
+	private AnimationSettings elsalorSettings;
 	private PiecesCacheManager piecesManager;
 
 	private IPhoto croppedPhoto;
@@ -107,7 +107,7 @@ internal sealed partial class MosaicBuilder
 		this.factories = factories;
 
 		// Animation settings
-		this.elsalorUtilitiesClass = factories.GetAnimationSettings();
+		this.elsalorSettings = factories.GetAnimationSettings();
 
 		// Piece size
 		SetPieceSize(new Size(1, 1));
@@ -176,13 +176,13 @@ internal sealed partial class MosaicBuilder
 	/// </summary>
 	public bool StartAt(IPhoto source, Point movePosition)
 	{
-		Size structure = elsalorUtilitiesClass.GetSurfaceSize();
-		Point pointFactor = elsalorUtilitiesClass.GetOrigin();
+		Size structure = elsalorSettings.GetSurfaceSize();
+		Point pointFactor = elsalorSettings.GetOrigin();
 		// Grid cells at the start: surface size divided by origin raised to the quality exponent.
 		// With a 1024-wide surface, origin X of 2 and quality 3, that gives 1024 / 8 = 128 cells
 		// across.
-		elsalorAreaStructure = new Size((int)(structure.Width / Math.Pow(pointFactor.X, (int)elsalorUtilitiesClass.GetQuality())),
-			(int)(elsalorUtilitiesClass.GetSurfaceSize().Height / Math.Pow(elsalorUtilitiesClass.GetOrigin().Y, (int)elsalorUtilitiesClass.GetQuality())));
+		elsalorAreaStructure = new Size((int)(structure.Width / Math.Pow(pointFactor.X, (int)elsalorSettings.GetQuality())),
+			(int)(elsalorSettings.GetSurfaceSize().Height / Math.Pow(elsalorSettings.GetOrigin().Y, (int)elsalorSettings.GetQuality())));
 
 		bool isVisible = ComputeStructureDetails(1, movePosition);
 		CreateMosaic(source);
@@ -191,7 +191,7 @@ internal sealed partial class MosaicBuilder
 
 	public RectangleF GetPieceBounds(Rectangle rectangle, int left, int top, Point offsetPoint)
 	{
-		int widthFactor = elsalorUtilitiesClass.GetScaleFactor();
+		int widthFactor = elsalorSettings.GetScaleFactor();
 
 		return new RectangleF((offsetPoint.X + (left - rectangle.Left) * GetCellRatio().X) * widthFactor,
 							(offsetPoint.Y + (top - rectangle.Top) * GetCellRatio().Y) * widthFactor,
@@ -208,8 +208,8 @@ internal sealed partial class MosaicBuilder
 		// previous crop is only disposed.
 		if (GetLevel() == 2)
 		{
-			int scale = elsalorUtilitiesClass.GetScaleFactor();
-			Size structure = elsalorUtilitiesClass.GetSurfaceSize();
+			int scale = elsalorSettings.GetScaleFactor();
+			Size structure = elsalorSettings.GetSurfaceSize();
 			Bitmap croppedBitmap = new Bitmap(structure.Width * scale, structure.Height * scale);
 			using (Graphics graphics = Graphics.FromImage(croppedBitmap))
 			{
@@ -241,12 +241,12 @@ internal sealed partial class MosaicBuilder
 	/// <param name="indexPoint">Location to select, or InvalidPoint for a chosen one.</param>
 	private bool ComputeStructureDetails(int scale, Point indexPoint)
 	{
-		Size structure = elsalorUtilitiesClass.GetSurfaceSize();
-		Size displayStructure = elsalorUtilitiesClass.GetHalfSize();
+		Size structure = elsalorSettings.GetSurfaceSize();
+		Size displayStructure = elsalorSettings.GetHalfSize();
 
 		// Levels run from 1 to level count minus quality. Anything outside that range returns
 		// false without touching state.
-		if (scale > 0 && scale <= elsalorUtilitiesClass.GetLevelCount() - (int)elsalorUtilitiesClass.GetQuality())
+		if (scale > 0 && scale <= elsalorSettings.GetLevelCount() - (int)elsalorSettings.GetQuality())
 		{
 			SetLevel(scale);
 			// The level must be set first, because the crop checks for level 2.
@@ -255,8 +255,8 @@ internal sealed partial class MosaicBuilder
 			Size previousAreaStructure = elsalorAreaStructure;
 
 			// Get adaptated grid regarding current scale
-			elsalorAreaStructure = new Size((int)(displayStructure.Width / Math.Pow(elsalorUtilitiesClass.GetOrigin().X, scale - 1 + (int)elsalorUtilitiesClass.GetQuality())),
-				(int)(displayStructure.Height / Math.Pow(elsalorUtilitiesClass.GetOrigin().Y, scale - 1 + (int)elsalorUtilitiesClass.GetQuality())));
+			elsalorAreaStructure = new Size((int)(displayStructure.Width / Math.Pow(elsalorSettings.GetOrigin().X, scale - 1 + (int)elsalorSettings.GetQuality())),
+				(int)(displayStructure.Height / Math.Pow(elsalorSettings.GetOrigin().Y, scale - 1 + (int)elsalorSettings.GetQuality())));
 
 			// Clamp to at least one cell so that the tile and piece divisions below never divide
 			// by zero.
@@ -287,7 +287,7 @@ internal sealed partial class MosaicBuilder
 			else
 				elsalorScrollOffsetPoint = GetOffsetPointFromPoint(indexPoint.X, indexPoint.Y);
 
-			SetSelection(new Rectangle(elsalorScrollOffsetPoint, elsalorUtilitiesClass.GetHalfSize()));
+			SetSelection(new Rectangle(elsalorScrollOffsetPoint, elsalorSettings.GetHalfSize()));
 			return true;
 		}
 
@@ -310,7 +310,7 @@ internal sealed partial class MosaicBuilder
 		sourcePhoto.EnterProtectedMode();
 
 		// Photo to analyse
-		Size source = elsalorUtilitiesClass.GetSurfaceSize();
+		Size source = elsalorSettings.GetSurfaceSize();
 
 		// Photo resized and converted
 		IPhotoFactory photoFactory = factories.GetPhotoFactory();
@@ -402,14 +402,14 @@ internal sealed partial class MosaicBuilder
 		// With a scale above 1, the analysis-size image is discarded and a second, scaled
 		// thumbnail is made for drawing. At scale 1 the analysis image itself becomes the
 		// thumbnail.
-		if (elsalorUtilitiesClass.GetScaleFactor() > 1)
+		if (elsalorSettings.GetScaleFactor() > 1)
 		{
 			// Dispose of useless objects
 			photoConvert.Dispose();
 			photoConvert = null;
 
 			// Thumbnail at full scale
-			SetThumbnail(photoFactory.GetPhoto(ThumbnailCreator.FromImage(sourcePhoto.RawImage, new ThumbnailAttributes(new Size(source.Width * elsalorUtilitiesClass.GetScaleFactor(), source.Height * elsalorUtilitiesClass.GetScaleFactor()), ThumbnailFitTypes.Fill))));
+			SetThumbnail(photoFactory.GetPhoto(ThumbnailCreator.FromImage(sourcePhoto.RawImage, new ThumbnailAttributes(new Size(source.Width * elsalorSettings.GetScaleFactor(), source.Height * elsalorSettings.GetScaleFactor()), ThumbnailFitTypes.Fill))));
 		}
 		else
 		{
@@ -424,7 +424,7 @@ internal sealed partial class MosaicBuilder
 	/// </summary>
 	private Point GetRandomElsalorScrollOffsetPoint()
 	{
-		Size structure = elsalorUtilitiesClass.GetSurfaceSize();
+		Size structure = elsalorSettings.GetSurfaceSize();
 		int x, y;
 		// Before any contrast map exists, a uniformly random point is used.
 		if (this.elsalorPieceEnviroment == null)
@@ -483,8 +483,8 @@ internal sealed partial class MosaicBuilder
 	/// </summary>
 	private Point GetOffsetPointFromPoint(int x, int y)
 	{
-		Size structure = elsalorUtilitiesClass.GetSurfaceSize();
-		Size rectangleStructure = elsalorUtilitiesClass.GetHalfSize();
+		Size structure = elsalorSettings.GetSurfaceSize();
+		Size rectangleStructure = elsalorSettings.GetHalfSize();
 
 		// Clamp the point so the half-size window stays inside the surface, then snap it down to a
 		// multiple of the previous piece size.
