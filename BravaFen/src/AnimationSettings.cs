@@ -61,7 +61,7 @@ internal sealed class AnimationSettings
     /// <summary>
     /// Number of columns (X) and rows (Y) per grid.
     /// </summary>
-    private Point origin;
+    private Point gridCount;
 
     /// <summary>
     /// Quality of the drawing.
@@ -102,12 +102,12 @@ internal sealed class AnimationSettings
         // Surface over half size is integer division. With halfSize equal to half the surface this
         // gives 2x2; for example, 960 / 480 = 2. A zero half-size dimension throws
         // DivideByZeroException.
-        this.SetOrigin(new Point(this.GetSurfaceSize().Width / this.GetHalfSize().Width, this.GetSurfaceSize().Height / this.GetHalfSize().Height));
+        this.SetGridCount(new Point(this.GetSurfaceSize().Width / this.GetHalfSize().Width, this.GetSurfaceSize().Height / this.GetHalfSize().Height));
         // The level count is ceil(log base n of the largest surface side) minus 1, where n is the
         // larger grid count. For example, with a 960-pixel side and n = 2: log2(960) ≈ 9.9, which
         // rounds up to 10, giving 9 levels. With n = 1 the logarithm's base is 1, so the result is
         // not a usable count.
-        this.SetLevelCount((Int32)Math.Ceiling(Math.Log(Math.Max(surfaceSize.Width, surfaceSize.Height), Math.Max(GetOrigin().X, GetOrigin().Y))) - 1);
+        this.SetLevelCount((Int32)Math.Ceiling(Math.Log(Math.Max(surfaceSize.Width, surfaceSize.Height), Math.Max(GetGridCount().X, GetGridCount().Y))) - 1);
 
         this.SetDelay(delay);
 
@@ -119,7 +119,7 @@ internal sealed class AnimationSettings
         {
             // In high quality, drawing is scaled by the larger grid count, for example 2;
             // otherwise it is drawn at 1:1.
-            this.SetScaleFactor(Math.Max(GetOrigin().X, GetOrigin().Y));
+            this.SetScaleFactor(Math.Max(GetGridCount().X, GetGridCount().Y));
         }
         this.SetAnimationType(animationType);
         this.SetRepeatStages(repeatStages);
@@ -301,17 +301,17 @@ internal sealed class AnimationSettings
     /// <summary>
     /// Gets the number of columns and rows per grid.
     /// </summary>
-    public Point GetOrigin()
+    public Point GetGridCount()
     {
-        return this.origin;
+        return this.gridCount;
     }
 
     /// <summary>
     /// Sets the number of columns and rows per grid.
     /// </summary>
-    public void SetOrigin(Point value)
+    public void SetGridCount(Point value)
     {
-        this.origin = value;
+        this.gridCount = value;
     }
 
     /// <summary>

@@ -177,12 +177,12 @@ internal sealed partial class MosaicBuilder
 	public bool StartAt(IPhoto source, Point movePosition)
 	{
 		Size structure = elsalorSettings.GetSurfaceSize();
-		Point pointFactor = elsalorSettings.GetOrigin();
-		// Grid cells at the start: surface size divided by origin raised to the quality exponent.
-		// With a 1024-wide surface, origin X of 2 and quality 3, that gives 1024 / 8 = 128 cells
+		Point gridCount = elsalorSettings.GetGridCount();
+		// Grid cells at the start: surface size divided by grid count raised to the quality exponent.
+		// With a 1024-wide surface, grid count X of 2 and quality 3, that gives 1024 / 8 = 128 cells
 		// across.
-		elsalorAreaStructure = new Size((int)(structure.Width / Math.Pow(pointFactor.X, (int)elsalorSettings.GetQuality())),
-			(int)(elsalorSettings.GetSurfaceSize().Height / Math.Pow(elsalorSettings.GetOrigin().Y, (int)elsalorSettings.GetQuality())));
+		elsalorAreaStructure = new Size((int)(structure.Width / Math.Pow(gridCount.X, (int)elsalorSettings.GetQuality())),
+			(int)(elsalorSettings.GetSurfaceSize().Height / Math.Pow(elsalorSettings.GetGridCount().Y, (int)elsalorSettings.GetQuality())));
 
 		bool isVisible = ComputeStructureDetails(1, movePosition);
 		CreateMosaic(source);
@@ -255,8 +255,8 @@ internal sealed partial class MosaicBuilder
 			Size previousAreaStructure = elsalorAreaStructure;
 
 			// Get adaptated grid regarding current scale
-			elsalorAreaStructure = new Size((int)(displayStructure.Width / Math.Pow(elsalorSettings.GetOrigin().X, scale - 1 + (int)elsalorSettings.GetQuality())),
-				(int)(displayStructure.Height / Math.Pow(elsalorSettings.GetOrigin().Y, scale - 1 + (int)elsalorSettings.GetQuality())));
+			elsalorAreaStructure = new Size((int)(displayStructure.Width / Math.Pow(elsalorSettings.GetGridCount().X, scale - 1 + (int)elsalorSettings.GetQuality())),
+				(int)(displayStructure.Height / Math.Pow(elsalorSettings.GetGridCount().Y, scale - 1 + (int)elsalorSettings.GetQuality())));
 
 			// Clamp to at least one cell so that the tile and piece divisions below never divide
 			// by zero.
