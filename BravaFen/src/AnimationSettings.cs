@@ -370,11 +370,11 @@ internal sealed class AnimationSettings
     /// given animation type.
     /// </summary>
     /// <param name="value">Value to be transfrmed. Must be between 0 and 1 inclusive.</param>
-    /// <param name="AnimationType">Type of the animation if the transformation.</param>
+    /// <param name="animationType">Type of the animation if the transformation.</param>
     /// <returns>Interpolated transformed value.</returns>
-    public static float ApplyEasing(float value, AnimationType AnimationType)
+    public static float ApplyEasing(float value, AnimationType animationType)
     {
-        switch (AnimationType)
+        switch (animationType)
         {
             case AnimationType.Linear:
                 return value;
