@@ -27,8 +27,8 @@ internal sealed partial class MosaicBuilder
 	private int level;
 	private Size tileSize;
 	private Size pieceSize;
-	private Rectangle elsalorCanvas;
-	private PointF elsalorPointFactor;
+	private Rectangle elsalorSelection;
+	private PointF elsalorCellRatio;
 
 	private Random rand = new Random(Environment.TickCount);
 	private Queue<ScoredCell> indexPointsBuffer = new Queue<ScoredCell>(5);
@@ -82,20 +82,20 @@ internal sealed partial class MosaicBuilder
 
 	public Rectangle GetSelection()
 	{
-		return this.elsalorCanvas;
+		return this.elsalorSelection;
 	}
 	internal void SetSelection(Rectangle value)
 	{
-		this.elsalorCanvas = value;
+		this.elsalorSelection = value;
 	}
 
 	public PointF GetCellRatio()
 	{
-		return this.elsalorPointFactor;
+		return this.elsalorCellRatio;
 	}
 	internal void SetCellRatio(PointF value)
 	{
-		this.elsalorPointFactor = value;
+		this.elsalorCellRatio = value;
 	}
 	#endregion
 
