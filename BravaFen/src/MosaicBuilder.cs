@@ -144,9 +144,9 @@ internal sealed partial class MosaicBuilder
 	/// <summary>
 	/// Goes to the next level of the mosaic at a chosen location, or starts over with the given photo.
 	/// </summary>
-	public bool PlaceAuto(IPhoto matchingSpotPoint)
+	public bool PlaceAuto(IPhoto source)
 	{
-		return PlaceAt(matchingSpotPoint, InvalidPoint);
+		return PlaceAt(source, InvalidPoint);
 	}
 
 	/// <summary>
@@ -154,13 +154,13 @@ internal sealed partial class MosaicBuilder
 	/// </summary>
 	public bool PlaceAt(IPhoto source, Point movePosition)
 	{
-		bool isVisible = ComputeStructureDetails(GetLevel() + 1, movePosition);
-		if (isVisible)
+		bool gridChanged = ComputeStructureDetails(GetLevel() + 1, movePosition);
+		if (gridChanged)
 			CreateMosaic(source);
 		else
-			isVisible = StartAt(source, movePosition);
+			gridChanged = StartAt(source, movePosition);
 
-		return isVisible;
+		return gridChanged;
 	}
 
 	/// <summary>
@@ -184,9 +184,9 @@ internal sealed partial class MosaicBuilder
 		elsalorAreaStructure = new Size((int)(structure.Width / Math.Pow(gridCount.X, (int)elsalorSettings.GetQuality())),
 			(int)(elsalorSettings.GetSurfaceSize().Height / Math.Pow(elsalorSettings.GetGridCount().Y, (int)elsalorSettings.GetQuality())));
 
-		bool isVisible = ComputeStructureDetails(1, movePosition);
+		bool gridChanged = ComputeStructureDetails(1, movePosition);
 		CreateMosaic(source);
-		return isVisible;
+		return gridChanged;
 	}
 
 	public RectangleF GetPieceBounds(Rectangle rectangle, int left, int top, Point offsetPoint)
@@ -199,7 +199,7 @@ internal sealed partial class MosaicBuilder
 	}
 
 	/// <summary>
-	/// Crops the selected area of the thumbnail at full scale when the second level is reached.
+	/// Crops the selected area of the thumbnail at full widthFactor when the second level is reached.
 	/// </summary>
 	private void RefreshCroppedPhoto()
 	{
@@ -237,26 +237,26 @@ internal sealed partial class MosaicBuilder
 	/// <summary>
 	/// Computes the grid of the given level and selects the area to show.
 	/// </summary>
-	/// <param name="scale">Level to compute the grid for.</param>
+	/// <param name="newLevel">Level to compute the grid for.</param>
 	/// <param name="indexPoint">Location to select, or InvalidPoint for a chosen one.</param>
-	private bool ComputeStructureDetails(int scale, Point indexPoint)
+	private bool ComputeStructureDetails(int newLevel, Point indexPoint)
 	{
 		Size structure = elsalorSettings.GetSurfaceSize();
 		Size displayStructure = elsalorSettings.GetHalfSize();
 
 		// Levels run from 1 to level count minus quality. Anything outside that range returns
 		// false without touching state.
-		if (scale > 0 && scale <= elsalorSettings.GetLevelCount() - (int)elsalorSettings.GetQuality())
+		if (newLevel > 0 && newLevel <= elsalorSettings.GetLevelCount() - (int)elsalorSettings.GetQuality())
 		{
-			SetLevel(scale);
+			SetLevel(newLevel);
 			// The level must be set first, because the crop checks for level 2.
 			RefreshCroppedPhoto();
 
 			Size previousAreaStructure = elsalorAreaStructure;
 
-			// Get adaptated grid regarding current scale
-			elsalorAreaStructure = new Size((int)(displayStructure.Width / Math.Pow(elsalorSettings.GetGridCount().X, scale - 1 + (int)elsalorSettings.GetQuality())),
-				(int)(displayStructure.Height / Math.Pow(elsalorSettings.GetGridCount().Y, scale - 1 + (int)elsalorSettings.GetQuality())));
+			// Get adaptated grid regarding current level
+			elsalorAreaStructure = new Size((int)(displayStructure.Width / Math.Pow(elsalorSettings.GetGridCount().X, newLevel - 1 + (int)elsalorSettings.GetQuality())),
+				(int)(displayStructure.Height / Math.Pow(elsalorSettings.GetGridCount().Y, newLevel - 1 + (int)elsalorSettings.GetQuality())));
 
 			// Clamp to at least one cell so that the tile and piece divisions below never divide
 			// by zero.
