@@ -191,15 +191,15 @@ internal sealed partial class MosaicBuilder
 
 	public RectangleF GetPieceBounds(Rectangle rectangle, int left, int top, Point offsetPoint)
 	{
-		int widthFactor = elsalorSettings.GetScaleFactor();
+		int scale = elsalorSettings.GetScaleFactor();
 
-		return new RectangleF((offsetPoint.X + (left - rectangle.Left) * GetCellRatio().X) * widthFactor,
-							(offsetPoint.Y + (top - rectangle.Top) * GetCellRatio().Y) * widthFactor,
-							GetPieceSize().Width * widthFactor, GetPieceSize().Height * widthFactor);
+		return new RectangleF((offsetPoint.X + (left - rectangle.Left) * GetCellRatio().X) * scale,
+							(offsetPoint.Y + (top - rectangle.Top) * GetCellRatio().Y) * scale,
+							GetPieceSize().Width * scale, GetPieceSize().Height * scale);
 	}
 
 	/// <summary>
-	/// Crops the selected area of the thumbnail at full widthFactor when the second level is reached.
+	/// Crops the selected area of the thumbnail at full scale when the second level is reached.
 	/// </summary>
 	private void RefreshCroppedPhoto()
 	{
@@ -354,7 +354,7 @@ internal sealed partial class MosaicBuilder
 					bufferPieceEnviroment[x_ind, y_ind] = greyOffset;
 				}
 			}
-			int shadowSize = 5;
+			int windowHalfSize = 5;
 			for (int x = 0; x < sizeToAnalyse.Width; x++)
 			{
 				for (int y = 0; y < sizeToAnalyse.Height; y++)
@@ -362,14 +362,14 @@ internal sealed partial class MosaicBuilder
 					int nearSum = 0;
 					// Sums a 10x10 window (from -5 to +4) of cell contrast values. Indices are
 					// clamped, so border cells count edge values several times.
-					for (int xx = x - shadowSize; xx < x + shadowSize; xx++)
+					for (int xx = x - windowHalfSize; xx < x + windowHalfSize; xx++)
 					{
-						for (int yy = y - shadowSize; yy < y + shadowSize; yy++)
+						for (int yy = y - windowHalfSize; yy < y + windowHalfSize; yy++)
 						{
-							int vv = Math.Min(Math.Max(xx, 0), sizeToAnalyse.Width - 1);
-							int ww = Math.Min(Math.Max(yy, 0), sizeToAnalyse.Height - 1);
+							int clampedX = Math.Min(Math.Max(xx, 0), sizeToAnalyse.Width - 1);
+							int clampedY = Math.Min(Math.Max(yy, 0), sizeToAnalyse.Height - 1);
 
-							nearSum += bufferPieceEnviroment[vv, ww];
+							nearSum += bufferPieceEnviroment[clampedX, clampedY];
 						}
 					}
 
@@ -470,10 +470,10 @@ internal sealed partial class MosaicBuilder
 		int randMovementMin = -5;
 		int randMovementMax = 5;
 		// Random jitter of -5% to +4% of the surface size, added to the centred spot.
-		int xxx = (int)(((float)rand.Next(randMovementMin, randMovementMax)) / 100 * structure.Width);
-		int yyy = (int)(((float)rand.Next(randMovementMin, randMovementMax)) / 100 * structure.Height);
-		Point spot = new Point(selection.GetCell().X * previousPieceSize.Width - GetSelection().Width / 2 + xxx,
-										selection.GetCell().Y * previousPieceSize.Height - GetSelection().Height / 2 + yyy);
+		int jitterX = (int)(((float)rand.Next(randMovementMin, randMovementMax)) / 100 * structure.Width);
+		int jitterY = (int)(((float)rand.Next(randMovementMin, randMovementMax)) / 100 * structure.Height);
+		Point spot = new Point(selection.GetCell().X * previousPieceSize.Width - GetSelection().Width / 2 + jitterX,
+										selection.GetCell().Y * previousPieceSize.Height - GetSelection().Height / 2 + jitterY);
 
 		return GetOffsetPointFromPoint(spot.X, spot.Y);
 	}
@@ -488,10 +488,10 @@ internal sealed partial class MosaicBuilder
 
 		// Clamp the point so the half-size window stays inside the surface, then snap it down to a
 		// multiple of the previous piece size.
-		int yi = (Math.Min(Math.Max(x, 0), structure.Width - rectangleStructure.Width) / previousPieceSize.Width) * previousPieceSize.Width;
-		int yy = (Math.Min(Math.Max(y, 0), structure.Height - rectangleStructure.Height) / previousPieceSize.Height) * previousPieceSize.Height;
+		int alignedX = (Math.Min(Math.Max(x, 0), structure.Width - rectangleStructure.Width) / previousPieceSize.Width) * previousPieceSize.Width;
+		int alignedY = (Math.Min(Math.Max(y, 0), structure.Height - rectangleStructure.Height) / previousPieceSize.Height) * previousPieceSize.Height;
 
-		return new Point(yi, yy);
+		return new Point(alignedX, alignedY);
 	}
 
 	/// <summary>
