@@ -15,9 +15,9 @@ internal sealed partial class MosaicBuilder
 	private Size previousPieceSize;
 
 	private Point elsalorScrollOffsetPoint;
-	private IPhoto[,] elsalorPiecestructure;
+	private IPhoto[,] elsalorPieceStructure;
 	private Size elsalorAreaStructure;
-	private int[,] elsalorPieceEnviroment;
+	private int[,] elsalorPieceEnvironment;
 
 	private AnimationSettings elsalorSettings;
 	private PiecesCacheManager piecesManager;
@@ -137,7 +137,7 @@ internal sealed partial class MosaicBuilder
 	{
 		// Integer division maps a pixel inside the rectangle to its grid cell. A point left of or
 		// above the rectangle gives a negative index and throws.
-		return this.elsalorPiecestructure[(point.X - rectangle.Left) / GetTileSize().Width,
+		return this.elsalorPieceStructure[(point.X - rectangle.Left) / GetTileSize().Width,
 									(point.Y - rectangle.Top) / GetTileSize().Height];
 	}
 
@@ -325,8 +325,8 @@ internal sealed partial class MosaicBuilder
 		// Gets piece matching each grid cell and the contrast around it
 		IPhoto[,] pieceStructure = new IPhoto[sizeToAnalyse.Width, sizeToAnalyse.Height];
 
-		int[,] bufferPieceEnviroment = new int[sizeToAnalyse.Width, sizeToAnalyse.Height];
-		int[,] bufferPieceEnviroment2 = new int[sizeToAnalyse.Width, sizeToAnalyse.Height];
+		int[,] bufferPieceEnvironment = new int[sizeToAnalyse.Width, sizeToAnalyse.Height];
+		int[,] bufferPieceEnvironment2 = new int[sizeToAnalyse.Width, sizeToAnalyse.Height];
 
 		// Only level 1 samples the photo. Deeper levels reuse the pieces and contrast scores of
 		// the previous level's grid.
@@ -337,21 +337,21 @@ internal sealed partial class MosaicBuilder
 				for (int y = 0, y_ind = 0; y < hr.Height; y += GetTileSize().Height, y_ind++)
 				{
 					IStatisticsFactory statisticsFactory = factories.GetStatisticsFactory();
-					LabColor enviromentColorDisplayed = statisticsFactory.ComputeAreaColor(photoConvert, new Rectangle(x + hr.Left, y + hr.Top, GetTileSize().Width, GetTileSize().Height));
+					LabColor environmentColorDisplayed = statisticsFactory.ComputeAreaColor(photoConvert, new Rectangle(x + hr.Left, y + hr.Top, GetTileSize().Width, GetTileSize().Height));
 					ExtendedColor photoConvert00Pixel = photoConvert.GetPixelColor(new Point(x + hr.Left, y + hr.Top));
 					// Neighbour samples are clamped to the selection's last row or column, so edge
 					// cells compare against themselves and score low.
 					ExtendedColor photoConvert01Pixel = photoConvert.GetPixelColor(new Point(Math.Min(x + hr.Left + GetTileSize().Width, hr.Right - 1), y + hr.Top));
 					ExtendedColor photoConvert10Pixel = photoConvert.GetPixelColor(new Point(x + hr.Left, Math.Min(y + hr.Top + GetTileSize().Height, hr.Bottom - 1)));
 
-					pieceStructure[x_ind, y_ind] = elsalorPiecesMap.GetSimilarPiece(enviromentColorDisplayed, true);
+					pieceStructure[x_ind, y_ind] = elsalorPiecesMap.GetSimilarPiece(environmentColorDisplayed, true);
 
 					int greyRightOffset = Math.Abs(photoConvert00Pixel.ToGreyscale() - photoConvert01Pixel.ToGreyscale());
 					int greyBottomOffset = Math.Abs(photoConvert00Pixel.ToGreyscale() - photoConvert10Pixel.ToGreyscale());
 					// Contrast is the Euclidean length of the right and bottom grey differences.
 					// Differences of 3 and 4 give 5.
 					int greyOffset = (int)Math.Sqrt(greyRightOffset * greyRightOffset + greyBottomOffset * greyBottomOffset);
-					bufferPieceEnviroment[x_ind, y_ind] = greyOffset;
+					bufferPieceEnvironment[x_ind, y_ind] = greyOffset;
 				}
 			}
 			int windowHalfSize = 5;
@@ -369,11 +369,11 @@ internal sealed partial class MosaicBuilder
 							int clampedX = Math.Min(Math.Max(xx, 0), sizeToAnalyse.Width - 1);
 							int clampedY = Math.Min(Math.Max(yy, 0), sizeToAnalyse.Height - 1);
 
-							nearSum += bufferPieceEnviroment[clampedX, clampedY];
+							nearSum += bufferPieceEnvironment[clampedX, clampedY];
 						}
 					}
 
-					bufferPieceEnviroment2[x, y] = nearSum;
+					bufferPieceEnvironment2[x, y] = nearSum;
 				}
 			}
 		}
@@ -389,15 +389,15 @@ internal sealed partial class MosaicBuilder
 			for (int x = minX; x < maxX; x++)
 				for (int y = minY; y < maxY; y++)
 				{
-					pieceStructure[x - minX, y - minY] = this.elsalorPiecestructure[x, y];
-					bufferPieceEnviroment2[x - minX, y - minY] = this.elsalorPieceEnviroment[x, y];
+					pieceStructure[x - minX, y - minY] = this.elsalorPieceStructure[x, y];
+					bufferPieceEnvironment2[x - minX, y - minY] = this.elsalorPieceEnvironment[x, y];
 				}
 		}
 
 		// The new grid replaces the old one only after the copy, because the copy reads from the
 		// old grid.
-		this.elsalorPiecestructure = pieceStructure;
-		this.elsalorPieceEnviroment = bufferPieceEnviroment2;
+		this.elsalorPieceStructure = pieceStructure;
+		this.elsalorPieceEnvironment = bufferPieceEnvironment2;
 
 		// With a scale above 1, the analysis-size image is discarded and a second, scaled
 		// thumbnail is made for drawing. At scale 1 the analysis image itself becomes the
@@ -427,7 +427,7 @@ internal sealed partial class MosaicBuilder
 		Size structure = elsalorSettings.GetSurfaceSize();
 		int x, y;
 		// Before any contrast map exists, a uniformly random point is used.
-		if (this.elsalorPieceEnviroment == null)
+		if (this.elsalorPieceEnvironment == null)
 		{
 			x = this.rand.Next(0, structure.Width - 1);
 			y = this.rand.Next(0, structure.Height - 1);
@@ -435,11 +435,11 @@ internal sealed partial class MosaicBuilder
 		}
 
 		List<ScoredCell> environmentBuffer = new List<ScoredCell>();
-		for (x = 0; x < elsalorPieceEnviroment.GetLength(0); x++)
+		for (x = 0; x < elsalorPieceEnvironment.GetLength(0); x++)
 		{
-			for (y = 0; y < elsalorPieceEnviroment.GetLength(1); y++)
+			for (y = 0; y < elsalorPieceEnvironment.GetLength(1); y++)
 			{
-				environmentBuffer.Add(new ScoredCell(this.elsalorPieceEnviroment[x, y], new Point(x, y)));
+				environmentBuffer.Add(new ScoredCell(this.elsalorPieceEnvironment[x, y], new Point(x, y)));
 			}
 		}
 		// The sort is ascending by score, so the last entries are the most contrasted cells.
