@@ -101,7 +101,7 @@ internal sealed partial class MosaicBuilder
 
 	#region Constructors
 
-	public MosaicBuilder(IPhoto sourcePhoto, FactoryContainer factories, IPiecesMap piecesMap, Point initPointIndex)
+	public MosaicBuilder(IPhoto sourcePhoto, FactoryContainer factories, IPiecesMap piecesMap, Point startPoint)
 	{
 		elsalorPiecesMap = piecesMap;
 		this.factories = factories;
@@ -116,7 +116,7 @@ internal sealed partial class MosaicBuilder
 		piecesManager = new PiecesCacheManager(factories.GetPhotoFactory());
 
 		// Initialize first mosaic
-		StartAt(sourcePhoto, initPointIndex);
+		StartAt(sourcePhoto, startPoint);
 	}
 	#endregion
 
@@ -310,17 +310,17 @@ internal sealed partial class MosaicBuilder
 		sourcePhoto.EnterProtectedMode();
 
 		// Photo to analyse
-		Size source = elsalorSettings.GetSurfaceSize();
+		Size surfaceSize = elsalorSettings.GetSurfaceSize();
 
 		// Photo resized and converted
 		IPhotoFactory photoFactory = factories.GetPhotoFactory();
 		ImageHelper.FixPhotoRotation(ref sourcePhoto, factories.GetPhotoFactory());
-		IPhoto photoConvert = photoFactory.GetPhoto(ThumbnailCreator.FromImage(sourcePhoto.RawImage, new ThumbnailAttributes(source, ThumbnailFitTypes.Fill)));
+		IPhoto photoConvert = photoFactory.GetPhoto(ThumbnailCreator.FromImage(sourcePhoto.RawImage, new ThumbnailAttributes(surfaceSize, ThumbnailFitTypes.Fill)));
 
-		Rectangle hr = GetSelection();
+		Rectangle selection = GetSelection();
 		// The cell count in the selection comes from integer division by the tile size, so any
 		// remainder pixels are not analysed.
-		Size sizeToAnalyse = new Size(hr.Width / GetTileSize().Width, hr.Height / GetTileSize().Height);
+		Size sizeToAnalyse = new Size(selection.Width / GetTileSize().Width, selection.Height / GetTileSize().Height);
 
 		// Gets piece matching each grid cell and the contrast around it
 		IPhoto[,] pieceStructure = new IPhoto[sizeToAnalyse.Width, sizeToAnalyse.Height];
@@ -332,17 +332,17 @@ internal sealed partial class MosaicBuilder
 		// the previous level's grid.
 		if (GetLevel() == 1)
 		{
-			for (int x = 0, x_ind = 0; x < hr.Width; x += GetTileSize().Width, x_ind++)
+			for (int x = 0, x_ind = 0; x < selection.Width; x += GetTileSize().Width, x_ind++)
 			{
-				for (int y = 0, y_ind = 0; y < hr.Height; y += GetTileSize().Height, y_ind++)
+				for (int y = 0, y_ind = 0; y < selection.Height; y += GetTileSize().Height, y_ind++)
 				{
 					IStatisticsFactory statisticsFactory = factories.GetStatisticsFactory();
-					LabColor environmentColorDisplayed = statisticsFactory.ComputeAreaColor(photoConvert, new Rectangle(x + hr.Left, y + hr.Top, GetTileSize().Width, GetTileSize().Height));
-					ExtendedColor photoConvert00Pixel = photoConvert.GetPixelColor(new Point(x + hr.Left, y + hr.Top));
+					LabColor environmentColorDisplayed = statisticsFactory.ComputeAreaColor(photoConvert, new Rectangle(x + selection.Left, y + selection.Top, GetTileSize().Width, GetTileSize().Height));
+					ExtendedColor photoConvert00Pixel = photoConvert.GetPixelColor(new Point(x + selection.Left, y + selection.Top));
 					// Neighbour samples are clamped to the selection's last row or column, so edge
 					// cells compare against themselves and score low.
-					ExtendedColor photoConvert01Pixel = photoConvert.GetPixelColor(new Point(Math.Min(x + hr.Left + GetTileSize().Width, hr.Right - 1), y + hr.Top));
-					ExtendedColor photoConvert10Pixel = photoConvert.GetPixelColor(new Point(x + hr.Left, Math.Min(y + hr.Top + GetTileSize().Height, hr.Bottom - 1)));
+					ExtendedColor photoConvert01Pixel = photoConvert.GetPixelColor(new Point(Math.Min(x + selection.Left + GetTileSize().Width, selection.Right - 1), y + selection.Top));
+					ExtendedColor photoConvert10Pixel = photoConvert.GetPixelColor(new Point(x + selection.Left, Math.Min(y + selection.Top + GetTileSize().Height, selection.Bottom - 1)));
 
 					pieceStructure[x_ind, y_ind] = elsalorPiecesMap.GetSimilarPiece(environmentColorDisplayed, true);
 
@@ -382,10 +382,10 @@ internal sealed partial class MosaicBuilder
 			// Pieces are copied from the old grid starting at the selection origin divided by the
 			// previous piece size. The selection was aligned to that size in
 			// GetOffsetPointFromPoint.
-			int minX = hr.X / previousPieceSize.Width;
-			int minY = hr.Y / previousPieceSize.Height;
-			int maxX = minX + hr.Width / GetTileSize().Width;
-			int maxY = minY + hr.Height / GetTileSize().Height;
+			int minX = selection.X / previousPieceSize.Width;
+			int minY = selection.Y / previousPieceSize.Height;
+			int maxX = minX + selection.Width / GetTileSize().Width;
+			int maxY = minY + selection.Height / GetTileSize().Height;
 			for (int x = minX; x < maxX; x++)
 				for (int y = minY; y < maxY; y++)
 				{
@@ -409,7 +409,7 @@ internal sealed partial class MosaicBuilder
 			photoConvert = null;
 
 			// Thumbnail at full scale
-			SetThumbnail(photoFactory.GetPhoto(ThumbnailCreator.FromImage(sourcePhoto.RawImage, new ThumbnailAttributes(new Size(source.Width * elsalorSettings.GetScaleFactor(), source.Height * elsalorSettings.GetScaleFactor()), ThumbnailFitTypes.Fill))));
+			SetThumbnail(photoFactory.GetPhoto(ThumbnailCreator.FromImage(sourcePhoto.RawImage, new ThumbnailAttributes(new Size(surfaceSize.Width * elsalorSettings.GetScaleFactor(), surfaceSize.Height * elsalorSettings.GetScaleFactor()), ThumbnailFitTypes.Fill))));
 		}
 		else
 		{
