@@ -12,7 +12,7 @@ internal interface ISceneRenderer
     void Reset();
     void DrawText(string text, Color color);
     void ShowPhoto(IPhoto photo);
-    void Pan(MosaicBuilder builder, float x, float y);
+    void Pan(MosaicBuilder builder, float zoom, float progress);
     void PreProcess(MosaicBuilder builder);
     void ReleaseResources(MosaicBuilder builder);
     bool HasShadow();

@@ -129,9 +129,9 @@ internal sealed class ScreensaverView : ViewBase
                 (int)(-GetFrameSource().GetSelection().Location.Y * (ScaleFactor * GetFrameSource().GetCellRatio().Y * GetZoom())) + GetOrigin().Y);
             if (GetFrameSource().GetCroppedPhoto() != null)
             {
-                // Cross-fade between the two images. GetAngle 0.3 gives alpha 76, so the cropped
+                // Cross-fade between the two images. GetProgress 0.3 gives alpha 76, so the cropped
                 // photo draws at 179 and the thumbnail at 76. Values of 1 or more clamp to 255.
-                int alpha = Math.Min((int)(255F * GetAngle()), 255);
+                int alpha = Math.Min((int)(255F * GetProgress()), 255);
                 engine.PaintImage(eventArgs, GetFrameSource().GetCroppedPhoto().RawImage, anchorPoint, 255 - alpha, zoomX, zoomY, 0F);
                 engine.PaintImage(eventArgs, GetFrameSource().GetThumbnail().RawImage, anchorPoint, alpha, zoomX, zoomY, 0F);
             }

@@ -12,7 +12,7 @@ internal abstract class ViewBase : ISceneRenderer
   private FactoryContainer context;
   private MosaicBuilder frameSource;
   private float zoom;
-  private float angle;
+  private float progress;
   private int index;
   private Rectangle bounds;
   private IPhoto photo;
@@ -60,14 +60,14 @@ internal abstract class ViewBase : ISceneRenderer
     zoom = value;
   }
 
-  protected float GetAngle()
+  protected float GetProgress()
   {
-    return this.angle;
+    return this.progress;
   }
 
-  private void SetAngle(float value)
+  private void SetProgress(float value)
   {
-    angle = value;
+    progress = value;
   }
 
   protected int GetIndex()
@@ -187,7 +187,7 @@ internal abstract class ViewBase : ISceneRenderer
   }
 
   // -------------------------------------------------------
-  public void Pan(MosaicBuilder builder, float zoom, float angle)
+  public void Pan(MosaicBuilder builder, float zoom, float progress)
   {
     ArgsHandler handler = new ArgsHandler((object[] args) =>
     {
@@ -196,7 +196,7 @@ internal abstract class ViewBase : ISceneRenderer
       SetIndex(source.GetLevel());
       SetFrameSource(source);
       SetZoom((float)args[1]);
-      SetAngle((float)args[2]);
+      SetProgress((float)args[2]);
       // The same first argument is read again as an IPhoto. This gives null unless the builder
       // also implements IPhoto.
       SetPhoto(args[0] as IPhoto);
@@ -204,7 +204,7 @@ internal abstract class ViewBase : ISceneRenderer
     object[] values = new object[3];
     values[0] = builder;
     values[1] = zoom;
-    values[2] = angle;
+    values[2] = progress;
     // The concrete view decides when and on which thread the handler runs. The fields only change
     // once it does.
     this.Dispatch(handler, RenderTargetKind.Frame, values);
