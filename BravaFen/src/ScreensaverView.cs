@@ -40,13 +40,13 @@ internal sealed class ScreensaverView : ViewBase
             switch (Target)
             {
                 case RenderTargetKind.Frame:
-                    PeculiarPainter(eventArgs);
+                    OnDrawFrame(eventArgs);
                     break;
                 case RenderTargetKind.Photo:
                     OnDrawLoadingScreen(eventArgs);
                     break;
                 case RenderTargetKind.Text:
-                    OnRefreshDrawRequested(eventArgs);
+                    OnDrawText(eventArgs);
                     break;
             }
             EndRender();
@@ -70,7 +70,7 @@ internal sealed class ScreensaverView : ViewBase
     /// Draws the caption on black. The font grows with the larger clip side: a 1920 x 1080 clip
     /// gives 1920 / 45 ≈ 42.7 points.
     /// </summary>
-    private void OnRefreshDrawRequested(PaintEventArgs eventArgs)
+    private void OnDrawText(PaintEventArgs eventArgs)
     {
         if (!IsReady())
         {
@@ -102,7 +102,7 @@ internal sealed class ScreensaverView : ViewBase
     /// Paints only when the frame source's level equals this view's index. Views at other levels
     /// leave the surface as it was.
     /// </summary>
-    private void PeculiarPainter(PaintEventArgs eventArgs)
+    private void OnDrawFrame(PaintEventArgs eventArgs)
     {
         if (!IsReady())
         {
