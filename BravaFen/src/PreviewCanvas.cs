@@ -78,16 +78,16 @@ internal sealed class PreviewCanvas : ViewBase {
             // Draws only when this view's index matches the source's current level; otherwise the
             // surface is left untouched.
             if (GetIndex() == GetFrameSource().GetLevel()) {
-                int numberOfZoomedPhotos = GetContext().GetAnimationSettings().GetScaleFactor();
-                float minimumSide1 = ScaleFactor;
+                int drawingScale = GetContext().GetAnimationSettings().GetScaleFactor();
+                float viewScale = ScaleFactor;
 
                 // Interpolates from 1 at zoom 0 to the full cell ratio at zoom 1, e.g. ratio 4 and
                 // zoom 0.5 give 2.5.
-                float currentSide1 = (GetFrameSource().GetCellRatio().X - 1) * GetZoom() + 1;
-                float currentSide2 = (GetFrameSource().GetCellRatio().Y - 1) * GetZoom() + 1;
+                float cellZoomX = (GetFrameSource().GetCellRatio().X - 1) * GetZoom() + 1;
+                float cellZoomY = (GetFrameSource().GetCellRatio().Y - 1) * GetZoom() + 1;
 
-                float stretchWidth = minimumSide1 * currentSide1 / numberOfZoomedPhotos;
-                float stretchHeight = minimumSide1 * currentSide2 / numberOfZoomedPhotos;
+                float stretchWidth = viewScale * cellZoomX / drawingScale;
+                float stretchHeight = viewScale * cellZoomY / drawingScale;
 
                 visualizationGraphics.ResetTransform();
                 visualizationGraphics.SetClip(GetBounds());
@@ -95,8 +95,8 @@ internal sealed class PreviewCanvas : ViewBase {
                 // Shifts the selected cell's top-left to the origin, scaled by the same per-cell
                 // size as the zoom.
                 var newTranslationBasedOnPointOfInterest = new PointF(
-                    -GetFrameSource().GetSelection().Location.X * (minimumSide1 * GetFrameSource().GetCellRatio().X * GetZoom()) + GetOrigin().X,
-                    -GetFrameSource().GetSelection().Location.Y * (minimumSide1 * GetFrameSource().GetCellRatio().Y * GetZoom()) + GetOrigin().Y
+                    -GetFrameSource().GetSelection().Location.X * (viewScale * GetFrameSource().GetCellRatio().X * GetZoom()) + GetOrigin().X,
+                    -GetFrameSource().GetSelection().Location.Y * (viewScale * GetFrameSource().GetCellRatio().Y * GetZoom()) + GetOrigin().Y
                 );
 
                 visualizationGraphics.TranslateTransform(
@@ -105,8 +105,8 @@ internal sealed class PreviewCanvas : ViewBase {
                 );
 
                 visualizationGraphics.ScaleTransform(stretchWidth, stretchHeight);
-                // Bilinear smoothing is applied only when more than one photo is being zoomed.
-                if (numberOfZoomedPhotos > 1) visualizationGraphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.Bilinear;
+                // Bilinear smoothing is applied only when the drawing scale is above 1.
+                if (drawingScale > 1) visualizationGraphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.Bilinear;
 
                 var bmp = GetFrameSource().GetThumbnail().RawImage;
                 visualizationGraphics.DrawImage(bmp, new Rectangle(0, 0, bmp.Width, bmp.Height), 0, 0, bmp.Width, bmp.Height, GraphicsUnit.Pixel);

@@ -111,14 +111,14 @@ internal sealed class ScreensaverView : ViewBase
         if (GetFrameSource() != null && GetIndex() == GetFrameSource().GetLevel())
         {
             engine.PrePaint(eventArgs);
-            float localAspectRatio = GetContext().GetAnimationSettings().GetScaleFactor();
-            float localInitialScale = ScaleFactor;
-            PointF localCropAnchorPoint = GetFrameSource().GetCellRatio();
+            float drawingScale = GetContext().GetAnimationSettings().GetScaleFactor();
+            float viewScale = ScaleFactor;
+            PointF cellRatio = GetFrameSource().GetCellRatio();
             // Each zoom factor moves from 1 toward the cell ratio as GetZoom grows, then is
-            // divided by the aspect ratio. For example, ratio 4, zoom 0.5 and scale 1 give (3 *
+            // divided by the drawing scale. For example, ratio 4, zoom 0.5 and scale 1 give (3 *
             // 0.5 + 1) = 2.5 before the division.
-            float zoomX = localInitialScale * ((localCropAnchorPoint.X - 1F) * GetZoom() + 1F) / localAspectRatio;
-            float zoomY = ScaleFactor * ((GetFrameSource().GetCellRatio().Y - 1F) * GetZoom() + 1F) / localAspectRatio;
+            float zoomX = viewScale * ((cellRatio.X - 1F) * GetZoom() + 1F) / drawingScale;
+            float zoomY = ScaleFactor * ((GetFrameSource().GetCellRatio().Y - 1F) * GetZoom() + 1F) / drawingScale;
             Rectangle selection = GetFrameSource().GetSelection();
             Point selectionLocation = selection.Location;
             // The selection's top-left is scaled by the full cell ratio times the zoom, so the
