@@ -7,5 +7,5 @@ using ZaldeZo;
 /// </summary>
 internal interface IPhotoProvider
 {
-    IPhoto GetPhoto(MosaicBuilder currentPhotoInfo, FactoryContainer factories, ThreadedSectionData threadState);
+    IPhoto GetPhoto(MosaicBuilder builder, FactoryContainer factories, ThreadedSectionData threadState);
 }
