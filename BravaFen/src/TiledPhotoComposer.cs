@@ -7,7 +7,7 @@ internal sealed class TiledPhotoComposer : IPhotoProvider {
         ThreadedSectionData data
     ) {
         // Every tile is drawn onto data.OutputSurface through this one Graphics.
-        System.Drawing.Graphics gx = System.Drawing.Graphics.FromImage(data.OutputSurface);
+        System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(data.OutputSurface);
 
         System.Drawing.Rectangle outputBounds = data.ZoomBounds;
         System.Drawing.Size inputSize = builder.GetTileSize();
@@ -24,14 +24,14 @@ internal sealed class TiledPhotoComposer : IPhotoProvider {
                 lock (this) {
                     inputPhoto.EnterProtectedMode();
                     area = builder.GetPieceBounds(outputBounds, x, y, data.DrawingOffset);
-                    gx.DrawImage(inputPhoto.RawImage, area);
+                    graphics.DrawImage(inputPhoto.RawImage, area);
                     inputPhoto.ExitProtectedMode(false);
                 }
             }
         }
 
         // Graphics is released before the surface is wrapped as a photo.
-        gx.Dispose();
+        graphics.Dispose();
 
         return container.GetPhotoFactory().GetPhoto(data.OutputSurface);
     }
