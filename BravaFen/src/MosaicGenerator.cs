@@ -242,15 +242,15 @@ sealed class MosaicGenerator : MultiThreadedObject
 		Size structure = settings.GetSurfaceSize();
 		// Each thread's bitmap is one horizontal band: the scaled height divided by the thread
 		// count.
-		Size resizeSource = new Size(structure.Width * settings.GetScaleFactor(), settings.GetSurfaceSize().Height * settings.GetScaleFactor() / data.TotalThreads);
+		Size bandSize = new Size(structure.Width * settings.GetScaleFactor(), settings.GetSurfaceSize().Height * settings.GetScaleFactor() / data.TotalThreads);
 
 		int sectionHeight = elsalorMosaic.GetSelection().Height / data.TotalThreads;
-		int pixelScrollIndex = threadIndex * (settings.GetSurfaceSize().Height / data.TotalThreads);
+		int bandTop = threadIndex * (settings.GetSurfaceSize().Height / data.TotalThreads);
 		// Negative offset from the band start back to the previous piece row boundary. With a band
 		// starting at 100 and piece height 30, the offset is 90 - 100 = -10.
-		int pieceOffset = pixelScrollIndex / elsalorMosaic.GetPieceSize().Height * elsalorMosaic.GetPieceSize().Height - pixelScrollIndex;
+		int pieceOffset = bandTop / elsalorMosaic.GetPieceSize().Height * elsalorMosaic.GetPieceSize().Height - bandTop;
 
-		Bitmap threadBitmap = new Bitmap(resizeSource.Width, resizeSource.Height, PixelFormat.Format32bppRgb);
+		Bitmap threadBitmap = new Bitmap(bandSize.Width, bandSize.Height, PixelFormat.Format32bppRgb);
 		Rectangle scrollBounds = elsalorMosaic.GetSelection();
 		return new ThreadedSectionData(Rectangle.FromLTRB(scrollBounds.Left, scrollBounds.Top + sectionHeight * threadIndex, scrollBounds.Right, scrollBounds.Top + sectionHeight * (threadIndex + 1)), threadBitmap, data.TotalThreads, threadIndex, new Point(0, pieceOffset));
 	}
