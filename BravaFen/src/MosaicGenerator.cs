@@ -60,13 +60,13 @@ sealed class MosaicGenerator : MultiThreadedObject
 		try
 		{
 			int tick = Environment.TickCount;
-			double tickDelay = tick - lastScroll;
+			double elapsed = tick - lastScroll;
 
 			if (waitNextMosaicTime)
 			{
 				// Wait before animating
 				int addedTimeToUse = isProcessingPicture ? elsalorFactories.GetAnimationSettings().GetFirstStageDelay() : elsalorFactories.GetAnimationSettings().GetDelay();
-				if (tickDelay >= addedTimeToUse)
+				if (elapsed >= addedTimeToUse)
 				{
 					waitNextMosaicTime = false;
 					lastScroll = Environment.TickCount;
@@ -76,7 +76,7 @@ sealed class MosaicGenerator : MultiThreadedObject
 			{
 				// Progress is capped at the stage duration, so the easing input stays within 0 to
 				// 1.
-				double progression = Math.Min(tickDelay, elsalorFactories.GetAnimationSettings().GetStageDuration());
+				double progression = Math.Min(elapsed, elsalorFactories.GetAnimationSettings().GetStageDuration());
 				float mosaicProgression = (float)(progression / elsalorFactories.GetAnimationSettings().GetStageDuration());
 				float mosaicScroll = AnimationSettings.ApplyEasing(mosaicProgression, elsalorFactories.GetAnimationSettings().GetAnimationType());
 
