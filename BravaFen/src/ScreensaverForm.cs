@@ -355,10 +355,10 @@ public sealed partial class ScreensaverForm : Form
 
             // The player surface is half the optimal surface on each side; for example, 1920x1080
             // gives 960x540.
-            Size locationSize = this.configuration.GetOptimalSurfaceSize(this.Size);
-            Size playerSize = new Size(locationSize.Width / 2, locationSize.Height / 2);
+            Size surfaceSize = this.configuration.GetOptimalSurfaceSize(this.Size);
+            Size playerSize = new Size(surfaceSize.Width / 2, surfaceSize.Height / 2);
 
-            AnimationSettings settings = new AnimationSettings(this.Size, locationSize, playerSize,
+            AnimationSettings settings = new AnimationSettings(this.Size, surfaceSize, playerSize,
                 this.configuration.FPS, this.configuration.StageDuration, this.configuration.Delay,
                 this.configuration.AnimationType, this.configuration.HighQuality, true);
 
