@@ -25,7 +25,7 @@ public sealed partial class ScreensaverForm : Form
     /// <summary>
     /// The mosaic generator.
     /// </summary>
-    private MosaicGenerator animot;
+    private MosaicGenerator mosaicGenerator;
 
     /// <summary>
     /// Thread to be used to load the mosaic generator.
@@ -193,9 +193,9 @@ public sealed partial class ScreensaverForm : Form
         // which can take several seconds.
         this.Hide();
         this.AbortInitializingThread();
-        if (this.animot != null)
+        if (this.mosaicGenerator != null)
         {
-            this.animot.Stop();
+            this.mosaicGenerator.Stop();
         }
         PiecesCacheManager.CompactCacheFolder();
         Configuration.Instance.Save();
@@ -325,7 +325,7 @@ public sealed partial class ScreensaverForm : Form
     private void GenerateThread()
     {
         base.Show();
-        this.initializingThread = new Thread(new ThreadStart(this.InitializeAnimot));
+        this.initializingThread = new Thread(new ThreadStart(this.InitializeMosaicGenerator));
         this.initializingThread.Start();
     }
 
@@ -347,7 +347,7 @@ public sealed partial class ScreensaverForm : Form
     /// <summary>
     /// Initializes the mosaic generator.
     /// </summary>
-    private void InitializeAnimot()
+    private void InitializeMosaicGenerator()
     {
         try
         {
@@ -420,7 +420,7 @@ public sealed partial class ScreensaverForm : Form
 
             repository.InitializeQueueProcessor();
 
-            this.animot = new MosaicGenerator(this.drawer, repository, factories);
+            this.mosaicGenerator = new MosaicGenerator(this.drawer, repository, factories);
 
             this.PerformSuccessfulInitializing(this, EventArgs.Empty);
         }
@@ -484,7 +484,7 @@ public sealed partial class ScreensaverForm : Form
             this.BeginInvoke(new EventHandler(this.PerformSuccessfulInitializing), new Object[] { sender, e });
             return;
         }
-        this.animot.Start();
+        this.mosaicGenerator.Start();
     }
 
     /// <summary>
