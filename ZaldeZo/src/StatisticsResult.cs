@@ -15,6 +15,6 @@ namespace ZaldeZo
 		/// Each "response" child of the "responses" root becomes one array entry.
 		/// </summary>
 		[XmlElement("response", Namespace = "", IsNullable = false)]
-		public StaisticsResponseBase[] Responses;
+		public StatisticsResponseBase[] Responses;
     }
 }

@@ -348,10 +348,10 @@ namespace ZaldeZo
             // check and process results
             if (results != null && results.Responses != null)
             {
-                foreach (StaisticsResponseBase response in results.Responses)
+                foreach (StatisticsResponseBase response in results.Responses)
                 {
                     // if an error is present
-                    if (response.Status == StaisticsResponseStatus.Failed && response.Error != null)
+                    if (response.Status == StatisticsResponseStatus.Failed && response.Error != null)
                     {
                         // Codes with no matching enum value fall through the switch.
                         StatisticsResponseErrors error = (StatisticsResponseErrors)response.Error.Code;

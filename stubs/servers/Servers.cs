@@ -91,7 +91,7 @@ static class Servers
     static byte[] Collect(Dictionary<string, string> fields)
     {
         string nonce = Field(fields, "nonce");
-        StaisticsResponseBase response = new StaisticsResponseBase { Status = StaisticsResponseStatus.OK };
+        StatisticsResponseBase response = new StatisticsResponseBase { Status = StatisticsResponseStatus.OK };
         StatisticsResponseErrors error = StatisticsResponseErrors.Unknown;
         string message = null;
         if (string.IsNullOrEmpty(Field(fields, "usageEvents")))
@@ -114,10 +114,10 @@ static class Servers
             }
         if (error != StatisticsResponseErrors.Unknown)
         {
-            response.Status = StaisticsResponseStatus.Failed;
-            response.Error = new StaisticsResponseError { Code = (int)error, Message = message ?? error.ToString() };
+            response.Status = StatisticsResponseStatus.Failed;
+            response.Error = new StatisticsResponseError { Code = (int)error, Message = message ?? error.ToString() };
         }
-        return Serialize(new StatisticsResult { Ticket = nonce, Responses = new StaisticsResponseBase[] { response } });
+        return Serialize(new StatisticsResult { Ticket = nonce, Responses = new StatisticsResponseBase[] { response } });
     }
 
     /// <summary>

@@ -11,7 +11,7 @@ public class ServerJobsTests
     /// Posts a batch of usage events the way UsageStatisticsManager.SendUsageInformation does
     /// (its class stops on the hidden Guid format before posting) and reads the reply as it does.
     /// </summary>
-    private static StaisticsResponseBase PostUsage(ServersStandIn server, string events, string key)
+    private static StatisticsResponseBase PostUsage(ServersStandIn server, string events, string key)
     {
         WebDataPoster poster = new WebDataPoster(server.Address + "App/Server/EventLog.mvc/Collect", 60000);
         poster.AddParameter("pid", "2");
@@ -32,7 +32,7 @@ public class ServerJobsTests
         string events = "<UsageEvents Version=\"1\">|Process||\r\nAppID:2|\r\n|| |Event||\r\nTypeID:3|\r\n||\r\n|\r\n|$|\r\n</UsageEvents>";
         using (ServersStandIn server = new ServersStandIn())
         {
-            Assert.Equal(StaisticsResponseStatus.OK, PostUsage(server, events, "YOUR_REQUEST_KEY").Status);
+            Assert.Equal(StatisticsResponseStatus.OK, PostUsage(server, events, "YOUR_REQUEST_KEY").Status);
             Assert.Equal("pid 2, appVersion 1.0.0.0:\r\n" + events + "\r\n", File.ReadAllText(Path.Combine(server.Folder, "usage", "events.txt")));
         }
     }
@@ -42,8 +42,8 @@ public class ServerJobsTests
     {
         using (ServersStandIn server = new ServersStandIn())
         {
-            StaisticsResponseBase response = PostUsage(server, "<UsageEvents Version=\"1\"> </UsageEvents>", "another key");
-            Assert.Equal(StaisticsResponseStatus.Failed, response.Status);
+            StatisticsResponseBase response = PostUsage(server, "<UsageEvents Version=\"1\"> </UsageEvents>", "another key");
+            Assert.Equal(StatisticsResponseStatus.Failed, response.Status);
             Assert.Equal(StatisticsResponseErrors.InvalidHash, (StatisticsResponseErrors)response.Error.Code);
             Assert.False(File.Exists(Path.Combine(server.Folder, "usage", "events.txt")));
         }

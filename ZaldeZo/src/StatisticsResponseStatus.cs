@@ -5,7 +5,7 @@ using System.Xml.Schema;
 namespace ZaldeZo
 {
 	[Serializable]
-	public enum StaisticsResponseStatus {
+	public enum StatisticsResponseStatus {
 		/// <summary>
 		/// Maps lowercase text; the XmlSerializer rejects any other value.
 		/// </summary>

@@ -6,7 +6,7 @@ using System.Xml.Schema;
 namespace ZaldeZo
 {
 	[Serializable]
-	public class StaisticsResponseError {
+	public class StatisticsResponseError {
 		/// <summary>
 		/// Plain int, so codes outside any enum still deserialize.
 		/// </summary>

@@ -6,12 +6,12 @@ using System.Xml.Schema;
 namespace ZaldeZo
 {
 	[Serializable]
-	public class StaisticsResponseBase {
+	public class StatisticsResponseBase {
 		[XmlAttribute("status", Form = XmlSchemaForm.Unqualified)]
-		public StaisticsResponseStatus Status;
+		public StatisticsResponseStatus Status;
 
 		[XmlElement("error", Form = XmlSchemaForm.Unqualified)]
-		public StaisticsResponseError Error;
+		public StatisticsResponseError Error;
 
 		/// <summary>
 		/// NonSerialized affects only binary serialization; XmlAnyElement still collects unmapped
