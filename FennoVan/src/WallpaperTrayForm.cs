@@ -804,7 +804,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 			string path;
 			int wallpaperLayout, wallpaperStyle;
 
-			ElsalorUtilities.GetCurrentWallaperSettings(out path, out wallpaperLayout, out wallpaperStyle);
+			ElsalorUtilities.GetCurrentWallpaperSettings(out path, out wallpaperLayout, out wallpaperStyle);
 
 			Configuration.Instance.OriginalWallpaperPath = path;
 			Configuration.Instance.OriginalWallpaperStyle = wallpaperLayout;

@@ -269,7 +269,7 @@ namespace ZaldeZo
         /// style and tile are written as invariant-culture decimal strings. A missing key or any
         /// exception gives false.
         /// </summary>
-        public static bool SetWallaper(string path, int style, int tile)
+        public static bool SetWallpaper(string path, int style, int tile)
         {
             try
             {
@@ -296,7 +296,7 @@ namespace ZaldeZo
         /// Unlike the int overload, exceptions propagate here. A style not listed leaves both
         /// values unchanged, but the path is still applied.
         /// </summary>
-        public static bool SetWallaper(string path, WallpaperStyle style)
+        public static bool SetWallpaper(string path, WallpaperStyle style)
         {
             bool returnValue = false;
 
@@ -328,7 +328,7 @@ namespace ZaldeZo
             return returnValue;
         }
 
-        public static bool GetCurrentWallaperSettings(out string wallpaper, out int style, out int tile)
+        public static bool GetCurrentWallpaperSettings(out string wallpaper, out int style, out int tile)
         {
             // These defaults are what a caller sees when the key is missing.
             style = 1;

@@ -94,7 +94,7 @@ namespace ZaldeZo
             // refresh is turned off and the current wallpaper stays.
             if (File.Exists(Configuration.Instance.OriginalWallpaperPath))
             {
-                ElsalorUtilities.SetWallaper(
+                ElsalorUtilities.SetWallpaper(
                     Configuration.Instance.OriginalWallpaperPath,
                     Configuration.Instance.OriginalWallpaperStyle,
                     Configuration.Instance.OriginalWallpaperTile);

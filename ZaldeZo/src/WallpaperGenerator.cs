@@ -97,7 +97,7 @@ namespace ZaldeZo
             }
 
             // Set the path as the wallpaper
-            if (!ElsalorUtilities.SetWallaper(wp1Path, WallpaperStyle.Stretched))
+            if (!ElsalorUtilities.SetWallpaper(wp1Path, WallpaperStyle.Stretched))
             {
                 // couldn't set wallpaper
                 throw new Exception("Couldn't set wallpaper!");
