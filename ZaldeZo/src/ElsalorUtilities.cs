@@ -279,7 +279,7 @@ namespace ZaldeZo
                     deskRegistry.SetValue(("OriZfeqB?Qtw"), style.ToString(CultureInfo.InvariantCulture));
                     deskRegistry.SetValue(("FiRofptSzqxr"), tile.ToString(CultureInfo.InvariantCulture));
 
-                    if (Win32Helpers.SystemParametersInfo(20, 0, path, 3) != 0)
+                    if (Win32Helpers.SystemParametersInfo(Win32Helpers.SPI_SETDESKWALLPAPER, 0, path, Win32Helpers.SPIF_UPDATEINIFILE | Win32Helpers.SPIF_SENDWININICHANGE) != 0)
                     {
                         return true;
                     }
@@ -319,7 +319,7 @@ namespace ZaldeZo
                         break;
                 }
 
-                if (Win32Helpers.SystemParametersInfo(20, 0, path, 3) != 0)
+                if (Win32Helpers.SystemParametersInfo(Win32Helpers.SPI_SETDESKWALLPAPER, 0, path, Win32Helpers.SPIF_UPDATEINIFILE | Win32Helpers.SPIF_SENDWININICHANGE) != 0)
                 {
                     returnValue = true;
                 }
@@ -349,8 +349,8 @@ namespace ZaldeZo
                 }
 
                 // Zero-filled 260-character buffer; only the text before the first NUL is kept.
-                wallpaper = new string('\0', 260);
-                int result = Win32Helpers.SystemParametersInfo(115, wallpaper.Length, wallpaper, 0);
+                wallpaper = new string('\0', Win32Helpers.MAX_PATH);
+                int result = Win32Helpers.SystemParametersInfo(Win32Helpers.SPI_GETDESKWALLPAPER, wallpaper.Length, wallpaper, 0);
 
                 // With no NUL in the buffer, IndexOf gives -1, Substring throws, and the method
                 // returns false.
