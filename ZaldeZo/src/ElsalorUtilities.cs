@@ -28,7 +28,7 @@ namespace ZaldeZo
         /// in any process reports that it was not created.
         /// </summary>
         static Mutex screensaverLock;
-        static object mutexObject = new object();
+        static object crashReportLock = new object();
         /// <summary>
         /// Only the first crash in a process gets a report dialog.
         /// </summary>
@@ -134,7 +134,7 @@ namespace ZaldeZo
 
         public static void ShowCrashReport(Exception ex)
         {
-            lock (mutexObject)
+            lock (crashReportLock)
             {
                 // The lock makes threads that crash together wait. The flag is only set after the
                 // dialog closes, so the waiting threads then skip their reports.
@@ -371,15 +371,15 @@ namespace ZaldeZo
         /// </summary>
         public static bool IsScreenSaverRunning()
         {
-            bool locked;
-            Mutex screenSaverMutex = new Mutex(false, ("CZdpubfh0tvsUif|Tdsffotbwfs|Mpdl"), out locked);
+            bool createdNew;
+            Mutex screenSaverMutex = new Mutex(false, ("CZdpubfh0tvsUif|Tdsffotbwfs|Mpdl"), out createdNew);
 
             if (screenSaverMutex != null)
             {
                 screenSaverMutex.Close();
             }
 
-            return !locked;
+            return !createdNew;
         }
 
         public static void OpenUninstallPage()
