@@ -18,14 +18,14 @@ namespace ZaldeZo {
 				this.OnInstallerReady(this, new InstallerReadyEventArgs(Configuration.Instance.UpdaterPath, false));
 			}
 			else {
-				DateTime local0 = Configuration.Instance.LastUpdateCheck;
-				DateTime local7 = DateTime.Now;
+				DateTime lastCheck = Configuration.Instance.LastUpdateCheck;
+				DateTime now = DateTime.Now;
 				// Skips the check when the last one was at most seven days ago; the timestamp is
 				// saved before checking so a failed check still waits a week.
-				if (local7.Subtract(local0).TotalDays <= 7.0) {
+				if (now.Subtract(lastCheck).TotalDays <= Configuration.UpdateCheckInterval) {
 					return;
 				}
-				Configuration.Instance.LastUpdateCheck = local7;
+				Configuration.Instance.LastUpdateCheck = now;
 				Configuration.Instance.Save();
 				base.BeginCheckForUpdates();
 			}
@@ -36,19 +36,19 @@ namespace ZaldeZo {
 		}
 
 		public bool IsUpdateReady() {
-			string local0 = Configuration.Instance.UpdaterPath;
-			bool local2 = !String.IsNullOrEmpty(local0) && File.Exists(local0);
+			string updaterPath = Configuration.Instance.UpdaterPath;
+			bool updaterExists = !String.IsNullOrEmpty(updaterPath) && File.Exists(updaterPath);
 			try {
 				Version thisVersion = new Version(Application.ProductVersion);
 				Version installerVersion = new Version(Configuration.Instance.UpdaterVersion);
 				// A missing installer file, or one no newer than the running version, clears the
 				// remembered installer and deletes it. Missing or malformed version strings throw,
 				// so the method returns false without clearing anything.
-				if (!local2 || thisVersion >= installerVersion) {
+				if (!updaterExists || thisVersion >= installerVersion) {
 					Configuration.Instance.UpdaterPath = null;
 					Configuration.Instance.UpdaterVersion = null;
 					Configuration.Instance.Save();
-					SoftwareUpdater.DeleteUpdater(local0);
+					SoftwareUpdater.DeleteUpdater(updaterPath);
 					return false;
 				}
 			}
