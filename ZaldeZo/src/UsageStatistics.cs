@@ -274,7 +274,7 @@ namespace ZaldeZo
             poster.AddParameter("nonce", nonce);
             // The crc is the MD5 hex of the key followed by this send's random nonce, so each
             // request carries a different value.
-            poster.AddParameter("crc", CalculateCrc(nonce, Cryptography.SecureStringToString(rpvk)));
+            poster.AddParameter("crc", CalculateCrc(nonce, Cryptography.SecureStringToString(requestKey)));
 
             // register events
             poster.Error += new EventHandler<WebDataPoster.ExceptionEventArgs>(poster_Error);
@@ -456,9 +456,9 @@ namespace ZaldeZo
         private static bool informationProcessesSent = false;
         private static string uniqueProcessID = null;
         private static string usageWebServiceAddress = Services.ServerAddress("ELSALOR_USAGE_URL", "https://usage.example/App/Server/EventLog.mvc/Collect");
-        private static System.Security.SecureString prpvk = Cryptography.StringToSecureString("YOUR_PRIVATE_KEY");
-        private static System.Security.SecureString rppk = Cryptography.StringToSecureString("YOUR_PUBLIC_KEY");
-        private static System.Security.SecureString rpvk = Cryptography.StringToSecureString("YOUR_REQUEST_KEY");
+        private static System.Security.SecureString privateKey = Cryptography.StringToSecureString("YOUR_PRIVATE_KEY");
+        private static System.Security.SecureString publicKey = Cryptography.StringToSecureString("YOUR_PUBLIC_KEY");
+        private static System.Security.SecureString requestKey = Cryptography.StringToSecureString("YOUR_REQUEST_KEY");
         private static bool sendingInformation = false;
         private static int productID = 1;
         #endregion
