@@ -29,16 +29,16 @@ namespace ZaldeZo
         /// <returns>The amount of time in ms</returns>
         public static uint GetIdleTime()
         {
-            LastInputInfo lastInPut = new LastInputInfo();
+            LastInputInfo lastInput = new LastInputInfo();
             // cbSize must hold the struct size before the call, or GetLastInputInfo fails and
             // leaves dwTime unset.
-            lastInPut.cbSize = (uint)Marshal.SizeOf(lastInPut);
+            lastInput.cbSize = (uint)Marshal.SizeOf(lastInput);
             // The return value is ignored here, so on failure dwTime keeps its default of zero.
-            GetLastInputInfo(ref lastInPut);
+            GetLastInputInfo(ref lastInput);
 
             // Both values are tick counts in ms, and the uint subtraction wraps, so the result
             // stays right after TickCount rolls over past the uint range.
-            return ((uint)Environment.TickCount - lastInPut.dwTime);
+            return ((uint)Environment.TickCount - lastInput.dwTime);
         }
 
         /// <summary>
@@ -47,15 +47,15 @@ namespace ZaldeZo
         /// <returns>The time of the last input occured</returns>
         public static long GetLastInputTime()
         {
-            LastInputInfo lastInPut = new LastInputInfo();
-            lastInPut.cbSize = (uint)Marshal.SizeOf(lastInPut);
-            if (!GetLastInputInfo(ref lastInPut))
+            LastInputInfo lastInput = new LastInputInfo();
+            lastInput.cbSize = (uint)Marshal.SizeOf(lastInput);
+            if (!GetLastInputInfo(ref lastInput))
             {
                 // The message holds only the numeric Win32 error code.
                 throw new Exception(Marshal.GetLastWin32Error().ToString());
             }
 
-            return lastInPut.dwTime;
+            return lastInput.dwTime;
         }
     }
 }
