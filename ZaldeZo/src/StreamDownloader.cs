@@ -262,7 +262,7 @@ namespace ZaldeZo {
         /// <param name="ar">AsyncCallback as a result of stream being read.</param>
         private void DownloadRequestRead(IAsyncResult ar) {
             // Read bytes count.
-            int r = 0;
+            int bytesRead = 0;
 
             // Retrieve the state.
             DownloadState downloadContext = (DownloadState)ar.AsyncState;
@@ -270,7 +270,7 @@ namespace ZaldeZo {
             // Try to read the stream.
             try {
                 // Retrieve the read bytes.
-                r = downloadContext.responseStream.EndRead(ar);
+                bytesRead = downloadContext.responseStream.EndRead(ar);
 
                 // Progress is reported only when the server sent a Content-Length; with a length
                 // of -1 (for example chunked encoding) CurrentByte and TotalBytes stay at zero for
@@ -305,7 +305,7 @@ namespace ZaldeZo {
                 // A read of zero bytes marks the end of the response stream. This check runs
                 // before the abort check, so a download that reaches its end completes even if it
                 // was aborted.
-                if (r <= 0) {
+                if (bytesRead <= 0) {
                     // Download has finished.
                     DownloadRequestFinished(downloadContext);
                     return;
@@ -323,7 +323,7 @@ namespace ZaldeZo {
                 }
 
                 // Write the buffered bytes to the stream.
-                downloadContext.stream.Write(downloadContext.data, 0, r);
+                downloadContext.stream.Write(downloadContext.data, 0, bytesRead);
                 // Continue reading.
                 downloadContext.responseStream.BeginRead(downloadContext.data, 0, 16384, DownloadRequestRead, downloadContext);
             } catch (Exception ex) {
