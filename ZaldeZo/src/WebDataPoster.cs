@@ -294,14 +294,12 @@ namespace ZaldeZo
             string returndata = string.Empty;
             try
             {
-                Stream requestStream = o.request.GetRequestStream();
-                stream = requestStream;
+                stream = o.request.GetRequestStream();
                 stream.Write(o.requestBody, 0, o.requestBody.Length);
                 // The request stream must be closed before GetResponse, or the request is not
                 // completed.
                 stream.Close();
-                WebResponse webResponse = o.request.GetResponse();
-                response = webResponse;
+                response = o.request.GetResponse();
                 stream = response.GetResponseStream();
                 StreamReader responseReader = new StreamReader(stream);
                 returndata = responseReader.ReadToEnd();
