@@ -287,19 +287,19 @@ namespace ZaldeZo
         /// <summary>
         /// Writes the body, reads the whole reply as text, and always clears busy.
         /// </summary>
-        private string PostData(PendingRequest o)
+        private string PostData(PendingRequest pending)
         {
             Stream stream = null;
             WebResponse response = null;
             string returndata = string.Empty;
             try
             {
-                stream = o.request.GetRequestStream();
-                stream.Write(o.requestBody, 0, o.requestBody.Length);
+                stream = pending.request.GetRequestStream();
+                stream.Write(pending.requestBody, 0, pending.requestBody.Length);
                 // The request stream must be closed before GetResponse, or the request is not
                 // completed.
                 stream.Close();
-                response = o.request.GetResponse();
+                response = pending.request.GetResponse();
                 stream = response.GetResponseStream();
                 StreamReader responseReader = new StreamReader(stream);
                 returndata = responseReader.ReadToEnd();
@@ -312,9 +312,9 @@ namespace ZaldeZo
             {
                 // Cancels the underlying HTTP request so the aborted thread does not leave it
                 // pending.
-                if (o != null)
-                    if (o.request != null)
-                        o.request.Abort();
+                if (pending != null)
+                    if (pending.request != null)
+                        pending.request.Abort();
                 // ThreadAbortException is raised again when this catch block ends, so after an
                 // abort the code below the finally never runs and GotResponse is not raised.
                 OnAborted(this, EventArgs.Empty);
@@ -323,7 +323,7 @@ namespace ZaldeZo
             {
                 // Network and HTTP errors are reported through the event for background sends and
                 // thrown to the caller of a synchronous send. GotResponse is not raised then.
-                if (!o.runAsync)
+                if (!pending.runAsync)
                     throw;
                 OnError(this, new ExceptionEventArgs(ex));
                 return returndata;
