@@ -95,9 +95,7 @@ namespace ZaldeZo
                 long bytesLeft = totalBytes - currentByte;
                 // The division is in float and then truncates toward zero. For example, 3000 bytes
                 // left at 1000 bytes/s gives 3.
-                long estimatedSeconds = (long)(bytesLeft / speed);
-
-                return estimatedSeconds;
+                return (long)(bytesLeft / speed);
             }
         }
     }
