@@ -196,8 +196,7 @@ namespace ZaldeZo
                 {
                     return; // We're OK.
                 }
-                string tempMD5Copy = tempMD5;
-                s_MD5Hash = tempMD5Copy;
+                s_MD5Hash = tempMD5;
                 Configuration.ForceReload();
             }
             catch (Exception)
