@@ -108,7 +108,7 @@ namespace ZaldeZo
             // "App_5". The same resulting text yields the same message ID across processes.
             string message = string.Format(format, args);
             // Resolves to the string-only extern overload, not back to this method.
-            return RegisterWindowMessage(message); ;
+            return RegisterWindowMessage(message);
         }
 
         /// <summary>
