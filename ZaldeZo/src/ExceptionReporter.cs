@@ -209,17 +209,17 @@ namespace ZaldeZo
         }
 
         /// <summary>
-        /// Utility generator of a secure hash given a security level.
+        /// Utility generator of a secure hash given a secret.
         /// </summary>
-        /// <param name="hash">The time-stamped token.</param>
-        /// <param name="securityLevel">The secret prefixed to the token.</param>
+        /// <param name="token">The time-stamped token.</param>
+        /// <param name="secret">The secret prefixed to the token.</param>
         /// <returns>The hash of the secret and the token.</returns>
-        private static string GenerateSecureHash(string hash, string securityLevel)
+        private static string GenerateSecureHash(string token, string secret)
         {
             // Secret first, then token; swapping the order would give a different hash than the
             // service expects.
-            string tokenChamber = string.Format("{0}{1}", securityLevel, hash);
-            return Cryptography.GetMD5HashFromASCIIString(tokenChamber);
+            string hashInput = string.Format("{0}{1}", secret, token);
+            return Cryptography.GetMD5HashFromASCIIString(hashInput);
         }
 
         #endregion
