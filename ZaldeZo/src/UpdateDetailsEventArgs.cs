@@ -3,7 +3,7 @@ using System;
 namespace ZaldeZo
 {
     /// <summary>
-    /// Provides event information for <see cref="SystemManager.UpdateManager"/>.
+    /// Provides event information for <see cref="SoftwareUpdater"/>.
     /// </summary>
     public class UpdateDetailsEventArgs : EventArgs
     {
@@ -12,7 +12,7 @@ namespace ZaldeZo
         /// </summary>
         public bool HasUpdate;
         /// <summary>
-        /// Gets arguments of recently-ran <see cref="UpdateManager.CheckForUpdatesAsync"/> action.
+        /// Gets arguments of recently-ran <see cref="SoftwareUpdater.BeginCheckForUpdates"/> action.
         /// </summary>
         public UpdateDetails Details;
 
