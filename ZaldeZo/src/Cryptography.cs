@@ -260,8 +260,6 @@ namespace ZaldeZo
 
         public static string DecryptRJ256(string text)
         {
-            string EncryptedValue = text;
-
             RijndaelManaged RijndaelCipher = new RijndaelManaged
             {
                 Padding = PaddingMode.Zeros,
@@ -279,7 +277,7 @@ namespace ZaldeZo
             ICryptoTransform Decryptor = RijndaelCipher.CreateDecryptor(Key, IV);
 
             // will give an array of bytes
-            byte[] EncryptedData = Convert.FromBase64String(EncryptedValue);
+            byte[] EncryptedData = Convert.FromBase64String(text);
 
             byte[] DecryptedData = new byte[EncryptedData.Length];
 
@@ -293,8 +291,6 @@ namespace ZaldeZo
 
         public static string EncryptRJ256(string text)
         {
-            string ValueToEncrypt = text;
-
             RijndaelManaged RijndaelCipher = new RijndaelManaged
             {
                 Padding = PaddingMode.Zeros,
@@ -315,7 +311,7 @@ namespace ZaldeZo
 
             CryptoStream cs = new CryptoStream(memoryStream, Encryptor, CryptoStreamMode.Write);
 
-            byte[] plainTextBytes = System.Text.Encoding.ASCII.GetBytes(ValueToEncrypt);
+            byte[] plainTextBytes = System.Text.Encoding.ASCII.GetBytes(text);
 
             cs.Write(plainTextBytes, 0, plainTextBytes.Length);
             cs.FlushFinalBlock();
