@@ -17,7 +17,7 @@ namespace ZaldeZo
 
 		public static void Share(SocialNetworks socialNetwork, Sources source)
 		{
-			string version = Application.ProductVersion.ToString();
+			string version = Application.ProductVersion;
 			int productId = UsageStatisticsManager.ProductID;
 
 			string url = string.Format(Strings.SharingUrl, new object[] { socialNetwork.ToString().ToLower(), productId, version, ((int)source).ToString() });
