@@ -181,7 +181,7 @@ namespace ZaldeZo
         /// Reloads only when the file content really changed: the hash saved by Save is compared
         /// first, so a write made by this process does not drop the live instance.
         /// </summary>
-        private static void OnWatcherChanged(object o, FileSystemEventArgs fsea)
+        private static void OnWatcherChanged(object sender, FileSystemEventArgs e)
         {
             try
             {
@@ -474,11 +474,11 @@ namespace ZaldeZo
         /// </summary>
         private static Configuration Load()
         {
-            Configuration temp = null;
+            Configuration configuration = null;
 
             if (!File.Exists(Configuration.Filename))
             {
-                temp = new Configuration();
+                configuration = new Configuration();
             }
             else
             {
@@ -487,12 +487,12 @@ namespace ZaldeZo
                 {
                     fs = File.OpenRead(Configuration.Filename);
                     System.Xml.Serialization.XmlSerializer xs = new System.Xml.Serialization.XmlSerializer(typeof(Configuration));
-                    temp = xs.Deserialize(fs) as Configuration;
+                    configuration = xs.Deserialize(fs) as Configuration;
                 }
                 catch (Exception)
                 {
                     // An exception would mean the file is corrupt - so return a new configuration object with its default values.
-                    temp = new Configuration();
+                    configuration = new Configuration();
                 }
                 finally
                 {
@@ -502,7 +502,7 @@ namespace ZaldeZo
                     }
                 }
             }
-            return temp;
+            return configuration;
         }
 
         /// <summary>
