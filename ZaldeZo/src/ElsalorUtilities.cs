@@ -28,7 +28,7 @@ namespace ZaldeZo
         /// in any process reports that it was not created.
         /// </summary>
         static Mutex screensaverLock;
-        static object mutexObject = new object();
+        static object crashReportLock = new object();
         /// <summary>
         /// Only the first crash in a process gets a report dialog.
         /// </summary>
@@ -134,7 +134,7 @@ namespace ZaldeZo
 
         public static void ShowCrashReport(Exception ex)
         {
-            lock (mutexObject)
+            lock (crashReportLock)
             {
                 // The lock makes threads that crash together wait. The flag is only set after the
                 // dialog closes, so the waiting threads then skip their reports.
@@ -269,7 +269,7 @@ namespace ZaldeZo
         /// style and tile are written as invariant-culture decimal strings. A missing key or any
         /// exception gives false.
         /// </summary>
-        public static bool SetWallaper(string path, int style, int tile)
+        public static bool SetWallpaper(string path, int style, int tile)
         {
             try
             {
@@ -279,7 +279,7 @@ namespace ZaldeZo
                     deskRegistry.SetValue(("OriZfeqB?Qtw"), style.ToString(CultureInfo.InvariantCulture));
                     deskRegistry.SetValue(("FiRofptSzqxr"), tile.ToString(CultureInfo.InvariantCulture));
 
-                    if (Win32Helpers.SystemParametersInfo(20, 0, path, 3) != 0)
+                    if (Win32Helpers.SystemParametersInfo(Win32Helpers.SPI_SETDESKWALLPAPER, 0, path, Win32Helpers.SPIF_UPDATEINIFILE | Win32Helpers.SPIF_SENDWININICHANGE) != 0)
                     {
                         return true;
                     }
@@ -296,7 +296,7 @@ namespace ZaldeZo
         /// Unlike the int overload, exceptions propagate here. A style not listed leaves both
         /// values unchanged, but the path is still applied.
         /// </summary>
-        public static bool SetWallaper(string path, WallpaperStyle style)
+        public static bool SetWallpaper(string path, WallpaperStyle style)
         {
             bool returnValue = false;
 
@@ -319,7 +319,7 @@ namespace ZaldeZo
                         break;
                 }
 
-                if (Win32Helpers.SystemParametersInfo(20, 0, path, 3) != 0)
+                if (Win32Helpers.SystemParametersInfo(Win32Helpers.SPI_SETDESKWALLPAPER, 0, path, Win32Helpers.SPIF_UPDATEINIFILE | Win32Helpers.SPIF_SENDWININICHANGE) != 0)
                 {
                     returnValue = true;
                 }
@@ -328,7 +328,7 @@ namespace ZaldeZo
             return returnValue;
         }
 
-        public static bool GetCurrentWallaperSettings(out string wallpaper, out int style, out int tile)
+        public static bool GetCurrentWallpaperSettings(out string wallpaper, out int style, out int tile)
         {
             // These defaults are what a caller sees when the key is missing.
             style = 1;
@@ -349,8 +349,8 @@ namespace ZaldeZo
                 }
 
                 // Zero-filled 260-character buffer; only the text before the first NUL is kept.
-                wallpaper = new string('\0', 260);
-                int result = Win32Helpers.SystemParametersInfo(115, wallpaper.Length, wallpaper, 0);
+                wallpaper = new string('\0', Win32Helpers.MAX_PATH);
+                int result = Win32Helpers.SystemParametersInfo(Win32Helpers.SPI_GETDESKWALLPAPER, wallpaper.Length, wallpaper, 0);
 
                 // With no NUL in the buffer, IndexOf gives -1, Substring throws, and the method
                 // returns false.
@@ -371,15 +371,15 @@ namespace ZaldeZo
         /// </summary>
         public static bool IsScreenSaverRunning()
         {
-            bool locked;
-            Mutex screenSaverMutex = new Mutex(false, ("CZdpubfh0tvsUif|Tdsffotbwfs|Mpdl"), out locked);
+            bool createdNew;
+            Mutex screenSaverMutex = new Mutex(false, ("CZdpubfh0tvsUif|Tdsffotbwfs|Mpdl"), out createdNew);
 
             if (screenSaverMutex != null)
             {
                 screenSaverMutex.Close();
             }
 
-            return !locked;
+            return !createdNew;
         }
 
         public static void OpenUninstallPage()
