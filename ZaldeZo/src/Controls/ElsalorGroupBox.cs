@@ -8,9 +8,9 @@ namespace ZaldeZo.Controls
     {
         private Image m_TopLeftSample;
         private Point m_TopLeftCenter;
-        private TextureBrush m_TopProtectingBrush;
+        private TextureBrush m_TopBorderBrush;
         private TextureBrush m_BottomBorderBrush;
-        private TextureBrush m_LeftProtectingBrush;
+        private TextureBrush m_LeftBorderBrush;
         private TextureBrush m_RightBorderBrush;
         private Label m_Label;
         private CheckBox m_CheckBox;
@@ -79,8 +79,8 @@ namespace ZaldeZo.Controls
             m_TopLeftCenter = new Point(7, 44);
             // To generate the pixel, we use the image as a background while scrolling it to the
             // specific location in small parts.
-            m_TopProtectingBrush = new TextureBrush(m_TopLeftSample, new Rectangle(m_TopLeftCenter.X, 0, 1, m_TopLeftCenter.Y));
-            m_LeftProtectingBrush = new TextureBrush(m_TopLeftSample, new Rectangle(0, m_TopLeftCenter.Y, m_TopLeftCenter.X, 1));
+            m_TopBorderBrush = new TextureBrush(m_TopLeftSample, new Rectangle(m_TopLeftCenter.X, 0, 1, m_TopLeftCenter.Y));
+            m_LeftBorderBrush = new TextureBrush(m_TopLeftSample, new Rectangle(0, m_TopLeftCenter.Y, m_TopLeftCenter.X, 1));
 
             m_BottomBorderBrush = new TextureBrush(m_TopLeftSample, new Rectangle(m_TopLeftCenter.X, m_TopLeftCenter.Y, 1, m_TopLeftSample.Height - m_TopLeftCenter.Y));
             m_RightBorderBrush = new TextureBrush(m_TopLeftSample, new Rectangle(m_TopLeftCenter.X, m_TopLeftCenter.Y, m_TopLeftSample.Width - m_TopLeftCenter.X, 1));
@@ -130,10 +130,10 @@ namespace ZaldeZo.Controls
 
             // Fill center and edges.
             e.Graphics.FillRectangle(Brushes.White, new Rectangle(m_TopLeftCenter.X, m_TopLeftCenter.Y, this.ClientRectangle.Width - m_TopLeftSample.Width, this.ClientRectangle.Height - m_TopLeftSample.Height));
-            e.Graphics.FillRectangle(m_TopProtectingBrush, new Rectangle(m_TopLeftCenter.X, 0, this.ClientRectangle.Width - m_TopLeftSample.Width, m_TopLeftCenter.Y));
+            e.Graphics.FillRectangle(m_TopBorderBrush, new Rectangle(m_TopLeftCenter.X, 0, this.ClientRectangle.Width - m_TopLeftSample.Width, m_TopLeftCenter.Y));
             e.Graphics.FillRectangle(m_BottomBorderBrush, new Rectangle(m_TopLeftCenter.X, this.ClientRectangle.Bottom - m_TopLeftCenter.X, this.ClientRectangle.Width - m_TopLeftSample.Width, m_TopLeftSample.Height));
 
-            e.Graphics.FillRectangle(m_LeftProtectingBrush, new Rectangle(0, m_TopLeftCenter.Y, m_TopLeftCenter.X, this.ClientRectangle.Height - m_TopLeftSample.Height));
+            e.Graphics.FillRectangle(m_LeftBorderBrush, new Rectangle(0, m_TopLeftCenter.Y, m_TopLeftCenter.X, this.ClientRectangle.Height - m_TopLeftSample.Height));
             e.Graphics.FillRectangle(m_RightBorderBrush, new Rectangle(this.ClientRectangle.Right - m_TopLeftCenter.X + 1, m_TopLeftCenter.Y, m_TopLeftCenter.X + 1, this.ClientRectangle.Height - m_TopLeftSample.Height));
         }
 
@@ -154,9 +154,9 @@ namespace ZaldeZo.Controls
         {
             if (disposing)
             {
-                m_TopProtectingBrush.Dispose();
+                m_TopBorderBrush.Dispose();
                 m_BottomBorderBrush.Dispose();
-                m_LeftProtectingBrush.Dispose();
+                m_LeftBorderBrush.Dispose();
                 m_RightBorderBrush.Dispose();
                 m_TopLeftSample.Dispose();
                 m_Label.Font.Dispose();
