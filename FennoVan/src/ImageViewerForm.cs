@@ -240,7 +240,7 @@ public sealed class ImageViewerForm : Form
 		((Control)zoomPictureBox).Cursor = Cursors.SizeAll;
 		componentResourceManager.ApplyResources(zoomPictureBox, ResourceKeys.br(-927832565));
 		zoomPictureBox.Image = null;
-		zoomPictureBox.InitalImage = null;
+		zoomPictureBox.InitialImage = null;
 		zoomPictureBox.InterpolationMode = InterpolationMode.High;
 		zoomPictureBox.MaximumZoom = 4f;
 		zoomPictureBox.MinimumZoom = 0.25f;

@@ -30,12 +30,12 @@ namespace ZaldeZo
 
 		[Category("Appearance"),
 		Description("The initial image to be displayed")]
-		public Image InitalImage
+		public Image InitialImage
 		{
-			get { return initalImage; }
+			get { return initialImage; }
 			set
 			{
-				initalImage = value;
+				initialImage = value;
 				Invalidate();
 			}
 		}
@@ -139,7 +139,7 @@ namespace ZaldeZo
 				if (e.Button == MouseButtons.Left)
 				{
 					// Offset is measured from the point and offset stored at MouseDown.
-					visibleAreaStart = new Point(old.X + (e.Location.X - start.X), old.Y + (e.Location.Y - start.Y));
+					visibleAreaStart = new Point(dragStartOffset.X + (e.Location.X - dragStart.X), dragStartOffset.Y + (e.Location.Y - dragStart.Y));
 					OnVisibleAreaChanged(this, EventArgs.Empty);
 					Invalidate();
 				}
@@ -147,8 +147,8 @@ namespace ZaldeZo
 			MouseDown += (sender, e) =>{
 				if (e.Button == MouseButtons.Left)
 				{
-					start = e.Location;
-					old = visibleAreaStart;
+					dragStart = e.Location;
+					dragStartOffset = visibleAreaStart;
 				}
 			};
 			MouseWheel += (sender, e) =>{
@@ -201,16 +201,16 @@ namespace ZaldeZo
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			if (image == null && initalImage == null)
+			if (image == null && initialImage == null)
 			{
 				base.OnPaintBackground(e);
 			}
-			else if (image == null && initalImage != null)
+			else if (image == null && initialImage != null)
 			{
 				base.OnPaintBackground(e);
 				e.Graphics.InterpolationMode = interpolationMode;
-				Rectangle r = new Rectangle((Width - initalImage.Width)/2, (Height - initalImage.Height)/2, initalImage.Width, initalImage.Height);
-				e.Graphics.DrawImage(initalImage, r, new Rectangle(0, 0, initalImage.Width, initalImage.Height), GraphicsUnit.Pixel);
+				Rectangle r = new Rectangle((Width - initialImage.Width)/2, (Height - initialImage.Height)/2, initialImage.Width, initialImage.Height);
+				e.Graphics.DrawImage(initialImage, r, new Rectangle(0, 0, initialImage.Width, initialImage.Height), GraphicsUnit.Pixel);
 				// Hand cursor while only the initial image shows; setting Image restores SizeAll.
 				Cursor = Cursors.Hand;
 				base.OnPaint(e);
@@ -237,10 +237,10 @@ namespace ZaldeZo
 		}
 
 		private Point visibleAreaStart;
-		private Point start, old;
+		private Point dragStart, dragStartOffset;
 		private float zoom = 1f;
 		private float fit;
-		private Image initalImage, image;
+		private Image initialImage, image;
 		private float maximumZoom = 4f, minimumZoom = 0.25f, zoomSteps = 0.25f;
 		private InterpolationMode interpolationMode = InterpolationMode.High;
 		private float actualMinimumZoom = 0.25f;

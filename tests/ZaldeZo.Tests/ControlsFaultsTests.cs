@@ -48,7 +48,7 @@ public class ControlsFaultsTests
                 if (scaled)
                     box.Image = small;
                 else
-                    box.InitalImage = small;
+                    box.InitialImage = small;
                 using (Graphics graphics = Graphics.FromImage(drawn))
                     graphics.Clear(Color.Red);
                 box.DrawToBitmap(drawn, new Rectangle(0, 0, 100, 50));
