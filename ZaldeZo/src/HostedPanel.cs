@@ -60,8 +60,7 @@ namespace ZaldeZo
 		public override string Text {
 			get { return base.Text; }
 			set {
-				string oldValue = value;
-				base.Text = oldValue;
+				base.Text = value;
 			}
 		}
 
