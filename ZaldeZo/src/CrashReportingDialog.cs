@@ -13,10 +13,10 @@ namespace ZaldeZo
         private Thread cancellableThread = null;
         private delegate void WorkDelegate();
 
-        public CrashReportingDialog(Exception excpetion)
+        public CrashReportingDialog(Exception exception)
         {
             Cursor.Show();
-            this.exception = excpetion;
+            this.exception = exception;
 
             InitializeComponent();
 
