@@ -111,13 +111,13 @@ namespace ZaldeZo.Controls
 				// Make it dock at the top
 				folderInfoControl.Dock = DockStyle.Top;
 				// Add an event link for deleting the control
-				folderInfoControl.Delete += (x, b) =>
+				folderInfoControl.Delete += (sender, e) =>
 				{
-					var theFolder = x as FolderItemControl;
+					var folderItem = sender as FolderItemControl;
 					Folders.Remove(folder);
 					// Docking to the top places each new item above earlier ones, so the list
 					// shows the newest first.
-					this.folderDisplayPanel.Controls.Remove(theFolder);
+					this.folderDisplayPanel.Controls.Remove(folderItem);
 					if (foldersDeletedEventHandler != null)
 					{
 						foldersDeletedEventHandler(this, EventArgs.Empty);
