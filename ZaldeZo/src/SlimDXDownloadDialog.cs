@@ -69,7 +69,7 @@ namespace ZaldeZo
             resources.ApplyResources (this.btnCancel, "btnCancel");
             this.btnCancel.Name = "btnCancel";
             this.btnCancel.UseVisualStyleBackColor = true;
-            this.btnCancel.Click += new System.EventHandler ((object a, EventArgs b) =>
+            this.btnCancel.Click += new System.EventHandler ((object sender, EventArgs e) =>
 			                                                                                     {
 				DialogResult dr = MessageBox.Show( this, Strings.SlimDXDownloadDialog_StopInstallationMessage, Strings.SlimDXDownloadDialog_StopInstallationCaption, MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2);
 				if (dr == DialogResult.Yes)
@@ -97,12 +97,12 @@ namespace ZaldeZo
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "SlimDXDownloadDialog";
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler ((object a, FormClosingEventArgs b) =>
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler ((object sender, FormClosingEventArgs e) =>
 			                                                                                     {
-				if (b.CloseReason == CloseReason.UserClosing && isInstalling )
-					b.Cancel = true;
+				if (e.CloseReason == CloseReason.UserClosing && isInstalling )
+					e.Cancel = true;
 				} );
-            this.Shown += new System.EventHandler ((object a, EventArgs b) => // Wait till form shows and then start download process
+            this.Shown += new System.EventHandler ((object sender, EventArgs e) => // Wait till form shows and then start download process
 					                               {
 				Application.DoEvents ();
 				downloader.BeginDownload ();
