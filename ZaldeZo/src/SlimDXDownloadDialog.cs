@@ -173,7 +173,7 @@ namespace ZaldeZo
             msiFs.Close ();
             msiFs = null;
 
-            Installmsi ();
+            InstallMsi ();
         }
         
         private void OnDownloadStarted (object sender, System.EventArgs e)
@@ -189,7 +189,7 @@ namespace ZaldeZo
             UsageStatisticsManager.AddUsageInformation (0, 0, 6);
         }
 
-        private void Installmsi ()
+        private void InstallMsi ()
         {
             labelInstallStatus.Text = ZaldeZo.Properties.Strings.SlimDXDownloadDialog_Installing;
 
@@ -227,7 +227,7 @@ namespace ZaldeZo
 
                     if (dr == DialogResult.Yes)
                     {
-                        this.Invoke (new MethodInvoker (Installmsi)); // it sets the controls, so it runs on the form's thread
+                        this.Invoke (new MethodInvoker (InstallMsi)); // it sets the controls, so it runs on the form's thread
                     }
                     else
                     {
