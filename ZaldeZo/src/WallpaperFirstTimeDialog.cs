@@ -63,7 +63,7 @@ namespace ZaldeZo
         /// <param name="e">The <see cref="LinkLabelLinkClickedEventArgs"/> instance containing the event data.</param>
         private void OnSettingsLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            DialogResult result = ElsalorUtilities.ShowConfigDialog(this);
+            ElsalorUtilities.ShowConfigDialog(this);
         }
 
         /// <summary>
@@ -136,10 +136,8 @@ namespace ZaldeZo
             // itself onto the UI thread before touching controls.
             if (this.InvokeRequired)
             {
-                EventHandler<MultiThreadedObject.ProgressEventArgs> method = new EventHandler<MultiThreadedObject.ProgressEventArgs>(this.OnWallpaperGeneratorProgress);
-                object[] args = new object[] { sender, e };
                 // BeginInvoke does not wait, so the generator thread is not blocked by the UI.
-                BeginInvoke(method, args);
+                BeginInvoke(new EventHandler<MultiThreadedObject.ProgressEventArgs>(this.OnWallpaperGeneratorProgress), new object[] { sender, e });
             }
             else
             {
