@@ -156,10 +156,7 @@ namespace ZaldeZo
         /// <returns>The presentation parameters matching the paint surface.</returns>
         private PresentParameters Presentation()
         {
-            // The second assignment below replaces this instance, so only the later one is used.
             PresentParameters pp = new PresentParameters();
-
-            pp = new PresentParameters();
             pp.Windowed = true;
             // The back buffer is tied to the paint surface's window handle and current client
             // size, so a resize changes what a reset must supply.
@@ -201,7 +198,7 @@ namespace ZaldeZo
                 // Width and height of 0 take the size from the file; one mip level and no
                 // filtering keep pixels as stored; the managed pool lets Direct3D restore the
                 // texture itself after a device reset.
-                Texture image = Texture.FromFile(directXDevice, //device
+                return Texture.FromFile(directXDevice, //device
                                                 imagePath, //image path
                                                 0, //default width
                                                 0, //default height
@@ -212,14 +209,11 @@ namespace ZaldeZo
                                                 Filter.None, //no image filtering
                                                 Filter.None, //no mipmap filtering
                                                 0); //no color key
-
-                return image;
             }
             catch
             {
                 // A null texture tells the caller that the load failed.
-                Texture image = null;
-                return image;
+                return null;
             }
         }
 
@@ -250,7 +244,7 @@ namespace ZaldeZo
 
                 // The bitmap's own width and height are passed so the texture has exactly the
                 // bitmap's size, which the sprite source rectangles rely on.
-                Texture image = Texture.FromStream(directXDevice, //device
+                return Texture.FromStream(directXDevice, //device
                                                 stream, //image stream
                                                 imageBitmap.Width, //image width
                                                 imageBitmap.Height, //image height
@@ -261,7 +255,6 @@ namespace ZaldeZo
                                                 Filter.None, //no image filtering
                                                 Filter.None, //no mipmap filtering
                                                 0); //no color key
-                return image;
             }
             catch
             {
@@ -694,7 +687,7 @@ namespace ZaldeZo
                                                               new Vector2(zoomX, zoomY),
                                                               translationPoints,
                                                               angle,
-                                                              new Vector2((float)position.X, (float)position.Y));
+                                                              new Vector2(position.X, position.Y));
 
             // draw the texture onto directx surface
             directXSprite.Draw(textResources[imagePath],
@@ -730,7 +723,7 @@ namespace ZaldeZo
                                                               new Vector2(zoomX, zoomY),
                                                               Vector2.Zero,
                                                               angle,
-                                                              new Vector2((float)position.X, (float)position.Y));
+                                                              new Vector2(position.X, position.Y));
 
             // draw the texture onto directx surface
             directXSprite.Draw(textResources[derivate],
@@ -1005,7 +998,7 @@ namespace ZaldeZo
         {
             // Clears colour and depth, unlike PaintBackground, which clears only the colour
             // target.
-            SlimDX.Result r = directXDevice.Clear(ClearFlags.Target | ClearFlags.ZBuffer,
+            directXDevice.Clear(ClearFlags.Target | ClearFlags.ZBuffer,
                                 (Color4)Color.Black, 1.0f, 0);
         }
 
