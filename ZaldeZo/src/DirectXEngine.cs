@@ -93,7 +93,7 @@ namespace ZaldeZo
         /// duplicating texture resources when a similar ones
         /// are explicitly demanded.
         /// </summary>
-        private Dictionary<string, Texture> textResources =
+        private Dictionary<string, Texture> imageTextures =
                                               new Dictionary<string, Texture>();
 
 
@@ -106,9 +106,9 @@ namespace ZaldeZo
                                                  new Dictionary<string, CachedText>();
 
         /// <summary>
-        /// FIFO text resources queue.
+        /// FIFO image textures queue.
         /// </summary>
-        private Queue<string> textResourcesQueue =
+        private Queue<string> imageTexturesQueue =
                                                  new Queue<string>();
 
         /// <summary>
@@ -543,7 +543,7 @@ namespace ZaldeZo
             this.paintSurface = paintSurface;
 
             // Fresh caches start empty.
-            textResources = new Dictionary<string, Texture>();
+            imageTextures = new Dictionary<string, Texture>();
             textTextures = new Dictionary<string, CachedText>();
 
             // create the d3d dev
@@ -690,7 +690,7 @@ namespace ZaldeZo
                                                               new Vector2(position.X, position.Y));
 
             // draw the texture onto directx surface
-            directXSprite.Draw(textResources[imagePath],
+            directXSprite.Draw(imageTextures[imagePath],
                                cacheClipBounds,
                                (Color4)Color.FromArgb(alpha, Color.White));
 
@@ -726,7 +726,7 @@ namespace ZaldeZo
                                                               new Vector2(position.X, position.Y));
 
             // draw the texture onto directx surface
-            directXSprite.Draw(textResources[derivate],
+            directXSprite.Draw(imageTextures[derivate],
                                new Rectangle(Point.Empty, image.Size),
                                (Color4)Color.FromArgb(alpha, Color.White));
 
@@ -784,7 +784,7 @@ namespace ZaldeZo
 
             // Nulling the caches makes the null checks in PreProcessImage and ReprocessResources
             // skip their work after shutdown.
-            textResources = null;
+            imageTextures = null;
             textTextures = null;
 
             directXSprite.Dispose();
@@ -801,7 +801,7 @@ namespace ZaldeZo
         public bool PreProcessImage(string imagePath)
         {
             // A cached path is not loaded again.
-            return textResources.ContainsKey(imagePath) || PreProcessImage(imagePath, FromFile(imagePath));
+            return imageTextures.ContainsKey(imagePath) || PreProcessImage(imagePath, FromFile(imagePath));
         }
 
         /// <summary>
@@ -814,10 +814,10 @@ namespace ZaldeZo
             string derivate = image.GetHashCode().ToString();
 
             // bail out on invalid parameters.
-            if (textResources == null) { return true; }
+            if (imageTextures == null) { return true; }
 
             // reuse existing resource
-            if (!textResources.ContainsKey(derivate))
+            if (!imageTextures.ContainsKey(derivate))
             {
                 // The bitmap is converted only when its key is not cached yet.
                 return PreProcessImage(derivate, FromFile(image));
@@ -838,30 +838,30 @@ namespace ZaldeZo
             if (loadedImage == null) { return false; }
 
             // Existing entries are kept; a duplicate key leaves the cache unchanged.
-            if (!textResources.ContainsKey(resourcePath))
+            if (!imageTextures.ContainsKey(resourcePath))
             {
-                textResources.Add(resourcePath, loadedImage);
+                imageTextures.Add(resourcePath, loadedImage);
 
                 // bundle it;
-                textResourcesQueue.Enqueue(resourcePath);
+                imageTexturesQueue.Enqueue(resourcePath);
 
                 // check resources size
-                if (textResources.Count > resourcesSize)
+                if (imageTextures.Count > resourcesSize)
                 {
                     // get the path of the earlier loaded image
-                    string resourceVictim = textResourcesQueue.Dequeue();
+                    string resourceVictim = imageTexturesQueue.Dequeue();
 
                     // The victim may already have been removed elsewhere, hence the check.
-                    if (textResources.ContainsKey(resourceVictim))
+                    if (imageTextures.ContainsKey(resourceVictim))
                     {
                         // dispose and free loaded image
-                        if (textResources[resourceVictim] != null)
+                        if (imageTextures[resourceVictim] != null)
                         {
-                            textResources[resourceVictim].Dispose();
-                            textResources[resourceVictim] = null;
+                            imageTextures[resourceVictim].Dispose();
+                            imageTextures[resourceVictim] = null;
                         }
 
-                        textResources.Remove(resourceVictim);
+                        imageTextures.Remove(resourceVictim);
                     }
                 }
 
@@ -877,30 +877,30 @@ namespace ZaldeZo
         /// </summary>
         public void ReprocessResources()
         {
-            if (textResources != null)
+            if (imageTextures != null)
             {
                 // Keys are copied first because the loop removes and re-adds entries, which would
                 // break a live enumeration.
-                string[] resources = new string[textResources.Count];
-                textResources.Keys.CopyTo(resources, 0);
+                string[] resources = new string[imageTextures.Count];
+                imageTextures.Keys.CopyTo(resources, 0);
 
                 for (int i = 0; i < resources.Length; ++i)
                 {
                     string resourcePath = resources[i];
 
-                    if (textResources.ContainsKey(resourcePath))
+                    if (imageTextures.ContainsKey(resourcePath))
                     {
-                        if (textResources[resourcePath] != null)
+                        if (imageTextures[resourcePath] != null)
                         {
-                            textResources[resourcePath].Dispose();
-                            textResources[resourcePath] = null;
+                            imageTextures[resourcePath].Dispose();
+                            imageTextures[resourcePath] = null;
                         }
                     }
 
                     // Each removed key also leaves the queue, and PreProcessImage enqueues it
                     // again.
-                    textResourcesQueue.Dequeue();
-                    textResources.Remove(resourcePath);
+                    imageTexturesQueue.Dequeue();
+                    imageTextures.Remove(resourcePath);
 
                     // Reloading only works for path keys; a bitmap hash key loads no file and is
                     // left out, so the bitmap is converted again when it is next drawn.
@@ -930,9 +930,9 @@ namespace ZaldeZo
         /// </summary>
         public void ClearResources()
         {
-            if (textResources != null)
+            if (imageTextures != null)
             {
-                foreach (KeyValuePair<string, Texture> kvp in textResources)
+                foreach (KeyValuePair<string, Texture> kvp in imageTextures)
                 {
                     // A null entry has nothing to release.
                     if (kvp.Value == null) { continue; }
@@ -941,7 +941,7 @@ namespace ZaldeZo
 
                 // The FIFO queue is not cleared here, so it can still hold keys no longer in the
                 // dictionary.
-                textResources.Clear();
+                imageTextures.Clear();
             }
 
             if (textTextures != null)

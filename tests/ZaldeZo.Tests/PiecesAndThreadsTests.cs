@@ -109,7 +109,7 @@ public class PiecesAndThreadsTests
             engine.PrePaint(null);
             engine.PaintImage(null, photo, Point.Empty, 255, 1, 1, 0);
             engine.PostPaint(null);
-            Assert.NotNull(Cache(engine, "textResources")[photo.GetHashCode().ToString()]);
+            Assert.NotNull(Cache(engine, "imageTextures")[photo.GetHashCode().ToString()]);
         }
     }
 
