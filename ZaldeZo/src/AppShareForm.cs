@@ -59,7 +59,7 @@ namespace ZaldeZo
             // twitterShare
             // 
             this.twitterShare.Cursor = System.Windows.Forms.Cursors.Hand;
-            this.twitterShare.Image = global::ImageResources.GetBitmap40();
+            this.twitterShare.Image = global::ImageResources.GetTwitterShareImage();
             resources.ApplyResources(this.twitterShare, "twitterShare");
             this.twitterShare.Name = "twitterShare";
             this.twitterShare.TabStop = false;
@@ -71,7 +71,7 @@ namespace ZaldeZo
             // facebookShare
             // 
             this.facebookShare.Cursor = System.Windows.Forms.Cursors.Hand;
-            this.facebookShare.Image = global::ImageResources.GetBitmap04();
+            this.facebookShare.Image = global::ImageResources.GetFacebookShareImage();
             resources.ApplyResources(this.facebookShare, "facebookShare");
             this.facebookShare.Name = "facebookShare";
             this.facebookShare.TabStop = false;
@@ -81,7 +81,7 @@ namespace ZaldeZo
             // 
             resources.ApplyResources(this, "$this");
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.BackgroundImage = global::ImageResources.GetBitmap02();
+            this.BackgroundImage = global::ImageResources.GetShareFormBackground();
             this.Controls.Add(this.twitterShare);
             this.Controls.Add(this.facebookShare);
             this.Controls.Add(this.label1);

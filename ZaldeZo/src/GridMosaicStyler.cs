@@ -26,24 +26,24 @@ internal sealed partial class GridMosaicStyler : IStillMosaicStyler
     // tile is 80x80, and centring it overhangs the piece by 15 px on every side.
     this.tileSize = new Size((int) ((double) mosaic_size.Width * 1.60000002384186), (int) ((double) mosaic_size.Height * 1.60000002384186));
     this.tiles = new Dictionary<GridMosaicStyler.TilePosition, IPhoto>(14);
-    this.tiles[GridMosaicStyler.TilePosition.TopLeft] = this.LoadTile(ImageResources.GetBitmap10(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.Top] = this.LoadTile(ImageResources.GetBitmap20(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.TopRight] = this.LoadTile(ImageResources.GetBitmap21(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.HorizontalEvenTop] = this.LoadTile(ImageResources.GetBitmap22(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.HorizontalOddTop] = this.LoadTile(ImageResources.GetBitmap23(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.HorizontalOddCenter] = this.LoadTile(ImageResources.GetBitmap24(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.HorizontalEvenCenter] = this.LoadTile(ImageResources.GetBitmap25(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.HorizontalOddBottom] = this.LoadTile(ImageResources.GetBitmap26(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.HorizontalEvenBottom] = this.LoadTile(ImageResources.GetBitmap27(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.VerticalEvenLeft] = this.LoadTile(ImageResources.GetBitmap11(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.VerticalEvenRight] = this.LoadTile(ImageResources.GetBitmap12(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.VerticalOddLeft] = this.LoadTile(ImageResources.GetBitmap13(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.VerticalOddRight] = this.LoadTile(ImageResources.GetBitmap14(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.BottomLeft] = this.LoadTile(ImageResources.GetBitmap15(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.Bottom] = this.LoadTile(ImageResources.GetBitmap16(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.BottomRight] = this.LoadTile(ImageResources.GetBitmap17(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.Center] = this.LoadTile(ImageResources.GetBitmap18(), this.tileSize);
-    this.tiles[GridMosaicStyler.TilePosition.Common] = this.LoadTile(ImageResources.GetBitmap19(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.TopLeft] = this.LoadTile(ImageResources.GetGridTileTopLeft(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.Top] = this.LoadTile(ImageResources.GetGridTileTop(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.TopRight] = this.LoadTile(ImageResources.GetGridTileTopRight(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.HorizontalEvenTop] = this.LoadTile(ImageResources.GetGridTileHorizontalEvenTop(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.HorizontalOddTop] = this.LoadTile(ImageResources.GetGridTileHorizontalOddTop(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.HorizontalOddCenter] = this.LoadTile(ImageResources.GetGridTileHorizontalOddCenter(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.HorizontalEvenCenter] = this.LoadTile(ImageResources.GetGridTileHorizontalEvenCenter(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.HorizontalOddBottom] = this.LoadTile(ImageResources.GetGridTileHorizontalOddBottom(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.HorizontalEvenBottom] = this.LoadTile(ImageResources.GetGridTileHorizontalEvenBottom(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.VerticalEvenLeft] = this.LoadTile(ImageResources.GetGridTileVerticalEvenLeft(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.VerticalEvenRight] = this.LoadTile(ImageResources.GetGridTileVerticalEvenRight(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.VerticalOddLeft] = this.LoadTile(ImageResources.GetGridTileVerticalOddLeft(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.VerticalOddRight] = this.LoadTile(ImageResources.GetGridTileVerticalOddRight(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.BottomLeft] = this.LoadTile(ImageResources.GetGridTileBottomLeft(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.Bottom] = this.LoadTile(ImageResources.GetGridTileBottom(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.BottomRight] = this.LoadTile(ImageResources.GetGridTileBottomRight(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.Center] = this.LoadTile(ImageResources.GetGridTileCenter(), this.tileSize);
+    this.tiles[GridMosaicStyler.TilePosition.Common] = this.LoadTile(ImageResources.GetGridTileCommon(), this.tileSize);
   }
 
   public unsafe void DrawPiece(

@@ -32,31 +32,31 @@ internal sealed class ImageResources
 		ImageResources.resourceCulture = culture;
 	}
 
-	internal static Bitmap GetBitmap01()
+	internal static Bitmap GetGroupBoxFrame()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243275), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap02()
+	internal static Bitmap GetShareFormBackground()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243379), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap03()
+	internal static Bitmap GetConfigurationDialogBackground()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243356), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap04()
+	internal static Bitmap GetFacebookShareImage()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243451), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap05()
+	internal static Bitmap GetPieceOverlay()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243434), ImageResources.resourceCulture);
 		return (Bitmap)@object;
@@ -86,121 +86,121 @@ internal sealed class ImageResources
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap10()
+	internal static Bitmap GetGridTileTopLeft()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243550), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap11()
+	internal static Bitmap GetGridTileVerticalEvenLeft()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243532), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap12()
+	internal static Bitmap GetGridTileVerticalEvenRight()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243643), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap13()
+	internal static Bitmap GetGridTileVerticalOddLeft()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243626), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap14()
+	internal static Bitmap GetGridTileVerticalOddRight()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243609), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap15()
+	internal static Bitmap GetGridTileBottomLeft()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243608), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap16()
+	internal static Bitmap GetGridTileBottom()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243591), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap17()
+	internal static Bitmap GetGridTileBottomRight()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243702), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap18()
+	internal static Bitmap GetGridTileCenter()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243685), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap19()
+	internal static Bitmap GetGridTileCommon()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243668), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap20()
+	internal static Bitmap GetGridTileTop()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243651), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap21()
+	internal static Bitmap GetGridTileTopRight()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243761), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap22()
+	internal static Bitmap GetGridTileHorizontalEvenTop()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243759), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap23()
+	internal static Bitmap GetGridTileHorizontalOddTop()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243741), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap24()
+	internal static Bitmap GetGridTileHorizontalOddCenter()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243723), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap25()
+	internal static Bitmap GetGridTileHorizontalEvenCenter()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243833), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap26()
+	internal static Bitmap GetGridTileHorizontalOddBottom()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243831), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap27()
+	internal static Bitmap GetGridTileHorizontalEvenBottom()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243813), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap28()
+	internal static Bitmap GetTabIcon()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243795), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap29()
+	internal static Bitmap GetAboutDialogBackground()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243781), ImageResources.resourceCulture);
 		return (Bitmap)@object;
@@ -212,61 +212,61 @@ internal sealed class ImageResources
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap31()
+	internal static Bitmap GetTabNormalMiddle()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243858), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap32()
+	internal static Bitmap GetTabNormalRight()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243843), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap33()
+	internal static Bitmap GetTabHoverMiddle()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243953), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap34()
+	internal static Bitmap GetTabHoverRight()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243944), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap35()
+	internal static Bitmap GetTabHoverLeft()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243916), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap36()
+	internal static Bitmap GetTabNormalLeft()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446244017), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap37()
+	internal static Bitmap GetTabSelectedMiddle()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446244016), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap38()
+	internal static Bitmap GetTabSelectedRight()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446243978), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap39()
+	internal static Bitmap GetTabSelectedLeft()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446244081), ImageResources.resourceCulture);
 		return (Bitmap)@object;
 	}
 
-	internal static Bitmap GetBitmap40()
+	internal static Bitmap GetTwitterShareImage()
 	{
 		object @object = ImageResources.GetResourceManager().GetObject(StringResolver.ResolveString(-446244057), ImageResources.resourceCulture);
 		return (Bitmap)@object;

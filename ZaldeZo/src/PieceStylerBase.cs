@@ -20,7 +20,7 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
   public PieceStylerBase(PieceStylerBase.PieceStyle style) : base(true)
   {
     this.style = style;
-    this.overlay = CoreConfigurationManager.GetPhotoFactory().GetPhoto(ImageResources.GetBitmap05());
+    this.overlay = CoreConfigurationManager.GetPhotoFactory().GetPhoto(ImageResources.GetPieceOverlay());
   }
 
   /// <summary>

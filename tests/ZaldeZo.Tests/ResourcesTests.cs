@@ -56,7 +56,7 @@ public class ResourcesTests
                 Assert.True(text.Invoke(null, null) != null, text.Name);
         Type images = typeof(Strings).Assembly.GetType("ImageResources");
         foreach (MethodInfo image in images.GetMethods(BindingFlags.NonPublic | BindingFlags.Static))
-            if (image.Name.StartsWith("GetBitmap"))
+            if (image.ReturnType == typeof(System.Drawing.Bitmap))
                 Assert.True(image.Invoke(null, null) != null, image.Name);
     }
 }

@@ -73,7 +73,7 @@ namespace ZaldeZo.Controls
             this.SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
 
             // Paint top left image.
-            m_TopLeftSample = ImageResources.GetBitmap01();
+            m_TopLeftSample = ImageResources.GetGroupBoxFrame();
             // Splits the sample image into corner regions: columns left of x=7 and rows above y=44
             // form the top-left corner, and the pixels from that point on form the opposite edges.
             m_TopLeftCenter = new Point(7, 44);

@@ -63,9 +63,9 @@ namespace ZaldeZo.Controls
         {
             this.SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
 			// Create brushes to paint the colored bars
-			normalBrush = new TextureBrush(ImageResources.GetBitmap31());
-			selectedBrush = new TextureBrush(ImageResources.GetBitmap37());
-			hoverBrush = new TextureBrush(ImageResources.GetBitmap33());
+			normalBrush = new TextureBrush(ImageResources.GetTabNormalMiddle());
+			selectedBrush = new TextureBrush(ImageResources.GetTabSelectedMiddle());
+			hoverBrush = new TextureBrush(ImageResources.GetTabHoverMiddle());
 		}
 
 		/// <summary>
@@ -82,9 +82,9 @@ namespace ZaldeZo.Controls
             int xPos = 0;
 
 			// Use the correct images to draw based on the state of this control
-			Bitmap leftImage = (hover && !selected) ? ImageResources.GetBitmap35() : selected ? ImageResources.GetBitmap39() : ImageResources.GetBitmap36();
-			Bitmap middleImage = (hover && !selected) ? ImageResources.GetBitmap33() : selected ? ImageResources.GetBitmap37() : ImageResources.GetBitmap31();
-			Bitmap rightImage = (hover && !selected) ? ImageResources.GetBitmap34() : selected ? ImageResources.GetBitmap38() : ImageResources.GetBitmap32();
+			Bitmap leftImage = (hover && !selected) ? ImageResources.GetTabHoverLeft() : selected ? ImageResources.GetTabSelectedLeft() : ImageResources.GetTabNormalLeft();
+			Bitmap middleImage = (hover && !selected) ? ImageResources.GetTabHoverMiddle() : selected ? ImageResources.GetTabSelectedMiddle() : ImageResources.GetTabNormalMiddle();
+			Bitmap rightImage = (hover && !selected) ? ImageResources.GetTabHoverRight() : selected ? ImageResources.GetTabSelectedRight() : ImageResources.GetTabNormalRight();
 			TextureBrush midBrush = (hover && !selected) ? hoverBrush : selected ? selectedBrush : normalBrush;
 
             e.Graphics.DrawImageUnscaled(leftImage, new Point(xPos, 0));
@@ -92,7 +92,7 @@ namespace ZaldeZo.Controls
             // Advances by the selected right cap's width rather than the left image just drawn, so
             // the middle starts correctly only while all left and right cap images share one
             // width.
-            xPos += ImageResources.GetBitmap38().Width;
+            xPos += ImageResources.GetTabSelectedRight().Width;
 
             if (icon != null)
             {
@@ -149,13 +149,13 @@ namespace ZaldeZo.Controls
 		protected override void SetBoundsCore(int x, int y, int width, int height, BoundsSpecified specified)
         {
             // Fix the size of the control
-            width = TextSize.Width + ImageResources.GetBitmap32().Width + ImageResources.GetBitmap36().Width;
+            width = TextSize.Width + ImageResources.GetTabNormalRight().Width + ImageResources.GetTabNormalLeft().Width;
             if (icon != null)
             {
                 width += icon.Width + stackingPadding;
             }
             // Height is always the left cap image height, whatever the dock style asks for.
-            height = ImageResources.GetBitmap36().Height;
+            height = ImageResources.GetTabNormalLeft().Height;
             base.SetBoundsCore(x, y, width, height, specified);
         }
 

@@ -132,11 +132,11 @@ namespace ZaldeZo.Controls
             this.SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
 
             // Use the color at the very bottom left corner to create the top line
-            Color lineColor = ImageResources.GetBitmap31().GetPixel(0, ImageResources.GetBitmap31().Height - 1);
+            Color lineColor = ImageResources.GetTabNormalMiddle().GetPixel(0, ImageResources.GetTabNormalMiddle().Height - 1);
             topLine = new Pen(lineColor, 1);
 
             // Use the color two pixels above the bottom left corner to create the rest of the bottom block's filling
-            Color blockColor = ImageResources.GetBitmap37().GetPixel(0, ImageResources.GetBitmap37().Height - 2);
+            Color blockColor = ImageResources.GetTabSelectedMiddle().GetPixel(0, ImageResources.GetTabSelectedMiddle().Height - 2);
             bottomBlockBrush = new SolidBrush(blockColor);
             tabsFont = this.Font;
             tabControls = new List<ElsalorSingleTab>();
@@ -196,10 +196,10 @@ namespace ZaldeZo.Controls
 
             // The line sits on the last row of the normal middle image, shifted down by the top
             // padding.
-            e.Graphics.DrawLine(topLine, new Point(0, ImageResources.GetBitmap31().Height - 1 + this.Padding.Top), new Point(this.Width, ImageResources.GetBitmap31().Height - 1 + this.Padding.Top));
+            e.Graphics.DrawLine(topLine, new Point(0, ImageResources.GetTabNormalMiddle().Height - 1 + this.Padding.Top), new Point(this.Width, ImageResources.GetTabNormalMiddle().Height - 1 + this.Padding.Top));
             // The block starts just below that line and its height subtracts the selected image's
             // height, so both images must share one height for the block to meet the line.
-            e.Graphics.FillRectangle(bottomBlockBrush, new Rectangle(new Point(0, ImageResources.GetBitmap31().Height + this.Padding.Top), new Size(this.Width, this.Height - ImageResources.GetBitmap37().Height - this.Padding.Top)));
+            e.Graphics.FillRectangle(bottomBlockBrush, new Rectangle(new Point(0, ImageResources.GetTabNormalMiddle().Height + this.Padding.Top), new Size(this.Width, this.Height - ImageResources.GetTabSelectedMiddle().Height - this.Padding.Top)));
         }
         #endregion
 

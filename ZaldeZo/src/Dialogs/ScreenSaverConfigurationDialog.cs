@@ -183,9 +183,9 @@ namespace ZaldeZo {
 			resources.ApplyResources(this.controlTabs, "controlTabs");
 			this.controlTabs.Name = "controlTabs";
 			this.controlTabs.Tabs = new ZaldeZo.Controls.ElsalorTabs.TabDefinition[] {
-        new ZaldeZo.Controls.ElsalorTabs.TabDefinition { Icon = ImageResources.GetBitmap28(), Text = Strings.ConfigurationDialog_Menu_Wallpaper },
-        new ZaldeZo.Controls.ElsalorTabs.TabDefinition { Icon = ImageResources.GetBitmap28(), Text = Strings.ConfigurationDialog_Menu_Screensaver },
-        new ZaldeZo.Controls.ElsalorTabs.TabDefinition { Icon = ImageResources.GetBitmap28(), Text = Strings.ConfigurationDialog_Menu_Settings }};
+        new ZaldeZo.Controls.ElsalorTabs.TabDefinition { Icon = ImageResources.GetTabIcon(), Text = Strings.ConfigurationDialog_Menu_Wallpaper },
+        new ZaldeZo.Controls.ElsalorTabs.TabDefinition { Icon = ImageResources.GetTabIcon(), Text = Strings.ConfigurationDialog_Menu_Screensaver },
+        new ZaldeZo.Controls.ElsalorTabs.TabDefinition { Icon = ImageResources.GetTabIcon(), Text = Strings.ConfigurationDialog_Menu_Settings }};
 			this.controlTabs.TabsFont = new System.Drawing.Font("Segoe UI", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
 			this.controlTabs.TabChanged += new System.EventHandler(this.controlTabs_TabChanged);
 			// 
@@ -210,7 +210,7 @@ namespace ZaldeZo {
 			// 
 			this.AcceptButton = this.buttonOK;
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
-			this.BackgroundImage = ((System.Drawing.Image)(ImageResources.GetBitmap03()));
+			this.BackgroundImage = ((System.Drawing.Image)(ImageResources.GetConfigurationDialogBackground()));
 			this.CancelButton = this.buttonCancel;
 			resources.ApplyResources(this, "$this");
 			this.Controls.Add(this.pictureBoxLogo);

@@ -48,9 +48,9 @@ namespace ZaldeZo.Dialogs {
             this.elsalorTabs1.TabIndex = 2;
             this.elsalorTabs1.TabsFont = new System.Drawing.Font("Segoe UI", 12F);
             this.elsalorTabs1.Tabs = new ZaldeZo.Controls.ElsalorTabs.TabDefinition[] {
-        new ZaldeZo.Controls.ElsalorTabs.TabDefinition { Icon = ImageResources.GetBitmap28(), Text = "Test 1" },
-        new ZaldeZo.Controls.ElsalorTabs.TabDefinition { Icon = ImageResources.GetBitmap28(), Text = "Test 2" },
-        new ZaldeZo.Controls.ElsalorTabs.TabDefinition { Icon = ImageResources.GetBitmap28(), Text = "Test 3" }};
+        new ZaldeZo.Controls.ElsalorTabs.TabDefinition { Icon = ImageResources.GetTabIcon(), Text = "Test 1" },
+        new ZaldeZo.Controls.ElsalorTabs.TabDefinition { Icon = ImageResources.GetTabIcon(), Text = "Test 2" },
+        new ZaldeZo.Controls.ElsalorTabs.TabDefinition { Icon = ImageResources.GetTabIcon(), Text = "Test 3" }};
             this.elsalorTabs1.TabChanged += new System.EventHandler(delegate(object sender, EventArgs e)
             {
             });
