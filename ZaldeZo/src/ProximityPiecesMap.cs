@@ -10,7 +10,7 @@ namespace ZaldeZo
     /// </summary>
     public class ProximityPiecesMap : IPiecesMap
     {
-        public const int DEFAULT_PROXMITY_GROUP_SIZE = 4;
+        public const int DEFAULT_PROXIMITY_GROUP_SIZE = 4;
         public const float DEFAULT_LIGHTNESS_WEIGHT_RATIO = 2.0f;
 
         #region Attributes
@@ -28,7 +28,7 @@ namespace ZaldeZo
             get { return _proximityGroupSize; }
             set { _proximityGroupSize = value; }
         }
-        public float LIghtnessWeightRatio
+        public float LightnessWeightRatio
         {
             get { return _lightness; }
             set { _lightness = value; }
@@ -39,7 +39,7 @@ namespace ZaldeZo
 
         public ProximityPiecesMap()
         {
-            _proximityGroupSize = DEFAULT_PROXMITY_GROUP_SIZE;
+            _proximityGroupSize = DEFAULT_PROXIMITY_GROUP_SIZE;
             _lightness = DEFAULT_LIGHTNESS_WEIGHT_RATIO;
             Create();
         }
@@ -68,7 +68,7 @@ namespace ZaldeZo
             if (_map[indexes[0], indexes[1], indexes[2]] != null)
                 pg = _map[indexes[0], indexes[1], indexes[2]];
             else
-                pg = GetNearestPiecesGorup(indexes[0], indexes[1], indexes[2], 3, useRandomness);
+                pg = GetNearestPiecesGroup(indexes[0], indexes[1], indexes[2], 3, useRandomness);
             #endregion
 
             // An empty map has no piece to give.
@@ -79,9 +79,9 @@ namespace ZaldeZo
                 return pg.Pieces[0].Photo;
 
             // The upper bound of Random.Next is exclusive, so every piece of the group can be picked.
-            int index1 = _rand.Next(0, pg.Pieces.Count);
+            int pick = _rand.Next(0, pg.Pieces.Count);
 
-            return pg.Pieces[index1].Photo;
+            return pg.Pieces[pick].Photo;
         }
 
         public void AddPiece(LabColor index, IPhoto piece)
@@ -121,7 +121,7 @@ namespace ZaldeZo
         /// Searches cube shells of growing width around the cell and stops at the first shell with
         /// any piece; with readAll false it returns the first non-empty cell found.
         /// </summary>
-        PieceCollection GetNearestPiecesGorup(int L, int A, int B, int range, bool readAll)
+        PieceCollection GetNearestPiecesGroup(int L, int A, int B, int range, bool readAll)
         {
             PieceCollection ret = new PieceCollection();
 
@@ -132,8 +132,8 @@ namespace ZaldeZo
 
                 // A and B reach is the L reach divided by the lightness weight and rounded up, so
                 // for range 5 and ratio 2, L spans two cells either side and A and B span one.
-                int A_delta = (int)Math.Ceiling(((range - 1) / 2f) / LIghtnessWeightRatio);
-                int B_delta = (int)Math.Ceiling(((range - 1) / 2f) / LIghtnessWeightRatio);
+                int A_delta = (int)Math.Ceiling(((range - 1) / 2f) / LightnessWeightRatio);
+                int B_delta = (int)Math.Ceiling(((range - 1) / 2f) / LightnessWeightRatio);
 
                 #region L outside
                 int LStart = Math.Max(L - delta, 0);
