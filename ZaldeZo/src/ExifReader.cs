@@ -42,7 +42,7 @@ namespace ZaldeZo
 		/// While false, the To* converters decode most-significant byte first on any machine, which
 		/// is the order the JPEG marker and segment length reads rely on.
 		/// </summary>
-		private bool mBigEndian;
+		private bool mLittleEndian;
 		/// <summary>
 		/// Absolute file position of the TIFF header; every offset stored inside the EXIF data is
 		/// relative to it.
@@ -59,7 +59,7 @@ namespace ZaldeZo
 		/// <para>See <see cref="Files.ListFilesRaw(string,string[],SearchOption)"/> to easily find valid JPEG files on the file system.</para>
 		/// </remarks>
 		public ExifReader(string fileName) {
-			mBigEndian = false;
+			mLittleEndian = false;
 
 			try {
 				// FileShare.ReadWrite lets the photo stay open in other programs while it is read.
@@ -127,7 +127,7 @@ namespace ZaldeZo
 
 		private ushort ToUshort(byte[] buffer) {
 			// Array.Reverse works in place, so the caller's buffer is changed by this call.
-			if (mBigEndian != BitConverter.IsLittleEndian) {
+			if (mLittleEndian != BitConverter.IsLittleEndian) {
 				Array.Reverse(buffer);
 			}
 			return BitConverter.ToUInt16(buffer, 0);
@@ -159,31 +159,31 @@ namespace ZaldeZo
 			return (double)n / d;
 		}
 		private uint ToUint(byte[] buffer) {
-			if (mBigEndian != BitConverter.IsLittleEndian) {
+			if (mLittleEndian != BitConverter.IsLittleEndian) {
 				Array.Reverse(buffer);
 			}
 			return BitConverter.ToUInt32(buffer, 0);
 		}
 		private int ToInt(byte[] buffer) {
-			if (mBigEndian != BitConverter.IsLittleEndian) {
+			if (mLittleEndian != BitConverter.IsLittleEndian) {
 				Array.Reverse(buffer);
 			}
 			return BitConverter.ToInt32(buffer, 0);
 		}
 		private double ToDouble(byte[] buffer) {
-			if (mBigEndian != BitConverter.IsLittleEndian) {
+			if (mLittleEndian != BitConverter.IsLittleEndian) {
 				Array.Reverse(buffer);
 			}
 			return BitConverter.ToDouble(buffer, 0);
 		}
 		private float ToFloat(byte[] buffer) {
-			if (mBigEndian != BitConverter.IsLittleEndian) {
+			if (mLittleEndian != BitConverter.IsLittleEndian) {
 				Array.Reverse(buffer);
 			}
 			return BitConverter.ToSingle(buffer, 0);
 		}
 		private short ToShort(byte[] buffer) {
-			if (mBigEndian != BitConverter.IsLittleEndian) {
+			if (mLittleEndian != BitConverter.IsLittleEndian) {
 				Array.Reverse(buffer);
 			}
 			return BitConverter.ToInt16(buffer, 0);
@@ -257,7 +257,7 @@ namespace ZaldeZo
 			mTiffOffset = mReader.BaseStream.Position; // Save this location as a base for offset calculations
 			// From here on, every multi-byte read is decoded according to this flag, which the
 			// converters read as false for "MM" (big-endian) data.
-			mBigEndian = ReadString(2) != "MM";
+			mLittleEndian = ReadString(2) != "MM";
 			if (ReadUshort() != 42) { // 0x002A
 				throw new Exception("Incorrect formatting in the JPEG header");
 			}
@@ -302,21 +302,20 @@ namespace ZaldeZo
 		/// <returns>True if the value is found and <paramref name="result"/> contains the value; otherwise false and <paramref name="result"/> is null.</returns>
 		/// <exception cref="T:System.InvalidCastException" >When the type <typeparamref name="T"/> does not match the type of the EXIF data</exception>
 		public bool GetTagValue<T>(ushort tagID, out T result) {
-			UInt16 tag;
+			UInt16 dataType;
 			UInt32 length;
-			// tag receives the entry's data type code, not the tag ID; length is the element
-			// count.
-			byte[] vals = GetTagRawData(tagID, out tag, out length);
+			// length is the element count.
+			byte[] vals = GetTagRawData(tagID, out dataType, out length);
 			if (vals == null) {
 				result = default(T);
 				return false;
 			}
 
-			byte sizeof_T = GetSizeofExifDataType(tag);
+			byte sizeof_T = GetSizeofExifDataType(dataType);
 
 			// (T)(object) unboxes, so T must be exactly the stored type: a ushort value requested
 			// as int throws InvalidCastException.
-			switch (tag) {
+			switch (dataType) {
 				case 1: // byte
 					// A count of 1 returns a scalar; any other count returns an array such as
 					// byte[] or ushort[].
@@ -412,14 +411,14 @@ namespace ZaldeZo
 					}
 					return true;
 				default:
-					throw new Exception(String.Format("Exif tag of type {0} was not expected. Unable to convert.", tag));
+					throw new Exception(String.Format("Exif tag of type {0} was not expected. Unable to convert.", dataType));
 			}
 		}
 
-		private byte[] GetTagRawData(ushort tagID, out UInt16 tag, out UInt32 length) {
+		private byte[] GetTagRawData(ushort tagID, out UInt16 dataType, out UInt32 length) {
 			// Returns null with zeroed outputs when the tag was not indexed or no stream is open.
 			if (mStream == null || mReader == null || mTagInfo == null || !mTagInfo.ContainsKey(tagID)) {
-				tag = 0;
+				dataType = 0;
 				length = 0;
 				return null;
 			}
@@ -432,13 +431,13 @@ namespace ZaldeZo
 			if (id != tagID) {
 				throw new Exception("Could not locate the specified EXIF tag");
 			}
-			tag = ReadUshort();
+			dataType = ReadUshort();
 			length = ReadUint();
 
 			byte[] offset = ReadBytes(4);
 
 			// Computed as long so that a large 32-bit count cannot overflow the product.
-			long num_bytes = (long)length * GetSizeofExifDataType(tag);
+			long num_bytes = (long)length * GetSizeofExifDataType(dataType);
 			// Values of up to 4 bytes sit inline in the entry's value field; larger ones are
 			// stored elsewhere, e.g. three ushorts need 6 bytes and are read through the offset.
 			if (num_bytes > 4) {
@@ -456,14 +455,14 @@ namespace ZaldeZo
 		}
 
 		/// <summary>
-		/// Returns the length in bytes of a single element of the specified tag.
+		/// Returns the length in bytes of a single element of the specified data type.
 		/// </summary>
-		/// <param name="tag">The EXIF tag</param>
+		/// <param name="dataType">The EXIF data type code</param>
 		/// <returns>Length in bytes</returns>
-		private byte GetSizeofExifDataType(UInt16 tag) {
+		private byte GetSizeofExifDataType(UInt16 dataType) {
 			// Unknown type codes throw here, so GetTagValue and GetTagRawData also throw for such
 			// entries.
-			switch (tag) {
+			switch (dataType) {
 				case 1: // byte
 				case 2: // ascii
 				case 6: // sByte
@@ -481,7 +480,7 @@ namespace ZaldeZo
 				case 12: // double (64-bits)
 					return 8;
 				default:
-					throw new Exception(String.Format("Unrecognized EXIF tag 0x{0}", tag));
+					throw new Exception(String.Format("Unrecognized EXIF tag 0x{0}", dataType));
 			}
 		}
 
