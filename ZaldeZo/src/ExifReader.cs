@@ -215,27 +215,27 @@ namespace ZaldeZo
 		/// Skips the JPEG segments until the APP1 segment is found
 		/// </summary>
 		private void ReadJpegInfo() {
-			byte cbMarker = 0;
-			byte cbMarker2 = 0;
+			byte markerPrefix = 0;
+			byte marker = 0;
 			// Each pass reads one marker, and any byte other than 0xFF where a marker should start
 			// ends the search. Reading past the end of the file makes BinaryReader throw
 			// EndOfStreamException.
 			do {
-				cbMarker = mReader.ReadByte();
-				if (cbMarker != 0xFF) {
+				markerPrefix = mReader.ReadByte();
+				if (markerPrefix != 0xFF) {
 					break;
 				}
-				cbMarker2 = mReader.ReadByte();
-				if (cbMarker2 != 0xE1) {
+				marker = mReader.ReadByte();
+				if (marker != 0xE1) {
 					// skip the whole segment
 					ushort segmentLength = ReadUshort();
 					// The segment length counts its own two bytes, which were already read.
 					mReader.BaseStream.Seek(segmentLength - 2, SeekOrigin.Current);
 				}
 			}
-			while (cbMarker2 != 0xE1); // APP1
+			while (marker != 0xE1); // APP1
 
-			if (cbMarker != 0xFF || cbMarker2 != 0xE1) {
+			if (markerPrefix != 0xFF || marker != 0xE1) {
 				throw new Exception("Unable to locate the EXIF info within the image");
 			}
 		}
@@ -263,8 +263,8 @@ namespace ZaldeZo
 			}
 
 			// Offset of IFD0, relative to the TIFF header.
-			uint iifd0 = ReadUint();
-			mStream.Position = iifd0 + mTiffOffset; // Seek to location of the first Image File Directory
+			uint ifd0Offset = ReadUint();
+			mStream.Position = ifd0Offset + mTiffOffset; // Seek to location of the first Image File Directory
 			ReadIFD();
 
 			uint ifd;
