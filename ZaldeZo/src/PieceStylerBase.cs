@@ -66,16 +66,16 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
   {
     // If the shorter side is under 8 px, no photo or overlay is fetched and the piece falls back
     // to a solid disc.
-    if ((double) Math.Min(pieceSize.Width, pieceSize.Height) >= 8.0)
+    if (Math.Min(pieceSize.Width, pieceSize.Height) >= 8.0)
     {
       IPhoto piece = pieces.GetPiece(location, pieceSize);
       GraphicsPath path = new GraphicsPath();
       path.AddEllipse(new Rectangle(position, pieceSize));
       // The overlay is drawn onto a copy, so the piece's own image is left as it was.
       Bitmap bitmap = piece.RawImage.Clone() as Bitmap;
-      using (Graphics graphics = Graphics.FromImage((Image) bitmap))
+      using (Graphics graphics = Graphics.FromImage(bitmap))
       {
-        IPhoto photo = (IPhoto) null;
+        IPhoto photo = null;
         if (this.scaledOverlays.ContainsKey(pieceSize))
         {
           photo = this.scaledOverlays[pieceSize];
@@ -85,30 +85,30 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
           photo = this.overlay.Clone(pieceSize);
           this.scaledOverlays.Add(pieceSize, photo);
         }
-        graphics.DrawImageUnscaled((Image) photo.RawImage, Point.Empty);
+        graphics.DrawImageUnscaled(photo.RawImage, Point.Empty);
       }
-      TextureBrush textureBrush = new TextureBrush((Image) bitmap);
+      TextureBrush textureBrush = new TextureBrush(bitmap);
       // A TextureBrush tiles from the canvas origin. Without this shift the photo would be offset
       // inside the ellipse instead of starting at its top-left corner.
-      textureBrush.TranslateTransform((float) position.X, (float) position.Y);
-      canvas.FillPath((Brush) textureBrush, path);
+      textureBrush.TranslateTransform(position.X, position.Y);
+      canvas.FillPath(textureBrush, path);
       path.Dispose();
       bitmap.Dispose();
     }
     else
-      canvas.FillEllipse((Brush) new SolidBrush(color.ToRgb()), new Rectangle(position, pieceSize));
+      canvas.FillEllipse(new SolidBrush(color.ToRgb()), new Rectangle(position, pieceSize));
     // The rim is the same colour with L scaled by 0.9, drawn at alpha 128 (half opacity).
     LabColor labColor1 = LabColor.FromLab(color);
     labColor1.SetL(labColor1.L * 0.9);
-    canvas.DrawEllipse(new Pen((Brush) new SolidBrush(Color.FromArgb(128 /*0x80*/, labColor1.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
+    canvas.DrawEllipse(new Pen(new SolidBrush(Color.FromArgb(128, labColor1.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
     // A centred dot a quarter of the piece size. For a 40x40 piece at (0,0), the dot is 10x10 at
     // (15,15).
-    Size size = new Size((int) ((double) pieceSize.Width * 0.25), (int) ((double) pieceSize.Height * 0.25));
+    Size size = new Size((int) (pieceSize.Width * 0.25), (int) (pieceSize.Height * 0.25));
     Point point = new Point(position.X + (pieceSize.Width - size.Width) / 2, position.Y + (pieceSize.Height - size.Height) / 2);
-    canvas.FillEllipse((Brush) new SolidBrush(color.ToRgb()), new Rectangle(point, size));
+    canvas.FillEllipse(new SolidBrush(color.ToRgb()), new Rectangle(point, size));
     LabColor labColor2 = LabColor.FromLab(color);
     labColor2.SetL(labColor2.L * 1.1);
-    canvas.DrawEllipse(new Pen((Brush) new SolidBrush(Color.FromArgb(128 /*0x80*/, labColor2.ToRgb()))), point.X, point.Y, size.Width, size.Height);
+    canvas.DrawEllipse(new Pen(new SolidBrush(Color.FromArgb(128, labColor2.ToRgb()))), point.X, point.Y, size.Width, size.Height);
   }
 
   private void DrawFramedPiece(
@@ -122,17 +122,17 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
     LabColor labColor = LabColor.FromLab(color);
     labColor.SetL(labColor.L * 1.1);
     // Pieces with a side under 4 px get no photo, only the frame outline drawn below.
-    if ((double) Math.Min(pieceSize.Width, pieceSize.Height) >= 4.0)
+    if (Math.Min(pieceSize.Width, pieceSize.Height) >= 4.0)
     {
       IPhoto piece = pieces.GetPiece(location, pieceSize);
       GraphicsPath path = new GraphicsPath();
       path.AddEllipse(new Rectangle(position, pieceSize));
-      TextureBrush textureBrush = new TextureBrush((Image) piece.RawImage);
-      textureBrush.TranslateTransform((float) position.X, (float) position.Y);
-      canvas.FillPath((Brush) textureBrush, path);
+      TextureBrush textureBrush = new TextureBrush(piece.RawImage);
+      textureBrush.TranslateTransform(position.X, position.Y);
+      canvas.FillPath(textureBrush, path);
       path.Dispose();
     }
-    canvas.DrawEllipse(new Pen((Brush) new SolidBrush(labColor.ToRgb())), position.X, position.Y, pieceSize.Width, pieceSize.Height);
+    canvas.DrawEllipse(new Pen(new SolidBrush(labColor.ToRgb())), position.X, position.Y, pieceSize.Width, pieceSize.Height);
   }
 
   private void DrawFramedColorPiece(
@@ -143,27 +143,27 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
     Size pieceSize,
     Point position)
   {
-    canvas.FillEllipse((Brush) new SolidBrush(color.ToRgb()), new Rectangle(position, pieceSize));
+    canvas.FillEllipse(new SolidBrush(color.ToRgb()), new Rectangle(position, pieceSize));
     LabColor labColor1 = LabColor.FromLab(color);
     labColor1.SetL(labColor1.L * 0.9);
-    canvas.DrawEllipse(new Pen((Brush) new SolidBrush(Color.FromArgb(128 /*0x80*/, labColor1.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
+    canvas.DrawEllipse(new Pen(new SolidBrush(Color.FromArgb(128, labColor1.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
     // The inner photo disc is 75% of the piece. For 40x40 it is 30x30, inset by 5 px, and the
     // photo is fetched at this inner size.
-    Size size = new Size((int) ((double) pieceSize.Width * 0.75), (int) ((double) pieceSize.Height * 0.75));
+    Size size = new Size((int) (pieceSize.Width * 0.75), (int) (pieceSize.Height * 0.75));
     Point point = new Point(position.X + (pieceSize.Width - size.Width) / 2, position.Y + (pieceSize.Height - size.Height) / 2);
     LabColor labColor2 = LabColor.FromLab(color);
     labColor2.SetL(labColor2.L * 1.1);
     // If the inner disc is under 4 px on a side, only the coloured disc and the inner outline are
     // drawn.
-    if ((double) Math.Min(size.Width, size.Height) >= 4.0)
+    if (Math.Min(size.Width, size.Height) >= 4.0)
     {
       IPhoto piece = pieces.GetPiece(location, size);
       GraphicsPath path = new GraphicsPath();
       path.AddEllipse(new Rectangle(point, size));
       Bitmap bitmap = piece.RawImage.Clone() as Bitmap;
-      using (Graphics graphics = Graphics.FromImage((Image) bitmap))
+      using (Graphics graphics = Graphics.FromImage(bitmap))
       {
-        IPhoto photo = (IPhoto) null;
+        IPhoto photo = null;
         if (this.scaledOverlays.ContainsKey(size))
         {
           photo = this.scaledOverlays[size];
@@ -173,41 +173,41 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
           photo = this.overlay.Clone(size);
           this.scaledOverlays.Add(size, photo);
         }
-        graphics.DrawImageUnscaled((Image) photo.RawImage, Point.Empty);
+        graphics.DrawImageUnscaled(photo.RawImage, Point.Empty);
       }
-      TextureBrush textureBrush = new TextureBrush((Image) bitmap);
-      textureBrush.TranslateTransform((float) point.X, (float) point.Y);
-      canvas.FillPath((Brush) textureBrush, path);
+      TextureBrush textureBrush = new TextureBrush(bitmap);
+      textureBrush.TranslateTransform(point.X, point.Y);
+      canvas.FillPath(textureBrush, path);
       path.Dispose();
       bitmap.Dispose();
     }
-    canvas.DrawEllipse(new Pen((Brush) new SolidBrush(labColor2.ToRgb())), point.X, point.Y, size.Width, size.Height);
+    canvas.DrawEllipse(new Pen(new SolidBrush(labColor2.ToRgb())), point.X, point.Y, size.Width, size.Height);
   }
 
   private void DrawFrame(Graphics canvas, LabColor color, Size pieceSize, Point position)
   {
-    canvas.FillEllipse((Brush) new SolidBrush(color.ToRgb()), new Rectangle(position, pieceSize));
+    canvas.FillEllipse(new SolidBrush(color.ToRgb()), new Rectangle(position, pieceSize));
     LabColor labColor1 = LabColor.FromLab(color);
     labColor1.SetL(labColor1.L * 0.9);
-    canvas.DrawEllipse(new Pen((Brush) new SolidBrush(Color.FromArgb(128 /*0x80*/, labColor1.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
+    canvas.DrawEllipse(new Pen(new SolidBrush(Color.FromArgb(128, labColor1.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
     // The inner disc is half the piece size. For 40x40 it is 20x20 at offset 10, filled with L
     // scaled by 1.2 at half opacity.
-    Size size = new Size((int) ((double) pieceSize.Width * 0.5), (int) ((double) pieceSize.Height * 0.5));
+    Size size = new Size((int) (pieceSize.Width * 0.5), (int) (pieceSize.Height * 0.5));
     Point point = new Point(position.X + (pieceSize.Width - size.Width) / 2, position.Y + (pieceSize.Height - size.Height) / 2);
     LabColor labColor2 = LabColor.FromLab(color);
     labColor2.SetL(labColor2.L * 1.2);
-    canvas.FillEllipse((Brush) new SolidBrush(Color.FromArgb(128 /*0x80*/, labColor2.ToRgb())), new Rectangle(point, size));
+    canvas.FillEllipse(new SolidBrush(Color.FromArgb(128, labColor2.ToRgb())), new Rectangle(point, size));
     LabColor labColor3 = LabColor.FromLab(color);
     labColor3.SetL(labColor3.L * 1.1);
-    canvas.DrawEllipse(new Pen((Brush) new SolidBrush(labColor3.ToRgb())), point.X, point.Y, size.Width, size.Height);
+    canvas.DrawEllipse(new Pen(new SolidBrush(labColor3.ToRgb())), point.X, point.Y, size.Width, size.Height);
   }
 
   private void DrawColor(Graphics canvas, LabColor color, Size pieceSize, Point position)
   {
-    canvas.FillEllipse((Brush) new SolidBrush(color.ToRgb()), new Rectangle(position, pieceSize));
+    canvas.FillEllipse(new SolidBrush(color.ToRgb()), new Rectangle(position, pieceSize));
     LabColor labColor = LabColor.FromLab(color);
     labColor.SetL(labColor.L * 0.9);
-    canvas.DrawEllipse(new Pen((Brush) new SolidBrush(Color.FromArgb(128 /*0x80*/, labColor.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
+    canvas.DrawEllipse(new Pen(new SolidBrush(Color.FromArgb(128, labColor.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
   }
 
   public override void DecorateMosaic(IPhoto photo, IPhoto mosaic, Rectangle grid_area, Size mosaic_size)
@@ -224,7 +224,7 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
     if (this.overlay != null)
     {
       this.overlay.Dispose();
-      this.overlay = (IPhoto) null;
+      this.overlay = null;
     }
     foreach (KeyValuePair<Size, IPhoto> keyValuePair in this.scaledOverlays)
       keyValuePair.Value.Dispose();
