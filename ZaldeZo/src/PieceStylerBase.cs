@@ -75,17 +75,17 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
       Bitmap bitmap = piece.RawImage.Clone() as Bitmap;
       using (Graphics graphics = Graphics.FromImage(bitmap))
       {
-        IPhoto photo = null;
+        IPhoto scaledOverlay = null;
         if (this.scaledOverlays.ContainsKey(pieceSize))
         {
-          photo = this.scaledOverlays[pieceSize];
+          scaledOverlay = this.scaledOverlays[pieceSize];
         }
         else
         {
-          photo = this.overlay.Clone(pieceSize);
-          this.scaledOverlays.Add(pieceSize, photo);
+          scaledOverlay = this.overlay.Clone(pieceSize);
+          this.scaledOverlays.Add(pieceSize, scaledOverlay);
         }
-        graphics.DrawImageUnscaled(photo.RawImage, Point.Empty);
+        graphics.DrawImageUnscaled(scaledOverlay.RawImage, Point.Empty);
       }
       TextureBrush textureBrush = new TextureBrush(bitmap);
       // A TextureBrush tiles from the canvas origin. Without this shift the photo would be offset
@@ -98,17 +98,17 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
     else
       canvas.FillEllipse(new SolidBrush(color.ToRgb()), new Rectangle(position, pieceSize));
     // The rim is the same colour with L scaled by 0.9, drawn at alpha 128 (half opacity).
-    LabColor labColor1 = LabColor.FromLab(color);
-    labColor1.SetL(labColor1.L * 0.9);
-    canvas.DrawEllipse(new Pen(new SolidBrush(Color.FromArgb(128, labColor1.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
+    LabColor outlineColor = LabColor.FromLab(color);
+    outlineColor.SetL(outlineColor.L * 0.9);
+    canvas.DrawEllipse(new Pen(new SolidBrush(Color.FromArgb(128, outlineColor.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
     // A centred dot a quarter of the piece size. For a 40x40 piece at (0,0), the dot is 10x10 at
     // (15,15).
     Size size = new Size((int) (pieceSize.Width * 0.25), (int) (pieceSize.Height * 0.25));
     Point point = new Point(position.X + (pieceSize.Width - size.Width) / 2, position.Y + (pieceSize.Height - size.Height) / 2);
     canvas.FillEllipse(new SolidBrush(color.ToRgb()), new Rectangle(point, size));
-    LabColor labColor2 = LabColor.FromLab(color);
-    labColor2.SetL(labColor2.L * 1.1);
-    canvas.DrawEllipse(new Pen(new SolidBrush(Color.FromArgb(128, labColor2.ToRgb()))), point.X, point.Y, size.Width, size.Height);
+    LabColor dotOutlineColor = LabColor.FromLab(color);
+    dotOutlineColor.SetL(dotOutlineColor.L * 1.1);
+    canvas.DrawEllipse(new Pen(new SolidBrush(Color.FromArgb(128, dotOutlineColor.ToRgb()))), point.X, point.Y, size.Width, size.Height);
   }
 
   private void DrawFramedPiece(
@@ -144,15 +144,15 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
     Point position)
   {
     canvas.FillEllipse(new SolidBrush(color.ToRgb()), new Rectangle(position, pieceSize));
-    LabColor labColor1 = LabColor.FromLab(color);
-    labColor1.SetL(labColor1.L * 0.9);
-    canvas.DrawEllipse(new Pen(new SolidBrush(Color.FromArgb(128, labColor1.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
+    LabColor outlineColor = LabColor.FromLab(color);
+    outlineColor.SetL(outlineColor.L * 0.9);
+    canvas.DrawEllipse(new Pen(new SolidBrush(Color.FromArgb(128, outlineColor.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
     // The inner photo disc is 75% of the piece. For 40x40 it is 30x30, inset by 5 px, and the
     // photo is fetched at this inner size.
     Size size = new Size((int) (pieceSize.Width * 0.75), (int) (pieceSize.Height * 0.75));
     Point point = new Point(position.X + (pieceSize.Width - size.Width) / 2, position.Y + (pieceSize.Height - size.Height) / 2);
-    LabColor labColor2 = LabColor.FromLab(color);
-    labColor2.SetL(labColor2.L * 1.1);
+    LabColor innerOutlineColor = LabColor.FromLab(color);
+    innerOutlineColor.SetL(innerOutlineColor.L * 1.1);
     // If the inner disc is under 4 px on a side, only the coloured disc and the inner outline are
     // drawn.
     if (Math.Min(size.Width, size.Height) >= 4.0)
@@ -163,17 +163,17 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
       Bitmap bitmap = piece.RawImage.Clone() as Bitmap;
       using (Graphics graphics = Graphics.FromImage(bitmap))
       {
-        IPhoto photo = null;
+        IPhoto scaledOverlay = null;
         if (this.scaledOverlays.ContainsKey(size))
         {
-          photo = this.scaledOverlays[size];
+          scaledOverlay = this.scaledOverlays[size];
         }
         else
         {
-          photo = this.overlay.Clone(size);
-          this.scaledOverlays.Add(size, photo);
+          scaledOverlay = this.overlay.Clone(size);
+          this.scaledOverlays.Add(size, scaledOverlay);
         }
-        graphics.DrawImageUnscaled(photo.RawImage, Point.Empty);
+        graphics.DrawImageUnscaled(scaledOverlay.RawImage, Point.Empty);
       }
       TextureBrush textureBrush = new TextureBrush(bitmap);
       textureBrush.TranslateTransform(point.X, point.Y);
@@ -181,25 +181,25 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
       path.Dispose();
       bitmap.Dispose();
     }
-    canvas.DrawEllipse(new Pen(new SolidBrush(labColor2.ToRgb())), point.X, point.Y, size.Width, size.Height);
+    canvas.DrawEllipse(new Pen(new SolidBrush(innerOutlineColor.ToRgb())), point.X, point.Y, size.Width, size.Height);
   }
 
   private void DrawFrame(Graphics canvas, LabColor color, Size pieceSize, Point position)
   {
     canvas.FillEllipse(new SolidBrush(color.ToRgb()), new Rectangle(position, pieceSize));
-    LabColor labColor1 = LabColor.FromLab(color);
-    labColor1.SetL(labColor1.L * 0.9);
-    canvas.DrawEllipse(new Pen(new SolidBrush(Color.FromArgb(128, labColor1.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
+    LabColor outlineColor = LabColor.FromLab(color);
+    outlineColor.SetL(outlineColor.L * 0.9);
+    canvas.DrawEllipse(new Pen(new SolidBrush(Color.FromArgb(128, outlineColor.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
     // The inner disc is half the piece size. For 40x40 it is 20x20 at offset 10, filled with L
     // scaled by 1.2 at half opacity.
     Size size = new Size((int) (pieceSize.Width * 0.5), (int) (pieceSize.Height * 0.5));
     Point point = new Point(position.X + (pieceSize.Width - size.Width) / 2, position.Y + (pieceSize.Height - size.Height) / 2);
-    LabColor labColor2 = LabColor.FromLab(color);
-    labColor2.SetL(labColor2.L * 1.2);
-    canvas.FillEllipse(new SolidBrush(Color.FromArgb(128, labColor2.ToRgb())), new Rectangle(point, size));
-    LabColor labColor3 = LabColor.FromLab(color);
-    labColor3.SetL(labColor3.L * 1.1);
-    canvas.DrawEllipse(new Pen(new SolidBrush(labColor3.ToRgb())), point.X, point.Y, size.Width, size.Height);
+    LabColor innerFillColor = LabColor.FromLab(color);
+    innerFillColor.SetL(innerFillColor.L * 1.2);
+    canvas.FillEllipse(new SolidBrush(Color.FromArgb(128, innerFillColor.ToRgb())), new Rectangle(point, size));
+    LabColor innerOutlineColor = LabColor.FromLab(color);
+    innerOutlineColor.SetL(innerOutlineColor.L * 1.1);
+    canvas.DrawEllipse(new Pen(new SolidBrush(innerOutlineColor.ToRgb())), point.X, point.Y, size.Width, size.Height);
   }
 
   private void DrawColor(Graphics canvas, LabColor color, Size pieceSize, Point position)
