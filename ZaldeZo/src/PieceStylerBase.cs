@@ -210,7 +210,7 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
     canvas.DrawEllipse(new Pen(new SolidBrush(Color.FromArgb(128, labColor.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
   }
 
-  public override void DecorateMosaic(IPhoto photo, IPhoto mosaic, Rectangle grid_area, Size mosaic_size)
+  public override void DecorateMosaic(IPhoto photo, IPhoto mosaic, Rectangle area, Size pieceSize)
   {
   }
 
