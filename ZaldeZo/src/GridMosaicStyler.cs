@@ -15,16 +15,16 @@ internal sealed partial class GridMosaicStyler : IStillMosaicStyler
   /// </summary>
   public void PrepareMosaic(
     Rectangle grid_area,
-    Size mosaic_size,
+    Size pieceSize,
     PositionedPiece[,] mosaic_pieces_positions)
   {
     // Dimension 0 of the positions array is taken as the row count and dimension 1 as the column
     // count.
     this.rowCount = mosaic_pieces_positions.GetLength(0);
     this.columnCount = mosaic_pieces_positions.GetLength(1);
-    // Tiles are 1.6 times mosaic_size; the factor is float 1.6 widened to double. With 50x50 the
+    // Tiles are 1.6 times pieceSize; the factor is float 1.6 widened to double. With 50x50 the
     // tile is 80x80, and centring it overhangs the piece by 15 px on every side.
-    this.tileSize = new Size((int) ((double) mosaic_size.Width * 1.60000002384186), (int) ((double) mosaic_size.Height * 1.60000002384186));
+    this.tileSize = new Size((int) (pieceSize.Width * 1.60000002384186), (int) (pieceSize.Height * 1.60000002384186));
     this.tiles = new Dictionary<GridMosaicStyler.TilePosition, IPhoto>(14);
     this.tiles[GridMosaicStyler.TilePosition.TopLeft] = this.LoadTile(ImageResources.GetBitmap10(), this.tileSize);
     this.tiles[GridMosaicStyler.TilePosition.Top] = this.LoadTile(ImageResources.GetBitmap20(), this.tileSize);
@@ -54,31 +54,31 @@ internal sealed partial class GridMosaicStyler : IStillMosaicStyler
     LabColor color,
     IStylerPiecesHandler pieces)
   {
-    IPhoto piece1 = this.GetTile(offset);
+    IPhoto mask = this.GetTile(offset);
     // The photo is fetched at tile size, not piece size, so it covers the whole mask pixel for
     // pixel.
-    IPhoto piece2 = pieces.GetPiece(location, new Size(this.tileSize.Width, this.tileSize.Height));
+    IPhoto piece = pieces.GetPiece(location, new Size(this.tileSize.Width, this.tileSize.Height));
     Bitmap bitmap = new Bitmap(this.tileSize.Width, this.tileSize.Height);
     IPhoto photo = CoreConfigurationManager.GetPhotoFactory().GetPhoto(bitmap);
     photo.EnterProtectedMode();
-    piece2.EnterProtectedMode();
+    piece.EnterProtectedMode();
     for (int x = 0; x < this.tileSize.Width; ++x)
     {
       for (int y = 0; y < this.tileSize.Height; ++y)
       {
-        byte* pixelPointer1 = piece1.GetPixelPointer(x, y);
-        byte* pixelPointer2 = piece2.GetPixelPointer(x, y);
+        byte* maskPixel = mask.GetPixelPointer(x, y);
+        byte* piecePixel = piece.GetPixelPointer(x, y);
         // A multiply blend: each of the first three bytes becomes mask times photo divided by 255,
         // and the mask's byte 3 is kept as alpha. For example, 200 and 128 give 100. A mask byte
         // of 255 leaves the photo byte unchanged.
-        photo.SetPixelPointer(x, y, pixelPointer1[3], (byte) ((double) pixelPointer1[2] * (double) pixelPointer2[2] / (double) byte.MaxValue), (byte) ((double) pixelPointer1[1] * (double) pixelPointer2[1] / (double) byte.MaxValue), (byte) ((double) *pixelPointer1 * (double) *pixelPointer2 / (double) byte.MaxValue));
+        photo.SetPixelPointer(x, y, maskPixel[3], (byte) ((double) maskPixel[2] * piecePixel[2] / byte.MaxValue), (byte) ((double) maskPixel[1] * piecePixel[1] / byte.MaxValue), (byte) ((double) *maskPixel * *piecePixel / byte.MaxValue));
       }
     }
-    piece2.ExitProtectedMode(false);
+    piece.ExitProtectedMode(false);
     photo.Release();
     // Shifts the tile up and left by half the overhang so it is centred on the piece. For an 80 px
     // tile on a 50 px piece the shift is 15 px.
-    g.DrawImageUnscaled((System.Drawing.Image) bitmap, new Point(location.X - (this.tileSize.Width - size.Width) / 2, location.Y - (this.tileSize.Height - size.Height) / 2));
+    g.DrawImageUnscaled(bitmap, new Point(location.X - (this.tileSize.Width - size.Width) / 2, location.Y - (this.tileSize.Height - size.Height) / 2));
     photo.ExitProtectedMode(true);
   }
 
@@ -86,7 +86,7 @@ internal sealed partial class GridMosaicStyler : IStillMosaicStyler
     IPhoto photo,
     IPhoto mosaic,
     Rectangle grid_area,
-    Size mosaic_size)
+    Size pieceSize)
   {
   }
 
