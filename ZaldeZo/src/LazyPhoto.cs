@@ -152,7 +152,7 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 	{
 		get
 		{
-			Bitmap managed_bitmap;
+			Bitmap bitmap;
 			lock (this)
 			{
 				// The buffer is unlocked before the bitmap is handed out, because a bitmap with
@@ -166,10 +166,9 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 				{
 					this.cacheFlusher.Flush();
 				}
-				Bitmap result = this.managed_bitmap;
-				managed_bitmap = result;
+				bitmap = this.managed_bitmap;
 			}
-			return managed_bitmap;
+			return bitmap;
 		}
 	}
 
@@ -183,8 +182,8 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 				{
 					this.LoadBitmap();
 					if (this.managed_bitmap == null) throw this.loadError;
-					Bitmap managed_bitmap = this.ResizeBitmap(this.managed_bitmap, this.size.Width, this.size.Height);
-					this.thumbnail = new LazyPhoto(managed_bitmap);
+					Bitmap resized = this.ResizeBitmap(this.managed_bitmap, this.size.Width, this.size.Height);
+					this.thumbnail = new LazyPhoto(resized);
 					// When the thumbnail is disposed, the cached reference is cleared so that the
 					// next access rebuilds it.
 					this.thumbnail.AddDisposed(new EventHandler(this.OnThumbnailDisposed));
@@ -334,8 +333,7 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 			{
 				this.pixelBuffer.Lock();
 			}
-			PixelBuffer buffer = this.pixelBuffer;
-			result = buffer;
+			result = this.pixelBuffer;
 		}
 		return result;
 	}
