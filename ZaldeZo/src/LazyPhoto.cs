@@ -17,7 +17,7 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 
 	private LazyPhoto thumbnail;
 
-	private Size size;
+	private Size thumbnailSize;
 
 	private bool sizeLoaded;
 
@@ -54,16 +54,16 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 	{
 	}
 
-	public LazyPhoto(Bitmap bitmap, Size size_to_scale_to)
+	public LazyPhoto(Bitmap bitmap, Size thumbnailSize)
 	{
-		this.size = size_to_scale_to;
+		this.thumbnailSize = thumbnailSize;
 		this.managed_bitmap = bitmap;
 		this.actualSize = bitmap.Size;
 	}
 
-	public LazyPhoto(string path, Size size_to_scale_to)
+	public LazyPhoto(string path, Size thumbnailSize)
 	{
-		this.size = size_to_scale_to;
+		this.thumbnailSize = thumbnailSize;
 		this.key = path;
 		this.photo_path = path;
 	}
@@ -75,10 +75,10 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 		do
 		{
 			value = eventHandler;
-			EventHandler value2 = (EventHandler)Delegate.Combine(value, handler);
+			EventHandler updated = (EventHandler)Delegate.Combine(value, handler);
 			// This lock-free compare-exchange loop retries until no other thread has changed the
 			// handler list between the read and the swap.
-			eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.disposedHandlers, value2, value);
+			eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.disposedHandlers, updated, value);
 		}
 		while (eventHandler != value);
 	}
@@ -90,8 +90,8 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 		do
 		{
 			value = eventHandler;
-			EventHandler value2 = (EventHandler)Delegate.Remove(value, handler);
-			eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.disposedHandlers, value2, value);
+			EventHandler updated = (EventHandler)Delegate.Remove(value, handler);
+			eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.disposedHandlers, updated, value);
 		}
 		while (eventHandler != value);
 	}
@@ -182,7 +182,7 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 				{
 					this.LoadBitmap();
 					if (this.managed_bitmap == null) throw this.loadError;
-					Bitmap resized = this.ResizeBitmap(this.managed_bitmap, this.size.Width, this.size.Height);
+					Bitmap resized = this.ResizeBitmap(this.managed_bitmap, this.thumbnailSize.Width, this.thumbnailSize.Height);
 					this.thumbnail = new LazyPhoto(resized);
 					// When the thumbnail is disposed, the cached reference is cleared so that the
 					// next access rebuilds it.
@@ -408,8 +408,8 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 			if (angle > 0)
 			{
 				graphics.TranslateTransform(resized.Width / 2f, resized.Height / 2f);
-				graphics.RotateTransform((float)angle);
-				graphics.TranslateTransform(-(float)resized.Width / 2f, -(float)resized.Height / 2f);
+				graphics.RotateTransform(angle);
+				graphics.TranslateTransform(-resized.Width / 2f, -resized.Height / 2f);
 			}
 			Rectangle destination = new Rectangle(0, 0, width, height);
 			int side = Math.Min(source.Width, source.Height);
