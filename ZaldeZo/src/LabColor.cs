@@ -74,12 +74,12 @@ namespace ZaldeZo
                     green = (double)g / 255.0,
                     blue = (double)b / 255.0;
             // sRGB gamma expansion with the exponent 2.4, the inverse of the 1/2.4 in ToRgb.
-            double tmp = red > 0.04045 ? Math.Pow((red + 0.055) / 1.055, 2.4) : red / 12.92;
-            double tmp2 = green > 0.04045 ? Math.Pow((green + 0.055) / 1.055, 2.4) : green / 12.92;
-            double tmp3 = blue > 0.04045 ? Math.Pow((blue + 0.055) / 1.055, 2.4) : blue / 12.92;
-            double X = tmp * 0.4124 + tmp2 * 0.3576 + tmp3 * 0.1805;
-            double Y = tmp * 0.2126 + tmp2 * 0.7152 + tmp3 * 0.0722;
-            double Z = tmp * 0.0193 + tmp2 * 0.1192 + tmp3 * 0.9505;
+            double linearRed = red > 0.04045 ? Math.Pow((red + 0.055) / 1.055, 2.4) : red / 12.92;
+            double linearGreen = green > 0.04045 ? Math.Pow((green + 0.055) / 1.055, 2.4) : green / 12.92;
+            double linearBlue = blue > 0.04045 ? Math.Pow((blue + 0.055) / 1.055, 2.4) : blue / 12.92;
+            double X = linearRed * 0.4124 + linearGreen * 0.3576 + linearBlue * 0.1805;
+            double Y = linearRed * 0.2126 + linearGreen * 0.7152 + linearBlue * 0.0722;
+            double Z = linearRed * 0.0193 + linearGreen * 0.1192 + linearBlue * 0.9505;
             // White (255,255,255) gives Y near 1 and L near 100; black gives L 0.
             double L = 116.0 * Fxyz(Y / D65[1]) - 16;
             double A = 500.0 * (Fxyz(X / D65[0]) - Fxyz(Y / D65[1]));
@@ -134,11 +134,11 @@ namespace ZaldeZo
         /// </summary>
         public static LabColor FromRgb(int rgb)
         {
-            // The lowest byte goes to the first parameter, which is named r.
-            byte blue = (byte)((rgb >> 16) & 0xff);
+            // Red is in bits 16 to 23 and blue in the lowest byte, as in Color.ToArgb.
+            byte red = (byte)((rgb >> 16) & 0xff);
             byte green = (byte)((rgb >> 8) & 0xff);
-            byte red = (byte)(rgb & 0xff);
-            return LabColor.FromRgb(blue, green, red);
+            byte blue = (byte)(rgb & 0xff);
+            return LabColor.FromRgb(red, green, blue);
         }
         /// <summary>
         /// Build a new LabColor from ExtendedColor object
