@@ -60,12 +60,11 @@ namespace ZaldeZo
             int right = Math.Min(rect.Right, photo.Size.Width);
             int bottom = Math.Min(rect.Bottom, photo.Size.Height);
 
-            // Here y walks columns and x walks rows; GetPixelPointer takes (column, row).
-            for (int y = left; y < right; y++)
+            for (int x = left; x < right; x++)
             {
-                for (int x = top; x < bottom; x++)
+                for (int y = top; y < bottom; y++)
                 {
-                    pixelPtr = photo.GetPixelPointer(y, x);
+                    pixelPtr = photo.GetPixelPointer(x, y);
 
                     LabColor currentColor = LabColor.FromRgb(*( pixelPtr + 2), *( pixelPtr + 1), *pixelPtr);
 
