@@ -59,18 +59,18 @@ namespace ZaldeZo
             int halfPieceWidth = pieceSize.Width / 2;
             int halfPieceHeight = pieceSize.Height / 2;
 
-            for (int j = drawRectangle.Left; j < drawRectangle.Right; j++)
+            for (int x = drawRectangle.Left; x < drawRectangle.Right; x++)
             {
-                for (int k = drawRectangle.Top; k < drawRectangle.Bottom; k++)
+                for (int y = drawRectangle.Top; y < drawRectangle.Bottom; y++)
                 {
-                    int i = j - drawRectangle.Left;
-                    int indexCount = k - drawRectangle.Top;
+                    int offsetX = x - drawRectangle.Left;
+                    int offsetY = y - drawRectangle.Top;
 
                     // Indexes are relative to drawRectangle.Left/Top.
-                    int xIndex = i / pieceSize.Width;
-                    int yIndex = indexCount / pieceSize.Height;
+                    int xIndex = offsetX / pieceSize.Width;
+                    int yIndex = offsetY / pieceSize.Height;
 
-                    byte* outputColorPtr = outputPhoto.GetPixelPointer(j, k);
+                    byte* outputColorPtr = outputPhoto.GetPixelPointer(x, y);
                     outputPixelRed = *(outputColorPtr + 2);
                     outputPixelGreen = *(outputColorPtr + 1);
                     outputPixelBlue = *outputColorPtr;
@@ -80,10 +80,10 @@ namespace ZaldeZo
                     {
                         // Samples the input at the centre of the piece cell in image coordinates,
                         // clamped inside drawRectangle.
-                        int startX = ((j / pieceSize.Width) * pieceSize.Width);
-                        int startY = ((k / pieceSize.Height) * pieceSize.Height);
+                        int startX = ((x / pieceSize.Width) * pieceSize.Width);
+                        int startY = ((y / pieceSize.Height) * pieceSize.Height);
 
-                        byte* inputColorPtr = inputPhoto.GetPixelPointer(j, k);
+                        byte* inputColorPtr = inputPhoto.GetPixelPointer(x, y);
                         ExtendedColor inputColor = inputPhoto.GetPixelColor(new Point(Math.Min(startX + halfPieceWidth, drawRectangle.Right - 1), Math.Min(startY + halfPieceHeight, drawRectangle.Bottom - 1)));
 
                         outputPixelRed = MergeColors(inputColor.Red, *(inputColorPtr + 2), outputPixelRed);
@@ -92,10 +92,10 @@ namespace ZaldeZo
                     }
 
                     // True on the first or last column or row of a piece.
-                    bool outLeftBrickSide = (i % pieceSize.Width) == 0;
-                    bool outRightBrickSide = ((i + 1) % pieceSize.Width) == 0;
-                    bool outUpBrickSide = (indexCount % pieceSize.Height) == 0;
-                    bool outDownBrickSide = ((indexCount + 1) % pieceSize.Height) == 0;
+                    bool outLeftBrickSide = (offsetX % pieceSize.Width) == 0;
+                    bool outRightBrickSide = ((offsetX + 1) % pieceSize.Width) == 0;
+                    bool outUpBrickSide = (offsetY % pieceSize.Height) == 0;
+                    bool outDownBrickSide = ((offsetY + 1) % pieceSize.Height) == 0;
 
                     // For example, level 3 with diff 10 gives 0.3. Right and bottom edges are then
                     // multiplied by 1.3, left and top by 0.7, and results are capped at 255. A
@@ -117,7 +117,7 @@ namespace ZaldeZo
                     }
 
                     // Alpha is always written as 255.
-                    outputPhoto.SetPixelPointer(j, k, 255, outputPixelRed, outputPixelGreen, outputPixelBlue);
+                    outputPhoto.SetPixelPointer(x, y, 255, outputPixelRed, outputPixelGreen, outputPixelBlue);
                 }
             }
         }
