@@ -231,27 +231,25 @@ namespace ZaldeZo
                             drawSize = new Size((int)Math.Ceiling(sourceImage.Width / ratioY), (int)Math.Ceiling(sourceImage.Height / ratioY));
                         else
                             drawSize = new Size((int)Math.Ceiling(sourceImage.Width / ratioX), (int)Math.Ceiling(sourceImage.Height / ratioX));
-                        // In this branch x holds the vertical offset and y the horizontal one.
-                        // drawPoint swaps them back.
                         switch (thumbnailAttributes.VerticalAlignment)
                         {
                             case VerticalAlignmentTypes.Center:
-                                x = (thumbnailSize.Height - drawSize.Height) / 2;
+                                y = (thumbnailSize.Height - drawSize.Height) / 2;
                                 break;
                             case VerticalAlignmentTypes.Bottom:
-                                x = thumbnailSize.Height - drawSize.Height;
+                                y = thumbnailSize.Height - drawSize.Height;
                                 break;
                         }
                         switch (thumbnailAttributes.HorizontalAlignment)
                         {
                             case HorizontalAlignmentTypes.Center:
-                                y = (thumbnailSize.Width - drawSize.Width) / 2;
+                                x = (thumbnailSize.Width - drawSize.Width) / 2;
                                 break;
                             case HorizontalAlignmentTypes.Right:
-                                y = thumbnailSize.Width - drawSize.Width;
+                                x = thumbnailSize.Width - drawSize.Width;
                                 break;
                         }
-                        Point drawPoint = new Point(y, x);
+                        Point drawPoint = new Point(x, y);
                         // DrawRectangle records where the image landed, so callers can read it
                         // afterwards.
                         thumbnailAttributes.SetDrawRectangle(new Rectangle(drawPoint, drawSize));
