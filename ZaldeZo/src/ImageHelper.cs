@@ -20,28 +20,28 @@ namespace ZaldeZo
 
 		private static Dictionary<byte[], DimensionReader> BuildDictionary()
 		{
-			Dictionary<byte[], DimensionReader> tmp = new Dictionary<byte[], DimensionReader>();
+			Dictionary<byte[], DimensionReader> readers = new Dictionary<byte[], DimensionReader>();
 
 			//JPEG
 			byte[] jpegMagicNumber = new byte[2];
 			jpegMagicNumber[0] = 0xFF;
 			jpegMagicNumber[1] = 0xD8;
-			tmp.Add(jpegMagicNumber, ExtractJPEG);
+			readers.Add(jpegMagicNumber, ExtractJPEG);
 
 			//BMP
 			byte[] bmpMagicNumber = new byte[2];
 			bmpMagicNumber[0] = 66;
 			bmpMagicNumber[1] = 77;
-			tmp.Add(bmpMagicNumber, ExtractBMP);
+			readers.Add(bmpMagicNumber, ExtractBMP);
 
 			//GIF
-			tmp.Add(new byte[] { 71, 73, 70, 56, 55, 97 }, ExtractGIF); // GIF87a
-			tmp.Add(new byte[] { 71, 73, 70, 56, 57, 97 }, ExtractGIF); // GIF89a
+			readers.Add(new byte[] { 71, 73, 70, 56, 55, 97 }, ExtractGIF); // GIF87a
+			readers.Add(new byte[] { 71, 73, 70, 56, 57, 97 }, ExtractGIF); // GIF89a
 
 			//PNG
-			tmp.Add(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, ExtractPNG);
+			readers.Add(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, ExtractPNG);
 
-			return tmp;
+			return readers;
 		}
 
 		public static Size GetDimensions(string path)
@@ -232,7 +232,7 @@ namespace ZaldeZo
 			using (Graphics graphics = Graphics.FromImage(photo.RawImage))
 			{
 				int width, height, posX, posY;
-				float gradientStyle;
+				float gradientAngle;
 
 				switch (style)
 				{
@@ -244,7 +244,7 @@ namespace ZaldeZo
 						height = photo.RawImage.Height;
 						posX = 0;
 						posY = 0;
-						gradientStyle = 0;
+						gradientAngle = 0;
 						break;
 					case GradientStyles.RightToLeft:
 						width = (int)(photo.RawImage.Width * spreadRatio);
@@ -252,21 +252,21 @@ namespace ZaldeZo
 						posX = photo.RawImage.Width - width;
 						posY = 0;
 						// The angles 179 and 269 are one degree short of 180 and 270.
-						gradientStyle = 179;
+						gradientAngle = 179;
 						break;
 					case GradientStyles.TopToBottom:
 						width = photo.RawImage.Width;
 						height = (int)(photo.RawImage.Height * spreadRatio);
 						posX = 0;
 						posY = 0;
-						gradientStyle = 89;
+						gradientAngle = 89;
 						break;
 					case GradientStyles.BottomToTop:
 						width = photo.RawImage.Width;
 						height = (int)(photo.RawImage.Height * spreadRatio);
 						posX = 0;
 						posY = photo.RawImage.Height - height;
-						gradientStyle = 269;
+						gradientAngle = 269;
 						break;
 				}
 
@@ -274,13 +274,13 @@ namespace ZaldeZo
 
 				// Goes from opaque black at the start edge to transparent, so the image edge
 				// darkens and fades into the photo.
-				LinearGradientBrush topToBottomBrush = new LinearGradientBrush(rect,
+				LinearGradientBrush gradientBrush = new LinearGradientBrush(rect,
 																				Color.FromArgb(255, Color.Black),
 																				Color.FromArgb(0, Color.Black),
-																				gradientStyle);
+																				gradientAngle);
 
-				graphics.FillRectangle(topToBottomBrush, rect);
-				topToBottomBrush.Dispose();
+				graphics.FillRectangle(gradientBrush, rect);
+				gradientBrush.Dispose();
 			}
 		}
 	}
