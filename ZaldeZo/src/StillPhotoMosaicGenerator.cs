@@ -180,7 +180,7 @@ namespace ZaldeZo
 		{
 			// Counts pieces by area, so partial edge tiles are not counted; PieceSize must be
 			// non-zero.
-			int nbPhotos = (DrawRectangle.Width * DrawRectangle.Height)/(this.properties.PieceSize.Width*this.properties.PieceSize.Height);
+			int pieceCount = (DrawRectangle.Width * DrawRectangle.Height)/(this.properties.PieceSize.Width*this.properties.PieceSize.Height);
             if (string.IsNullOrEmpty(sourcePath)) sourcePath = "Image";
 			string txt=string.Format(@"
 Mosaique de : {0}
@@ -192,7 +192,7 @@ Temps: {5} , {6} ms/tuile
 Hit rate : {7} % 
 Fonctionnalites : TBA 
 Par Telmelor Pritatix ©2009 .NET Works
-",sourcePath,DrawRectangle,this.repository.Count,properties.PieceSize,nbPhotos,this.mosaicTime,(float)this.mosaicTime/(float)nbPhotos,PiecesCacheManager.GetHitRate());
+",sourcePath,DrawRectangle,this.repository.Count,properties.PieceSize,pieceCount,this.mosaicTime,(float)this.mosaicTime/(float)pieceCount,PiecesCacheManager.GetHitRate());
 			Font f=new Font("Arial",7,FontStyle.Regular);
 			Graphics g=Graphics.FromImage(outputBitmap);
             try
@@ -241,7 +241,7 @@ Par Telmelor Pritatix ©2009 .NET Works
 
             if (globalData.Data is DecorationWorkData) 
             { 
-                this.FinalizeMosaic(globalData, threadData, startY, endY); 
+                this.DecorateMosaic(globalData, threadData, startY, endY); 
             } 
             else if (globalData.Data is PieceWorkData) 
             { 
@@ -284,7 +284,7 @@ Par Telmelor Pritatix ©2009 .NET Works
                     // Each phase counts up to the total area, so the division by twice the area
                     // makes the colour pass fill the first half of progress and drawing the second
                     // half.
-                    thread.Progress = preparationData.Progress / (float)(preparationData.GetTotalArea()*2f);
+                    thread.Progress = preparationData.Progress / (preparationData.GetTotalArea()*2f);
                     color = null;
                     //on incremente realY pour éviter des divisions pénalisantes
                     realY+=this.properties.PieceSize.Height;
@@ -328,19 +328,19 @@ Par Telmelor Pritatix ©2009 .NET Works
 		/// </summary>
 		/// <param name="startY">debut de la bande horizontale</param>
 		/// <param name="endY">fin de la bande horizontale</param>
-		private void FinalizeMosaic(GlobalData global,ThreadData thread,int startY,int endY)
+		private void DecorateMosaic(GlobalData global,ThreadData thread,int startY,int endY)
 		{
 			//Chaque thread traite une bande horizontale
-			DecorationWorkData process=global.Data as DecorationWorkData;
-			IPhoto originalPhoto=process.Photo;
-			IPhoto destPhoto=process.MosaicPhoto;
-			Rectangle drawRectangle=process.Area;
+			DecorationWorkData decorationData=global.Data as DecorationWorkData;
+			IPhoto originalPhoto=decorationData.Photo;
+			IPhoto destPhoto=decorationData.MosaicPhoto;
+			Rectangle drawRectangle=decorationData.Area;
 
             properties.Styler.DecorateMosaic(originalPhoto, destPhoto, Rectangle.FromLTRB(drawRectangle.Left, startY, drawRectangle.Right, endY), properties.PieceSize);
 
             // Any band thread can set this, so it records that at least one band finished, not
             // that all of them did.
-            process.Completed = true;
+            decorationData.Completed = true;
         }
 
         /// <summary>
