@@ -50,10 +50,10 @@ namespace ZaldeZo
                 Configuration.Instance.WallpaperGradientStyle);
 
             // Add copyright
-            Font copyrigthFont = new Font("Segoe UI Light", 8, FontStyle.Bold);
+            Font copyrightFont = new Font("Segoe UI Light", 8, FontStyle.Bold);
             string copyrightString = string.Format(Strings.WallpaperGenerator_Copyright, Strings.CompanyName, Strings.WallpaperGenerator_RightReserved, DateTime.Now.Year);
-            this.AddWatermark(finalPhoto.RawImage, this.DrawRectangle, copyrightString, copyrigthFont, Color.White, true);
-            copyrigthFont.Dispose();
+            this.AddWatermark(finalPhoto.RawImage, this.DrawRectangle, copyrightString, copyrightFont, Color.White, true);
+            copyrightFont.Dispose();
 
             // Debug details are drawn on the image only while a debugger is attached.
             if (Debugger.IsAttached)
@@ -81,23 +81,23 @@ namespace ZaldeZo
         private void SaveAndSetResultWallpaper(Bitmap finalBitmap)
         {
             // First get the path
-            string wp1Path = GetCurrentWallpaperPath();
+            string wallpaperPath = GetCurrentWallpaperPath();
 
             // Save the image
             if (WallpaperGenerator.IsPngWallpaperSupported)
             {
                 // The format chosen here must match the extension from GetCurrentWallpaperPath, as
                 // both check IsPngWallpaperSupported.
-                finalBitmap.Save(wp1Path, ImageFormat.Png);
+                finalBitmap.Save(wallpaperPath, ImageFormat.Png);
             }
             else
             {
                 // Before Windows 8 the wallpaper is saved as a BMP.
-                finalBitmap.Save(wp1Path, ImageFormat.Bmp);
+                finalBitmap.Save(wallpaperPath, ImageFormat.Bmp);
             }
 
             // Set the path as the wallpaper
-            if (!ElsalorUtilities.SetWallaper(wp1Path, WallpaperStyle.Stretched))
+            if (!ElsalorUtilities.SetWallaper(wallpaperPath, WallpaperStyle.Stretched))
             {
                 // couldn't set wallpaper
                 throw new Exception("Couldn't set wallpaper!");
