@@ -24,8 +24,7 @@ namespace ZaldeZo
 			}
 
 			Size photoSize = new Size(pi.Width, pi.Height);
-			bool v = !Configuration.Instance.WallpaperOrientationAsDesktop || pi.IsLandscape == isMainScreenLandscape;
-			if (v)
+			if (!Configuration.Instance.WallpaperOrientationAsDesktop || pi.IsLandscape == isMainScreenLandscape)
 			{
 				if (photoSize.Width >= minSizeForScreensaverImage.Width)
 				{
