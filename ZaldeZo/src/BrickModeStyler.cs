@@ -117,7 +117,7 @@ namespace ZaldeZo
                     }
 
                     // Alpha is always written as 255.
-                    outputPhoto.SetPixelPointer(x, y, 255, outputPixelRed, outputPixelGreen, outputPixelBlue);
+                    outputPhoto.SetPixel(x, y, 255, outputPixelRed, outputPixelGreen, outputPixelBlue);
                 }
             }
         }

@@ -71,7 +71,7 @@ internal sealed partial class GridMosaicStyler : IStillMosaicStyler
         // A multiply blend: each of the first three bytes becomes mask times photo divided by 255,
         // and the mask's byte 3 is kept as alpha. For example, 200 and 128 give 100. A mask byte
         // of 255 leaves the photo byte unchanged.
-        photo.SetPixelPointer(x, y, maskPixel[3], (byte) ((double) maskPixel[2] * piecePixel[2] / byte.MaxValue), (byte) ((double) maskPixel[1] * piecePixel[1] / byte.MaxValue), (byte) ((double) *maskPixel * *piecePixel / byte.MaxValue));
+        photo.SetPixel(x, y, maskPixel[3], (byte) ((double) maskPixel[2] * piecePixel[2] / byte.MaxValue), (byte) ((double) maskPixel[1] * piecePixel[1] / byte.MaxValue), (byte) ((double) *maskPixel * *piecePixel / byte.MaxValue));
       }
     }
     piece.ExitProtectedMode(false);

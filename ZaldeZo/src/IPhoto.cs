@@ -10,7 +10,7 @@ namespace ZaldeZo
 		/// Returns a raw pointer; callers need an unsafe context.
 		/// </summary>
 		unsafe byte* GetPixelPointer(int x, int y);
-		void SetPixelPointer(int x, int y, byte alpha, byte red, byte green, byte blue);
+		void SetPixel(int x, int y, byte alpha, byte red, byte green, byte blue);
 		ExtendedColor GetPixelColor(Point point);
 
 		Size Size { get; }

@@ -111,7 +111,7 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 		return ExtendedColor.FromArgb(*(ptr + 3), *(ptr + 2), *(ptr + 1), *ptr);
 	}
 
-	public void SetPixelPointer(int x, int y, byte alpha, byte red, byte green, byte blue)
+	public void SetPixel(int x, int y, byte alpha, byte red, byte green, byte blue)
 	{
 		this.GetPixelBuffer().SetPixel(x, y, alpha, red, green, blue);
 	}
