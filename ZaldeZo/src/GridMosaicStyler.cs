@@ -100,11 +100,11 @@ internal sealed partial class GridMosaicStyler : IStillMosaicStyler
   protected PieceSizer GetDefaultSizeTable()
   {
     PieceSizer sizer = new PieceSizer();
-    sizer.Value1 = 120;
-    sizer.Value2 = 90;
-    sizer.Value3 = 60;
-    sizer.Value4 = 40;
-    sizer.Value5 = 20;
+    sizer.Tiny = 120;
+    sizer.Small = 90;
+    sizer.Medium = 60;
+    sizer.Big = 40;
+    sizer.Huge = 20;
     return sizer;
   }
 

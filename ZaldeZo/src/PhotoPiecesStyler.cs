@@ -108,11 +108,11 @@ internal sealed class PhotoPiecesStyler : MosaicStylerBase
 	protected override PieceSizer CreatePieceSizer()
 	{
 		PieceSizer sizer = new PieceSizer();
-		sizer.Value1 = 250;
-		sizer.Value2 = 167;
-		sizer.Value3 = 100;
-		sizer.Value4 = 63;
-		sizer.Value5 = 42;
+		sizer.Tiny = 250;
+		sizer.Small = 167;
+		sizer.Medium = 100;
+		sizer.Big = 63;
+		sizer.Huge = 42;
 		return sizer;
 	}
 }

@@ -5,7 +5,7 @@ using ZaldeZo;
 /// <summary>
 /// Turns a piece size type into a square piece size. Each table value is the number of pieces
 /// laid along the longer surface edge, so larger values give smaller pieces: the tables run from
-/// Value1 for Tiny (most pieces) down to Value5 for Huge (fewest).
+/// Tiny (most pieces) down to Huge (fewest).
 /// </summary>
 internal static class PieceSizing
 {
@@ -19,19 +19,19 @@ internal static class PieceSizing
 		switch (type)
 		{
 			case StillMosaicPieceSizeType.Tiny:
-				count = table.Value1;
+				count = table.Tiny;
 				break;
 			case StillMosaicPieceSizeType.Small:
-				count = table.Value2;
+				count = table.Small;
 				break;
 			case StillMosaicPieceSizeType.Medium:
-				count = table.Value3;
+				count = table.Medium;
 				break;
 			case StillMosaicPieceSizeType.Big:
-				count = table.Value4;
+				count = table.Big;
 				break;
 			case StillMosaicPieceSizeType.Huge:
-				count = table.Value5;
+				count = table.Huge;
 				break;
 			default:
 				throw new ArgumentOutOfRangeException("type", type, "Unknown piece size type.");
@@ -54,11 +54,11 @@ internal static class PieceSizing
 	public static PieceSizer DefaultTable()
 	{
 		PieceSizer table = new PieceSizer();
-		table.Value1 = 120;
-		table.Value2 = 90;
-		table.Value3 = 60;
-		table.Value4 = 40;
-		table.Value5 = 20;
+		table.Tiny = 120;
+		table.Small = 90;
+		table.Medium = 60;
+		table.Big = 40;
+		table.Huge = 20;
 		return table;
 	}
 }

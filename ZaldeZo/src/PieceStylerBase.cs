@@ -237,11 +237,11 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
   protected override PieceSizer CreatePieceSizer()
   {
     PieceSizer sizer = new PieceSizer();
-    sizer.Value1 = 150;
-    sizer.Value2 = 120;
-    sizer.Value3 = 90;
-    sizer.Value4 = 60;
-    sizer.Value5 = 30;
+    sizer.Tiny = 150;
+    sizer.Small = 120;
+    sizer.Medium = 90;
+    sizer.Big = 60;
+    sizer.Huge = 30;
     return sizer;
   }
 
