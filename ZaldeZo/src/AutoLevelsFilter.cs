@@ -88,9 +88,9 @@ namespace ZaldeZo
                         // Scaling every channel by target/intensity keeps their ratios. Results
                         // are clamped to 0..255. Bytes are in blue, green, red order.
                         long target = levels[intensity];
-                        *(pixel + 2) = (byte)Math.Min(Math.Max((float)(((*(pixel + 2)) * target) / ((float)intensity)), 0f), 255f);
-                        *(pixel + 1) = (byte)Math.Min(Math.Max((float)(((*(pixel + 1)) * target) / ((float)intensity)), 0f), 255f);
-                        *(pixel) = (byte)Math.Min(Math.Max((float)(((*(pixel)) * target) / ((float)intensity)), 0f), 255f);
+                        *(pixel + 2) = (byte)Math.Min(Math.Max(((*(pixel + 2)) * target) / ((float)intensity), 0f), 255f);
+                        *(pixel + 1) = (byte)Math.Min(Math.Max(((*(pixel + 1)) * target) / ((float)intensity), 0f), 255f);
+                        *(pixel) = (byte)Math.Min(Math.Max(((*(pixel)) * target) / ((float)intensity), 0f), 255f);
                     }
                 }
             }
