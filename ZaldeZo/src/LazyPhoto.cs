@@ -17,7 +17,7 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 
 	private LazyPhoto thumbnail;
 
-	private Size size;
+	private Size thumbnailSize;
 
 	private bool sizeLoaded;
 
@@ -54,16 +54,16 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 	{
 	}
 
-	public LazyPhoto(Bitmap bitmap, Size size_to_scale_to)
+	public LazyPhoto(Bitmap bitmap, Size thumbnailSize)
 	{
-		this.size = size_to_scale_to;
+		this.thumbnailSize = thumbnailSize;
 		this.managed_bitmap = bitmap;
 		this.actualSize = bitmap.Size;
 	}
 
-	public LazyPhoto(string path, Size size_to_scale_to)
+	public LazyPhoto(string path, Size thumbnailSize)
 	{
-		this.size = size_to_scale_to;
+		this.thumbnailSize = thumbnailSize;
 		this.key = path;
 		this.photo_path = path;
 	}
@@ -75,10 +75,10 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 		do
 		{
 			value = eventHandler;
-			EventHandler value2 = (EventHandler)Delegate.Combine(value, handler);
+			EventHandler updated = (EventHandler)Delegate.Combine(value, handler);
 			// This lock-free compare-exchange loop retries until no other thread has changed the
 			// handler list between the read and the swap.
-			eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.disposedHandlers, value2, value);
+			eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.disposedHandlers, updated, value);
 		}
 		while (eventHandler != value);
 	}
@@ -90,8 +90,8 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 		do
 		{
 			value = eventHandler;
-			EventHandler value2 = (EventHandler)Delegate.Remove(value, handler);
-			eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.disposedHandlers, value2, value);
+			EventHandler updated = (EventHandler)Delegate.Remove(value, handler);
+			eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.disposedHandlers, updated, value);
 		}
 		while (eventHandler != value);
 	}
@@ -111,7 +111,7 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 		return ExtendedColor.FromArgb(*(ptr + 3), *(ptr + 2), *(ptr + 1), *ptr);
 	}
 
-	public void SetPixelPointer(int x, int y, byte alpha, byte red, byte green, byte blue)
+	public void SetPixel(int x, int y, byte alpha, byte red, byte green, byte blue)
 	{
 		this.GetPixelBuffer().SetPixel(x, y, alpha, red, green, blue);
 	}
@@ -152,7 +152,7 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 	{
 		get
 		{
-			Bitmap managed_bitmap;
+			Bitmap bitmap;
 			lock (this)
 			{
 				// The buffer is unlocked before the bitmap is handed out, because a bitmap with
@@ -166,10 +166,9 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 				{
 					this.cacheFlusher.Flush();
 				}
-				Bitmap result = this.managed_bitmap;
-				managed_bitmap = result;
+				bitmap = this.managed_bitmap;
 			}
-			return managed_bitmap;
+			return bitmap;
 		}
 	}
 
@@ -183,8 +182,8 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 				{
 					this.LoadBitmap();
 					if (this.managed_bitmap == null) throw this.loadError;
-					Bitmap managed_bitmap = this.ResizeBitmap(this.managed_bitmap, this.size.Width, this.size.Height);
-					this.thumbnail = new LazyPhoto(managed_bitmap);
+					Bitmap resized = this.ResizeBitmap(this.managed_bitmap, this.thumbnailSize.Width, this.thumbnailSize.Height);
+					this.thumbnail = new LazyPhoto(resized);
 					// When the thumbnail is disposed, the cached reference is cleared so that the
 					// next access rebuilds it.
 					this.thumbnail.AddDisposed(new EventHandler(this.OnThumbnailDisposed));
@@ -334,8 +333,7 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 			{
 				this.pixelBuffer.Lock();
 			}
-			PixelBuffer buffer = this.pixelBuffer;
-			result = buffer;
+			result = this.pixelBuffer;
 		}
 		return result;
 	}
@@ -410,8 +408,8 @@ internal sealed partial class LazyPhoto : IPhoto, IReleasable, IDisposable
 			if (angle > 0)
 			{
 				graphics.TranslateTransform(resized.Width / 2f, resized.Height / 2f);
-				graphics.RotateTransform((float)angle);
-				graphics.TranslateTransform(-(float)resized.Width / 2f, -(float)resized.Height / 2f);
+				graphics.RotateTransform(angle);
+				graphics.TranslateTransform(-resized.Width / 2f, -resized.Height / 2f);
 			}
 			Rectangle destination = new Rectangle(0, 0, width, height);
 			int side = Math.Min(source.Width, source.Height);
