@@ -21,8 +21,8 @@ internal static class EmbeddedImages
 	internal static Image UpdateAvailableIcon() => blank;
 	internal static Image ShareIcon() => blank;
 	internal static Image QuitIcon() => blank;
-	internal static Image dg() => blank;
-	internal static Image dh() => blank;
+	internal static Image RotateLeftIcon() => blank;
+	internal static Image RotateRightIcon() => blank;
 
 	internal static Icon AppIcon() => blankIcon;
 	internal static Icon AppIconOff() => blankIcon;

@@ -220,13 +220,13 @@ public sealed class ImageViewerForm : Form
 		};
 		rotateLeftPictureBox.Cursor = Cursors.Hand;
 		componentResourceManager.ApplyResources(rotateLeftPictureBox, ResourceKeys.br(-927832462));
-		rotateLeftPictureBox.Image = EmbeddedImages.dg();
+		rotateLeftPictureBox.Image = EmbeddedImages.RotateLeftIcon();
 		rotateLeftPictureBox.Name = ResourceKeys.br(-927832462);
 		rotateLeftPictureBox.TabStop = false;
 		rotateLeftPictureBox.Click += rotateLeftPictureBox_Click;
 		rotateRightPictureBox.Cursor = Cursors.Hand;
 		componentResourceManager.ApplyResources(rotateRightPictureBox, ResourceKeys.br(-927832545));
-		rotateRightPictureBox.Image = EmbeddedImages.dh();
+		rotateRightPictureBox.Image = EmbeddedImages.RotateRightIcon();
 		rotateRightPictureBox.Name = ResourceKeys.br(-927832545);
 		rotateRightPictureBox.TabStop = false;
 		rotateRightPictureBox.Click += delegate
