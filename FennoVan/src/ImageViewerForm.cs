@@ -42,15 +42,15 @@ public sealed class ImageViewerForm : Form
 		// ratio, then adds 53 pixels of height. A 1920x1080 screen with a 400 pixel side gives
 		// 711x453.
 		Size bounds = Screen.PrimaryScreen.Bounds.Size;
-		float num = (float)bounds.Width / (float)bounds.Height;
-		int num2 = Math.Min(Size.Width, Size.Height);
-		Size = new Size((int)((float)num2 * num), num2 + 53);
+		float aspectRatio = (float)bounds.Width / (float)bounds.Height;
+		int side = Math.Min(Size.Width, Size.Height);
+		Size = new Size((int)(side * aspectRatio), side + 53);
 	}
 
 	private void LoadImage()
 	{
-		bool flag = HasImageFile();
-		if (flag)
+		bool hasImage = HasImageFile();
+		if (hasImage)
 		{
 			try
 			{
@@ -69,12 +69,12 @@ public sealed class ImageViewerForm : Form
 				// An unreadable file is handled like no file: the viewer is hidden and the select
 				// link is shown.
 				zoomPictureBox.Image = null;
-				flag = false;
+				hasImage = false;
 			}
 		}
-		viewerPanel.Visible = flag;
-		changeImageLink.Visible = flag;
-		selectImageLink.Visible = !flag;
+		viewerPanel.Visible = hasImage;
+		changeImageLink.Visible = hasImage;
+		selectImageLink.Visible = !hasImage;
 	}
 
 	private bool HasImageFile()
