@@ -141,7 +141,7 @@ public sealed class ImageViewerForm : Form
 		}
 		// RotateFlip turns the bitmap itself, so GetBitmap returns the rotated pixels.
 		zoomPictureBox.Image.RotateFlip(RotateFlipType.Rotate270FlipNone);
-		((Control)zoomPictureBox).Invalidate();
+		zoomPictureBox.Invalidate();
 	}
 
 	protected override void Dispose(bool disposing)
@@ -215,7 +215,7 @@ public sealed class ImageViewerForm : Form
 		{
 			if (!updatingZoom)
 			{
-				zoomPictureBox.Zoom = (float)zoomTrackBar.Value / 100f;
+				zoomPictureBox.Zoom = zoomTrackBar.Value / 100f;
 			}
 		};
 		rotateLeftPictureBox.Cursor = Cursors.Hand;
@@ -234,17 +234,17 @@ public sealed class ImageViewerForm : Form
 			if (zoomPictureBox.Image != null)
 			{
 				zoomPictureBox.Image.RotateFlip(RotateFlipType.Rotate90FlipNone);
-				((Control)zoomPictureBox).Invalidate();
+				zoomPictureBox.Invalidate();
 			}
 		};
-		((Control)zoomPictureBox).Cursor = Cursors.SizeAll;
+		zoomPictureBox.Cursor = Cursors.SizeAll;
 		componentResourceManager.ApplyResources(zoomPictureBox, ResourceKeys.br(-927832565));
 		zoomPictureBox.Image = null;
 		zoomPictureBox.InitalImage = null;
 		zoomPictureBox.InterpolationMode = InterpolationMode.High;
 		zoomPictureBox.MaximumZoom = 4f;
 		zoomPictureBox.MinimumZoom = 0.25f;
-		((Control)zoomPictureBox).Name = ResourceKeys.br(-927832565);
+		zoomPictureBox.Name = ResourceKeys.br(-927832565);
 		zoomPictureBox.Zoom = 4f;
 		zoomPictureBox.ZoomSteps = 0.25f;
 		zoomPictureBox.ZoomChanged += delegate
