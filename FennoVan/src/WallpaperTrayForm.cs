@@ -478,15 +478,15 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 			sizeItem.Tag = translation;
 			sizeItem.Click += delegate(object sender, EventArgs e)
 			{
-				ToolStripMenuItem uncheckMe = sender as ToolStripMenuItem;
+				ToolStripMenuItem clickedItem = sender as ToolStripMenuItem;
 
 				// Clicking the size that is already checked does nothing: no save and no refresh.
-				if (this.currentSizeMenuItem != null && this.currentSizeMenuItem == uncheckMe)
+				if (this.currentSizeMenuItem != null && this.currentSizeMenuItem == clickedItem)
 				{
 					return;
 				}
 
-				TranslatedValue selected = (TranslatedValue)uncheckMe.Tag;
+				TranslatedValue selected = (TranslatedValue)clickedItem.Tag;
 				StillMosaicPieceSizeType newSetting = LanguageUtils.GetEnumFromTranslation<StillMosaicPieceSizeType>(selected);
 
 				UsageStatisticsManager.AddUsageInformation(8, 1, 2, new UsageParameter("size", ((int)newSetting).ToString()));
@@ -494,10 +494,10 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 				Configuration.Instance.Save();
 
 				// The new item is checked before the previous one is unchecked and replaced.
-				uncheckMe.Checked = true;
+				clickedItem.Checked = true;
 
 				this.currentSizeMenuItem.Checked = false;
-				this.currentSizeMenuItem = uncheckMe;
+				this.currentSizeMenuItem = clickedItem;
 
 				// Update our wallpaper too...
 				this.RefreshWallpaper(false, true);
@@ -529,25 +529,25 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 			styleItem.Tag = translation;
 			styleItem.Click += delegate(object sender, EventArgs e)
 			{
-				ToolStripMenuItem uncheckMe = sender as ToolStripMenuItem;
+				ToolStripMenuItem clickedItem = sender as ToolStripMenuItem;
 
 				// Clicking the style that is already checked does nothing: no save and no refresh.
-				if (this.currentStyleMenuItem != null && this.currentStyleMenuItem == uncheckMe)
+				if (this.currentStyleMenuItem != null && this.currentStyleMenuItem == clickedItem)
 				{
 					return;
 				}
 
-				TranslatedValue selected = (TranslatedValue)uncheckMe.Tag;
+				TranslatedValue selected = (TranslatedValue)clickedItem.Tag;
 				StillMosaicStylers newSetting = LanguageUtils.GetEnumFromTranslation<StillMosaicStylers>(selected);
 
 				UsageStatisticsManager.AddUsageInformation(8, 1, 1, new UsageParameter("style", ((int)newSetting).ToString()));
 				Configuration.Instance.StillMosaicStyle = newSetting;
 				Configuration.Instance.Save();
 
-				uncheckMe.Checked = true;
+				clickedItem.Checked = true;
 
 				this.currentStyleMenuItem.Checked = false;
-				this.currentStyleMenuItem = uncheckMe;
+				this.currentStyleMenuItem = clickedItem;
 
 				// Update our wallpaper too...
 				this.RefreshWallpaper(false, true);
