@@ -404,7 +404,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 			{
 				AppShareForm appShare = new AppShareForm();
 				appShare.ShowDialog(this);
-				this.WallpaperConfgurationDialogClosed();
+				this.WallpaperConfigurationDialogClosed();
 			}
 		};
 
@@ -648,7 +648,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 
 		DialogResult result = MessageBox.Show(this, AppText.QuitMessage(), AppText.QuitCaption(), MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2, Configuration.Instance.RtlMessageBoxOptions);
 		// The gate is released right after the message box, before any quit work.
-		this.WallpaperConfgurationDialogClosed();
+		this.WallpaperConfigurationDialogClosed();
 
 		if (result == DialogResult.OK)
 		{
@@ -709,7 +709,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 
 		ImageViewerForm viewer = new ImageViewerForm();
 		DialogResult result = viewer.ShowDialog(this);
-		this.WallpaperConfgurationDialogClosed();
+		this.WallpaperConfigurationDialogClosed();
 		if (result == DialogResult.OK)
 		{
 			Bitmap source = viewer.GetBitmap();
@@ -1566,7 +1566,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	/// <summary>
 	/// Warns a wallpaper configuration dialog has closed.
 	/// </summary>
-	private void WallpaperConfgurationDialogClosed()
+	private void WallpaperConfigurationDialogClosed()
 	{
 		this.showingWallpaperConfig = false;
 	}
@@ -1578,7 +1578,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	private bool CanShowWallpaperConfigurationDialog()
 	{
 		// Acts as a one-at-a-time gate: it returns true and takes the flag. Callers must call
-		// WallpaperConfgurationDialogClosed after their dialog closes, or every later dialog is
+		// WallpaperConfigurationDialogClosed after their dialog closes, or every later dialog is
 		// refused.
 		if (this.showingWallpaperConfig)
 		{
