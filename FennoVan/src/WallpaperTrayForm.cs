@@ -1063,7 +1063,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 				this.UpdateFirstRunFromExternalApplication();
 			};
 
-			this.ShowWelcomePopup2();
+			this.ShowWelcomePopup();
 			this.wallpaperFirstTimeDialog.Show(this);
 		}
 	}
@@ -1071,7 +1071,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	/// <summary>
 	/// Shows the welcome popup.
 	/// </summary>
-	private void ShowWelcomePopup2()
+	private void ShowWelcomePopup()
 	{
 		try
 		{
