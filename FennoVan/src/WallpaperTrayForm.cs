@@ -461,8 +461,8 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 		// The menu item is checked when auto refresh is locked, the inverse of the setting. Its
 		// CheckedChanged handler writes the inverse back and saves.
 		this.enableAutoRefreshMenuItem.Checked = !Configuration.Instance.EnableWallpaperRefresh;
-		this.DisableAutomaticWallpaperRefresh();
-		this.DisableAutomaticSizeRefresh();
+		this.CheckConfiguredStyleMenuItem();
+		this.CheckConfiguredSizeMenuItem();
 	}
 
 	/// <summary>
@@ -1113,34 +1113,34 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	/// <summary>
 	/// Checks the menu item of the configured mosaic style.
 	/// </summary>
-	private void DisableAutomaticWallpaperRefresh()
+	private void CheckConfiguredStyleMenuItem()
 	{
 		if (this.currentStyleMenuItem != null)
 		{
 			this.currentStyleMenuItem.Checked = false;
 		}
 
-		StillMosaicStylers stylerDisable = Configuration.Instance.StillMosaicStyle;
+		StillMosaicStylers style = Configuration.Instance.StillMosaicStyle;
 		// The configured style must have a menu item from AddStylerMenuItems. Otherwise the
 		// indexer throws KeyNotFoundException. This must run after CreateMenuItems.
-		this.currentStyleMenuItem = this.stylerMenuItems[stylerDisable];
+		this.currentStyleMenuItem = this.stylerMenuItems[style];
 		this.currentStyleMenuItem.Checked = true;
 	}
 
 	/// <summary>
 	/// Checks the menu item of the configured mosaic size.
 	/// </summary>
-	private void DisableAutomaticSizeRefresh()
+	private void CheckConfiguredSizeMenuItem()
 	{
 		if (this.currentSizeMenuItem != null)
 		{
 			this.currentSizeMenuItem.Checked = false;
 		}
 
-		StillMosaicPieceSizeType sizeDisable = Configuration.Instance.MosaicSize;
+		StillMosaicPieceSizeType size = Configuration.Instance.MosaicSize;
 		// The configured size must have a menu item from AddPieceSizeMenuItems. Otherwise the
 		// indexer throws KeyNotFoundException.
-		this.currentSizeMenuItem = this.pieceSizeMenuItems[sizeDisable];
+		this.currentSizeMenuItem = this.pieceSizeMenuItems[size];
 		this.currentSizeMenuItem.Checked = true;
 	}
 
