@@ -778,7 +778,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 			}
 
 			// Here on we want to run this in a thread
-			this.UpdateRepositoryPathMethod(new ObjectCallback(this.InitializeWallpaperGenerationLogic), silent);
+			this.RunWhenRepositoriesReady(new ObjectCallback(this.InitializeWallpaperGenerationLogic), silent);
 		}
 	}
 
@@ -1302,7 +1302,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 
 			// Process extra delegates.
 			object[] args = state as object[];
-			// State is the { callback, argument } pair built by UpdateRepositoryPathMethod. The
+			// State is the { callback, argument } pair built by RunWhenRepositoriesReady. The
 			// callback runs only after both repositories are filled.
 			ObjectCallback method = args[0] as ObjectCallback;
 			if (method != null)
@@ -1402,7 +1402,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	/// </summary>
 	/// <param name="method">Method to execute.</param>
 	/// <param name="state">State for the method to execute.</param>
-	private void UpdateRepositoryPathMethod(ObjectCallback method, object state)
+	private void RunWhenRepositoriesReady(ObjectCallback method, object state)
 	{
 		// Repositories are rebuilt when forced by AutoRefreshWallpaper or when either one is
 		// missing. Otherwise the method runs at once on the calling thread.
