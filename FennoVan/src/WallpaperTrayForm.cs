@@ -879,13 +879,13 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 
 		try
 		{
-			IPhoto maybe = null;
+			IPhoto photo = null;
 			if (this.providedPhoto != null)
 			{
 				// A clone is passed so the stored photo outlives this run and can be retried if
 				// generation fails.
-				maybe = this.galleryPhotoFactory.GetPhoto(this.providedPhoto.Clone() as Bitmap);
-				if (maybe.RawImage == null)
+				photo = this.galleryPhotoFactory.GetPhoto(this.providedPhoto.Clone() as Bitmap);
+				if (photo.RawImage == null)
 				{
 					throw new Exception(AppText.UserPhotoNotLoaded());
 				}
@@ -898,19 +898,19 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 					// Count > 0 check avoids a modulo by zero. With 10 photos and Next() =
 					// 1234567, the index is 7.
 					int idx = this.random.Next() % this.thumbnailRepository.Count;
-					maybe = this.thumbnailRepository[idx];
+					photo = this.thumbnailRepository[idx];
 
 					// Persist
 					Configuration.Instance.LastWallpaperPhotoIndex = idx;
 				}
 			}
 
-			if (maybe == null)
+			if (photo == null)
 			{
 				throw new Exception(AppText.NoPhotoAvailable());
 			}
 
-			this.generator.GenerateWallpaper(maybe);
+			this.generator.GenerateWallpaper(photo);
 			// Cleared only after success, so a failed run uses the same user photo again on the
 			// next refresh.
 			this.providedPhoto = null;
