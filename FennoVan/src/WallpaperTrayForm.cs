@@ -613,7 +613,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 		this.DisposeTimer();
 
 		// The refresh interval is configured in minutes.
-		int redoTimer = Configuration.Instance.WallpaperRefreshInterval * 60 * 1000;
+		int interval = Configuration.Instance.WallpaperRefreshInterval * 60 * 1000;
 
 		// Due time and period are both the interval, so there is no tick at start. For example, 30
 		// minutes gives 1,800,000 ms. Intervals above 35,791 minutes overflow int. An interval of
@@ -621,8 +621,8 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 		this.timer = new System.Threading.Timer(
 			new TimerCallback(this.AutoRefreshWallpaperCallback),
 			null,
-			redoTimer,
-			redoTimer);
+			interval,
+			interval);
 	}
 
 	/// <summary>
