@@ -1008,8 +1008,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	{
 		if (this.InvokeRequired)
 		{
-			EventHandler newShot = new EventHandler(this.WallpaperGenerationCompleted);
-			this.Invoke(newShot, new object[] { sender, e });
+			this.Invoke(new EventHandler(this.WallpaperGenerationCompleted), new object[] { sender, e });
 			return;
 		}
 
@@ -1551,8 +1550,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	{
 		if (this.InvokeRequired)
 		{
-			EventHandler<InstallerReadyEventArgs> newShot = new EventHandler<InstallerReadyEventArgs>(this.UpdaterInstallerReady);
-			this.Invoke(newShot, new object[] { sender, e });
+			this.Invoke(new EventHandler<InstallerReadyEventArgs>(this.UpdaterInstallerReady), new object[] { sender, e });
 			return;
 		}
 
