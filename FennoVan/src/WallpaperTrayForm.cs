@@ -441,7 +441,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	private void CreateIcon()
 	{
 		this.touchyIcon.Text = AppText.ApplicationName();
-		this.touchyIcon.Icon = this.touchyIcon.Icon = EmbeddedImages.AppIcon();
+		this.touchyIcon.Icon = EmbeddedImages.AppIcon();
 	}
 
 	/// <summary>
