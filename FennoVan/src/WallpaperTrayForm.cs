@@ -802,13 +802,13 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 		if (!Configuration.Instance.WelcomeDialogShown)
 		{
 			string path;
-			int wallpaperLayout, wallpaperStyle;
+			int wallpaperStyle, wallpaperTile;
 
-			ElsalorUtilities.GetCurrentWallaperSettings(out path, out wallpaperLayout, out wallpaperStyle);
+			ElsalorUtilities.GetCurrentWallaperSettings(out path, out wallpaperStyle, out wallpaperTile);
 
 			Configuration.Instance.OriginalWallpaperPath = path;
-			Configuration.Instance.OriginalWallpaperStyle = wallpaperLayout;
-			Configuration.Instance.OriginalWallpaperTile = wallpaperStyle;
+			Configuration.Instance.OriginalWallpaperStyle = wallpaperStyle;
+			Configuration.Instance.OriginalWallpaperTile = wallpaperTile;
 		}
 	}
 
