@@ -42,15 +42,15 @@ public sealed class ImageViewerForm : Form
 		// ratio, then adds 53 pixels of height. A 1920x1080 screen with a 400 pixel side gives
 		// 711x453.
 		Size bounds = Screen.PrimaryScreen.Bounds.Size;
-		float num = (float)bounds.Width / (float)bounds.Height;
-		int num2 = Math.Min(Size.Width, Size.Height);
-		Size = new Size((int)((float)num2 * num), num2 + 53);
+		float aspectRatio = (float)bounds.Width / (float)bounds.Height;
+		int side = Math.Min(Size.Width, Size.Height);
+		Size = new Size((int)(side * aspectRatio), side + 53);
 	}
 
 	private void LoadImage()
 	{
-		bool flag = HasImageFile();
-		if (flag)
+		bool hasImage = HasImageFile();
+		if (hasImage)
 		{
 			try
 			{
@@ -69,12 +69,12 @@ public sealed class ImageViewerForm : Form
 				// An unreadable file is handled like no file: the viewer is hidden and the select
 				// link is shown.
 				zoomPictureBox.Image = null;
-				flag = false;
+				hasImage = false;
 			}
 		}
-		viewerPanel.Visible = flag;
-		changeImageLink.Visible = flag;
-		selectImageLink.Visible = !flag;
+		viewerPanel.Visible = hasImage;
+		changeImageLink.Visible = hasImage;
+		selectImageLink.Visible = !hasImage;
 	}
 
 	private bool HasImageFile()
@@ -141,7 +141,7 @@ public sealed class ImageViewerForm : Form
 		}
 		// RotateFlip turns the bitmap itself, so GetBitmap returns the rotated pixels.
 		zoomPictureBox.Image.RotateFlip(RotateFlipType.Rotate270FlipNone);
-		((Control)zoomPictureBox).Invalidate();
+		zoomPictureBox.Invalidate();
 	}
 
 	protected override void Dispose(bool disposing)
@@ -215,18 +215,18 @@ public sealed class ImageViewerForm : Form
 		{
 			if (!updatingZoom)
 			{
-				zoomPictureBox.Zoom = (float)zoomTrackBar.Value / 100f;
+				zoomPictureBox.Zoom = zoomTrackBar.Value / 100f;
 			}
 		};
 		rotateLeftPictureBox.Cursor = Cursors.Hand;
 		componentResourceManager.ApplyResources(rotateLeftPictureBox, ResourceKeys.br(-927832462));
-		rotateLeftPictureBox.Image = EmbeddedImages.dg();
+		rotateLeftPictureBox.Image = EmbeddedImages.RotateLeftIcon();
 		rotateLeftPictureBox.Name = ResourceKeys.br(-927832462);
 		rotateLeftPictureBox.TabStop = false;
 		rotateLeftPictureBox.Click += rotateLeftPictureBox_Click;
 		rotateRightPictureBox.Cursor = Cursors.Hand;
 		componentResourceManager.ApplyResources(rotateRightPictureBox, ResourceKeys.br(-927832545));
-		rotateRightPictureBox.Image = EmbeddedImages.dh();
+		rotateRightPictureBox.Image = EmbeddedImages.RotateRightIcon();
 		rotateRightPictureBox.Name = ResourceKeys.br(-927832545);
 		rotateRightPictureBox.TabStop = false;
 		rotateRightPictureBox.Click += delegate
@@ -234,17 +234,17 @@ public sealed class ImageViewerForm : Form
 			if (zoomPictureBox.Image != null)
 			{
 				zoomPictureBox.Image.RotateFlip(RotateFlipType.Rotate90FlipNone);
-				((Control)zoomPictureBox).Invalidate();
+				zoomPictureBox.Invalidate();
 			}
 		};
-		((Control)zoomPictureBox).Cursor = Cursors.SizeAll;
+		zoomPictureBox.Cursor = Cursors.SizeAll;
 		componentResourceManager.ApplyResources(zoomPictureBox, ResourceKeys.br(-927832565));
 		zoomPictureBox.Image = null;
 		zoomPictureBox.InitialImage = null;
 		zoomPictureBox.InterpolationMode = InterpolationMode.High;
 		zoomPictureBox.MaximumZoom = 4f;
 		zoomPictureBox.MinimumZoom = 0.25f;
-		((Control)zoomPictureBox).Name = ResourceKeys.br(-927832565);
+		zoomPictureBox.Name = ResourceKeys.br(-927832565);
 		zoomPictureBox.Zoom = 4f;
 		zoomPictureBox.ZoomSteps = 0.25f;
 		zoomPictureBox.ZoomChanged += delegate

@@ -404,7 +404,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 			{
 				AppShareForm appShare = new AppShareForm();
 				appShare.ShowDialog(this);
-				this.WallpaperConfgurationDialogClosed();
+				this.WallpaperConfigurationDialogClosed();
 			}
 		};
 
@@ -441,7 +441,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	private void CreateIcon()
 	{
 		this.touchyIcon.Text = AppText.ApplicationName();
-		this.touchyIcon.Icon = this.touchyIcon.Icon = EmbeddedImages.AppIcon();
+		this.touchyIcon.Icon = EmbeddedImages.AppIcon();
 	}
 
 	/// <summary>
@@ -461,8 +461,8 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 		// The menu item is checked when auto refresh is locked, the inverse of the setting. Its
 		// CheckedChanged handler writes the inverse back and saves.
 		this.enableAutoRefreshMenuItem.Checked = !Configuration.Instance.EnableWallpaperRefresh;
-		this.DisableAutomaticWallpaperRefresh();
-		this.DisableAutomaticSizeRefresh();
+		this.CheckConfiguredStyleMenuItem();
+		this.CheckConfiguredSizeMenuItem();
 	}
 
 	/// <summary>
@@ -478,15 +478,15 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 			sizeItem.Tag = translation;
 			sizeItem.Click += delegate(object sender, EventArgs e)
 			{
-				ToolStripMenuItem uncheckMe = sender as ToolStripMenuItem;
+				ToolStripMenuItem clickedItem = sender as ToolStripMenuItem;
 
 				// Clicking the size that is already checked does nothing: no save and no refresh.
-				if (this.currentSizeMenuItem != null && this.currentSizeMenuItem == uncheckMe)
+				if (this.currentSizeMenuItem != null && this.currentSizeMenuItem == clickedItem)
 				{
 					return;
 				}
 
-				TranslatedValue selected = (TranslatedValue)uncheckMe.Tag;
+				TranslatedValue selected = (TranslatedValue)clickedItem.Tag;
 				StillMosaicPieceSizeType newSetting = LanguageUtils.GetEnumFromTranslation<StillMosaicPieceSizeType>(selected);
 
 				UsageStatisticsManager.AddUsageInformation(8, 1, 2, new UsageParameter("size", ((int)newSetting).ToString()));
@@ -494,10 +494,10 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 				Configuration.Instance.Save();
 
 				// The new item is checked before the previous one is unchecked and replaced.
-				uncheckMe.Checked = true;
+				clickedItem.Checked = true;
 
 				this.currentSizeMenuItem.Checked = false;
-				this.currentSizeMenuItem = uncheckMe;
+				this.currentSizeMenuItem = clickedItem;
 
 				// Update our wallpaper too...
 				this.RefreshWallpaper(false, true);
@@ -529,25 +529,25 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 			styleItem.Tag = translation;
 			styleItem.Click += delegate(object sender, EventArgs e)
 			{
-				ToolStripMenuItem uncheckMe = sender as ToolStripMenuItem;
+				ToolStripMenuItem clickedItem = sender as ToolStripMenuItem;
 
 				// Clicking the style that is already checked does nothing: no save and no refresh.
-				if (this.currentStyleMenuItem != null && this.currentStyleMenuItem == uncheckMe)
+				if (this.currentStyleMenuItem != null && this.currentStyleMenuItem == clickedItem)
 				{
 					return;
 				}
 
-				TranslatedValue selected = (TranslatedValue)uncheckMe.Tag;
+				TranslatedValue selected = (TranslatedValue)clickedItem.Tag;
 				StillMosaicStylers newSetting = LanguageUtils.GetEnumFromTranslation<StillMosaicStylers>(selected);
 
 				UsageStatisticsManager.AddUsageInformation(8, 1, 1, new UsageParameter("style", ((int)newSetting).ToString()));
 				Configuration.Instance.StillMosaicStyle = newSetting;
 				Configuration.Instance.Save();
 
-				uncheckMe.Checked = true;
+				clickedItem.Checked = true;
 
 				this.currentStyleMenuItem.Checked = false;
-				this.currentStyleMenuItem = uncheckMe;
+				this.currentStyleMenuItem = clickedItem;
 
 				// Update our wallpaper too...
 				this.RefreshWallpaper(false, true);
@@ -613,7 +613,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 		this.DisposeTimer();
 
 		// The refresh interval is configured in minutes.
-		int redoTimer = Configuration.Instance.WallpaperRefreshInterval * 60 * 1000;
+		int interval = Configuration.Instance.WallpaperRefreshInterval * 60 * 1000;
 
 		// Due time and period are both the interval, so there is no tick at start. For example, 30
 		// minutes gives 1,800,000 ms. Intervals above 35,791 minutes overflow int. An interval of
@@ -621,8 +621,8 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 		this.timer = new System.Threading.Timer(
 			new TimerCallback(this.AutoRefreshWallpaperCallback),
 			null,
-			redoTimer,
-			redoTimer);
+			interval,
+			interval);
 	}
 
 	/// <summary>
@@ -648,7 +648,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 
 		DialogResult result = MessageBox.Show(this, AppText.QuitMessage(), AppText.QuitCaption(), MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2, Configuration.Instance.RtlMessageBoxOptions);
 		// The gate is released right after the message box, before any quit work.
-		this.WallpaperConfgurationDialogClosed();
+		this.WallpaperConfigurationDialogClosed();
 
 		if (result == DialogResult.OK)
 		{
@@ -709,7 +709,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 
 		ImageViewerForm viewer = new ImageViewerForm();
 		DialogResult result = viewer.ShowDialog(this);
-		this.WallpaperConfgurationDialogClosed();
+		this.WallpaperConfigurationDialogClosed();
 		if (result == DialogResult.OK)
 		{
 			Bitmap source = viewer.GetBitmap();
@@ -778,7 +778,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 			}
 
 			// Here on we want to run this in a thread
-			this.UpdateRepositoryPathMethod(new ObjectCallback(this.InitializeWallpaperGenerationLogic), silent);
+			this.RunWhenRepositoriesReady(new ObjectCallback(this.InitializeWallpaperGenerationLogic), silent);
 		}
 	}
 
@@ -802,13 +802,13 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 		if (!Configuration.Instance.WelcomeDialogShown)
 		{
 			string path;
-			int wallpaperLayout, wallpaperStyle;
+			int wallpaperStyle, wallpaperTile;
 
-			ElsalorUtilities.GetCurrentWallpaperSettings(out path, out wallpaperLayout, out wallpaperStyle);
+			ElsalorUtilities.GetCurrentWallpaperSettings(out path, out wallpaperStyle, out wallpaperTile);
 
 			Configuration.Instance.OriginalWallpaperPath = path;
-			Configuration.Instance.OriginalWallpaperStyle = wallpaperLayout;
-			Configuration.Instance.OriginalWallpaperTile = wallpaperStyle;
+			Configuration.Instance.OriginalWallpaperStyle = wallpaperStyle;
+			Configuration.Instance.OriginalWallpaperTile = wallpaperTile;
 		}
 	}
 
@@ -879,13 +879,13 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 
 		try
 		{
-			IPhoto maybe = null;
+			IPhoto photo = null;
 			if (this.providedPhoto != null)
 			{
 				// A clone is passed so the stored photo outlives this run and can be retried if
 				// generation fails.
-				maybe = this.galleryPhotoFactory.GetPhoto(this.providedPhoto.Clone() as Bitmap);
-				if (maybe.RawImage == null)
+				photo = this.galleryPhotoFactory.GetPhoto(this.providedPhoto.Clone() as Bitmap);
+				if (photo.RawImage == null)
 				{
 					throw new Exception(AppText.UserPhotoNotLoaded());
 				}
@@ -898,19 +898,19 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 					// Count > 0 check avoids a modulo by zero. With 10 photos and Next() =
 					// 1234567, the index is 7.
 					int idx = this.random.Next() % this.thumbnailRepository.Count;
-					maybe = this.thumbnailRepository[idx];
+					photo = this.thumbnailRepository[idx];
 
 					// Persist
 					Configuration.Instance.LastWallpaperPhotoIndex = idx;
 				}
 			}
 
-			if (maybe == null)
+			if (photo == null)
 			{
 				throw new Exception(AppText.NoPhotoAvailable());
 			}
 
-			this.generator.GenerateWallpaper(maybe);
+			this.generator.GenerateWallpaper(photo);
 			// Cleared only after success, so a failed run uses the same user photo again on the
 			// next refresh.
 			this.providedPhoto = null;
@@ -1008,8 +1008,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	{
 		if (this.InvokeRequired)
 		{
-			EventHandler newShot = new EventHandler(this.WallpaperGenerationCompleted);
-			this.Invoke(newShot, new object[] { sender, e });
+			this.Invoke(new EventHandler(this.WallpaperGenerationCompleted), new object[] { sender, e });
 			return;
 		}
 
@@ -1063,7 +1062,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 				this.UpdateFirstRunFromExternalApplication();
 			};
 
-			this.ShowWelcomePopup2();
+			this.ShowWelcomePopup();
 			this.wallpaperFirstTimeDialog.Show(this);
 		}
 	}
@@ -1071,7 +1070,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	/// <summary>
 	/// Shows the welcome popup.
 	/// </summary>
-	private void ShowWelcomePopup2()
+	private void ShowWelcomePopup()
 	{
 		try
 		{
@@ -1113,34 +1112,34 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	/// <summary>
 	/// Checks the menu item of the configured mosaic style.
 	/// </summary>
-	private void DisableAutomaticWallpaperRefresh()
+	private void CheckConfiguredStyleMenuItem()
 	{
 		if (this.currentStyleMenuItem != null)
 		{
 			this.currentStyleMenuItem.Checked = false;
 		}
 
-		StillMosaicStylers stylerDisable = Configuration.Instance.StillMosaicStyle;
+		StillMosaicStylers style = Configuration.Instance.StillMosaicStyle;
 		// The configured style must have a menu item from AddStylerMenuItems. Otherwise the
 		// indexer throws KeyNotFoundException. This must run after CreateMenuItems.
-		this.currentStyleMenuItem = this.stylerMenuItems[stylerDisable];
+		this.currentStyleMenuItem = this.stylerMenuItems[style];
 		this.currentStyleMenuItem.Checked = true;
 	}
 
 	/// <summary>
 	/// Checks the menu item of the configured mosaic size.
 	/// </summary>
-	private void DisableAutomaticSizeRefresh()
+	private void CheckConfiguredSizeMenuItem()
 	{
 		if (this.currentSizeMenuItem != null)
 		{
 			this.currentSizeMenuItem.Checked = false;
 		}
 
-		StillMosaicPieceSizeType sizeDisable = Configuration.Instance.MosaicSize;
+		StillMosaicPieceSizeType size = Configuration.Instance.MosaicSize;
 		// The configured size must have a menu item from AddPieceSizeMenuItems. Otherwise the
 		// indexer throws KeyNotFoundException.
-		this.currentSizeMenuItem = this.pieceSizeMenuItems[sizeDisable];
+		this.currentSizeMenuItem = this.pieceSizeMenuItems[size];
 		this.currentSizeMenuItem.Checked = true;
 	}
 
@@ -1302,7 +1301,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 
 			// Process extra delegates.
 			object[] args = state as object[];
-			// State is the { callback, argument } pair built by UpdateRepositoryPathMethod. The
+			// State is the { callback, argument } pair built by RunWhenRepositoriesReady. The
 			// callback runs only after both repositories are filled.
 			ObjectCallback method = args[0] as ObjectCallback;
 			if (method != null)
@@ -1402,7 +1401,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	/// </summary>
 	/// <param name="method">Method to execute.</param>
 	/// <param name="state">State for the method to execute.</param>
-	private void UpdateRepositoryPathMethod(ObjectCallback method, object state)
+	private void RunWhenRepositoriesReady(ObjectCallback method, object state)
 	{
 		// Repositories are rebuilt when forced by AutoRefreshWallpaper or when either one is
 		// missing. Otherwise the method runs at once on the calling thread.
@@ -1551,8 +1550,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	{
 		if (this.InvokeRequired)
 		{
-			EventHandler<InstallerReadyEventArgs> newShot = new EventHandler<InstallerReadyEventArgs>(this.UpdaterInstallerReady);
-			this.Invoke(newShot, new object[] { sender, e });
+			this.Invoke(new EventHandler<InstallerReadyEventArgs>(this.UpdaterInstallerReady), new object[] { sender, e });
 			return;
 		}
 
@@ -1566,7 +1564,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	/// <summary>
 	/// Warns a wallpaper configuration dialog has closed.
 	/// </summary>
-	private void WallpaperConfgurationDialogClosed()
+	private void WallpaperConfigurationDialogClosed()
 	{
 		this.showingWallpaperConfig = false;
 	}
@@ -1578,7 +1576,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	private bool CanShowWallpaperConfigurationDialog()
 	{
 		// Acts as a one-at-a-time gate: it returns true and takes the flag. Callers must call
-		// WallpaperConfgurationDialogClosed after their dialog closes, or every later dialog is
+		// WallpaperConfigurationDialogClosed after their dialog closes, or every later dialog is
 		// refused.
 		if (this.showingWallpaperConfig)
 		{
