@@ -55,7 +55,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	private System.Windows.Forms.ToolStripMenuItem configureScreenSaverMenuItem;
 	private System.Windows.Forms.ToolStripMenuItem styleToolStripMenuItem1;
 	private System.Windows.Forms.ToolStripSeparator toolStripSeparator2;
-	private System.Windows.Forms.ToolStripMenuItem brandingConfigurationMenuItem;
+	private System.Windows.Forms.ToolStripMenuItem installUpdateMenuItem;
 	private System.Windows.Forms.ToolStripMenuItem sizeMenuItem;
 	private System.Windows.Forms.ToolStripMenuItem shareMenuItem;
 
@@ -265,7 +265,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 		this.launchScreenSaverMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 		this.configureScreenSaverMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 		this.toolStripSeparator2 = new System.Windows.Forms.ToolStripSeparator();
-		this.brandingConfigurationMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+		this.installUpdateMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 		this.shareMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 		this.quitMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 		this.contextMenu.SuspendLayout();
@@ -295,7 +295,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 				this.launchScreenSaverMenuItem,
 				this.configureScreenSaverMenuItem,
 				this.toolStripSeparator2,
-				this.brandingConfigurationMenuItem,
+				this.installUpdateMenuItem,
 				this.shareMenuItem,
 				this.quitMenuItem
 			});
@@ -382,12 +382,12 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 		this.toolStripSeparator2.Name = "toolStripSeparator2";
 
 		// 
-		// brandingConfigurationMenuItem
+		// installUpdateMenuItem
 		// 
-		resources.ApplyResources(this.brandingConfigurationMenuItem, "brandingConfigurationMenuItem");
-		this.brandingConfigurationMenuItem.Image = EmbeddedImages.UpdateAvailableIcon();
-		this.brandingConfigurationMenuItem.Name = "brandingConfigurationMenuItem";
-		this.brandingConfigurationMenuItem.Click += delegate(object o, EventArgs e)
+		resources.ApplyResources(this.installUpdateMenuItem, "installUpdateMenuItem");
+		this.installUpdateMenuItem.Image = EmbeddedImages.UpdateAvailableIcon();
+		this.installUpdateMenuItem.Name = "installUpdateMenuItem";
+		this.installUpdateMenuItem.Click += delegate(object o, EventArgs e)
 		{
 			this.BeginUpdate();
 		};
@@ -1515,7 +1515,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	/// </summary>
 	private void ShowUpdateAvailable()
 	{
-		this.brandingConfigurationMenuItem.Visible = true;
+		this.installUpdateMenuItem.Visible = true;
 
 		this.ShowPopup(
 			int.MaxValue,
@@ -1535,9 +1535,9 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 		// decision.
 		lock (this)
 		{
-			this.brandingConfigurationMenuItem.Enabled = false;
+			this.installUpdateMenuItem.Enabled = false;
 			this.updater.InstallUpdate();
-			this.brandingConfigurationMenuItem.Enabled = true;
+			this.installUpdateMenuItem.Enabled = true;
 		}
 	}
 
