@@ -60,14 +60,14 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	private System.Windows.Forms.ToolStripMenuItem shareMenuItem;
 
 	/// <summary>
-	/// The reference to the local repository where the photo sources are stored for the wallpaper.
+	/// The reference to the local repository whose photos are the wallpaper's mosaic pieces.
 	/// </summary>
 	private LocalRepository repository;
 
 	/// <summary>
-	/// The thumbnail respository associated to the main repository.
+	/// The repository of the photos a wallpaper is made from.
 	/// </summary>
-	private LocalRepository thumbnailRepository;
+	private LocalRepository photoRepository;
 
 	/// <summary>
 	/// The thread used to process and generate a new background image.
@@ -892,13 +892,13 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 			}
 			else
 			{
-				if (this.thumbnailRepository.Count > 0)
+				if (this.photoRepository.Count > 0)
 				{
 					// Random.Next() is never negative, so the index is always in 0..Count-1; the
 					// Count > 0 check avoids a modulo by zero. With 10 photos and Next() =
 					// 1234567, the index is 7.
-					int idx = this.random.Next() % this.thumbnailRepository.Count;
-					photo = this.thumbnailRepository[idx];
+					int idx = this.random.Next() % this.photoRepository.Count;
+					photo = this.photoRepository[idx];
 
 					// Persist
 					Configuration.Instance.LastWallpaperPhotoIndex = idx;
@@ -943,7 +943,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 		}
 
 		// Restart our queue processors to free-up resources.
-		this.thumbnailRepository.InitializeQueueProcessor();
+		this.photoRepository.InitializeQueueProcessor();
 		this.repository.InitializeQueueProcessor();
 
 		// Flush statistics.
@@ -1249,15 +1249,15 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 			this.DisposeRepository();
 			this.generateImmediate = false;
 
-			RepositorySettings defaultPhotoSettings = this.CreateDefaultThumbnailRepositorySettings();
-			this.repository = new LocalRepository(defaultPhotoSettings);
+			RepositorySettings defaultThumbnailRepositorySettings = this.CreateDefaultThumbnailRepositorySettings();
+			this.repository = new LocalRepository(defaultThumbnailRepositorySettings);
 			this.repository.QueueProcessingMode = QueueProcessingMode.Backlog;
 			this.repository.QueueProcessingDueTime = 30000;
 
-			RepositorySettings defaultThumbnailRepositorySettings = this.CreateDefaultPhotoRepositorySettings();
-			this.thumbnailRepository = new LocalRepository(defaultThumbnailRepositorySettings);
-			this.thumbnailRepository.QueueProcessingMode = QueueProcessingMode.Backlog;
-			this.thumbnailRepository.QueueProcessingDueTime = 120000;
+			RepositorySettings defaultPhotoSettings = this.CreateDefaultPhotoRepositorySettings();
+			this.photoRepository = new LocalRepository(defaultPhotoSettings);
+			this.photoRepository.QueueProcessingMode = QueueProcessingMode.Backlog;
+			this.photoRepository.QueueProcessingDueTime = 120000;
 
 			this.repository.Progress += delegate(object sender, MultiThreadedObject.ProgressEventArgs e)
 			{
@@ -1287,14 +1287,14 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 				this.repository.AddFromPath(Configuration.SamplePiecesFolder, Configuration.StandardPictureTypes, config.PicturesFolders.IncludeSubFolders, true);
 			}
 
-			this.thumbnailRepository.Clear();
-			this.thumbnailRepository.AddFromPaths(config.PicturesFolders.Folders, Configuration.StandardPictureTypes, config.PicturesFolders.IncludeSubFolders, false);
+			this.photoRepository.Clear();
+			this.photoRepository.AddFromPaths(config.PicturesFolders.Folders, Configuration.StandardPictureTypes, config.PicturesFolders.IncludeSubFolders, false);
 
 			// 8 matches the MinimumPhotos of this repository's settings. Below it, the sample
 			// photos are added so there is always a photo to pick.
-			if (this.thumbnailRepository.Count < 8)
+			if (this.photoRepository.Count < 8)
 			{
-				this.thumbnailRepository.AddFromPath(Configuration.SamplePhotosFolder, Configuration.StandardPictureTypes, config.PicturesFolders.IncludeSubFolders, true);
+				this.photoRepository.AddFromPath(Configuration.SamplePhotosFolder, Configuration.StandardPictureTypes, config.PicturesFolders.IncludeSubFolders, true);
 			}
 
 			this.UpdateIcon();
@@ -1383,10 +1383,10 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 			this.generator = null;
 		}
 
-		if (this.thumbnailRepository != null)
+		if (this.photoRepository != null)
 		{
-			this.thumbnailRepository.AbortProcess();
-			this.thumbnailRepository = null;
+			this.photoRepository.AbortProcess();
+			this.photoRepository = null;
 		}
 
 		if (this.repository != null)
@@ -1405,7 +1405,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	{
 		// Repositories are rebuilt when forced by AutoRefreshWallpaper or when either one is
 		// missing. Otherwise the method runs at once on the calling thread.
-		if (this.generateImmediate || this.thumbnailRepository == null || this.repository == null)
+		if (this.generateImmediate || this.photoRepository == null || this.repository == null)
 		{
 			// The off icon marks indexing until progress events replace it.
 			this.touchyIcon.Icon = EmbeddedImages.AppIconOff();
