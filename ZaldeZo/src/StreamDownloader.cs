@@ -58,8 +58,8 @@ namespace ZaldeZo {
 				EventHandler original;
 				do {
 					original = downloadStarted;
-					EventHandler value2 = (EventHandler)Delegate.Combine(original, value);
-					downloadStarted = Interlocked.CompareExchange(ref this.downloadStarted, value2, original); 
+					EventHandler updated = (EventHandler)Delegate.Combine(original, value);
+					downloadStarted = Interlocked.CompareExchange(ref this.downloadStarted, updated, original); 
 				} while (downloadStarted != original);
 			}
             remove { 
@@ -67,8 +67,8 @@ namespace ZaldeZo {
 				EventHandler original;
 				do {
 					original = downloadStarted;
-					EventHandler value2 = (EventHandler)Delegate.Remove(original, value);
-					downloadStarted = Interlocked.CompareExchange(ref this.downloadStarted, value2, original); 
+					EventHandler updated = (EventHandler)Delegate.Remove(original, value);
+					downloadStarted = Interlocked.CompareExchange(ref this.downloadStarted, updated, original); 
 				} while (downloadStarted != original);
 			}
         }
@@ -82,8 +82,8 @@ namespace ZaldeZo {
 				EventHandler<TransferProgressEventArgs> original;
 				do {
 					original = downloadProgress;
-					EventHandler<TransferProgressEventArgs> value2 = (EventHandler<TransferProgressEventArgs>)Delegate.Combine(original, value);
-					downloadProgress = Interlocked.CompareExchange(ref this.downloadProgress, value2, original); 
+					EventHandler<TransferProgressEventArgs> updated = (EventHandler<TransferProgressEventArgs>)Delegate.Combine(original, value);
+					downloadProgress = Interlocked.CompareExchange(ref this.downloadProgress, updated, original); 
 				} while (downloadProgress != original);
 			}
             remove { 
@@ -91,8 +91,8 @@ namespace ZaldeZo {
 				EventHandler<TransferProgressEventArgs> original;
 				do {
 					original = downloadProgress;
-					EventHandler<TransferProgressEventArgs> value2 = (EventHandler<TransferProgressEventArgs>)Delegate.Remove(original, value);
-					downloadProgress = Interlocked.CompareExchange(ref this.downloadProgress, value2, original); 
+					EventHandler<TransferProgressEventArgs> updated = (EventHandler<TransferProgressEventArgs>)Delegate.Remove(original, value);
+					downloadProgress = Interlocked.CompareExchange(ref this.downloadProgress, updated, original); 
 				} while (downloadProgress != original);
 			}
         }
@@ -106,8 +106,8 @@ namespace ZaldeZo {
 				EventHandler original;
 				do {
 					original = downloadAborted;
-					EventHandler value2 = (EventHandler)Delegate.Combine(original, value);
-					downloadAborted = Interlocked.CompareExchange(ref this.downloadAborted, value2, original); 
+					EventHandler updated = (EventHandler)Delegate.Combine(original, value);
+					downloadAborted = Interlocked.CompareExchange(ref this.downloadAborted, updated, original); 
 				} while (downloadAborted != original);
 			}
             remove { 
@@ -115,8 +115,8 @@ namespace ZaldeZo {
 				EventHandler original;
 				do {
 					original = downloadAborted;
-					EventHandler value2 = (EventHandler)Delegate.Remove(original, value);
-					downloadAborted = Interlocked.CompareExchange(ref this.downloadAborted, value2, original); 
+					EventHandler updated = (EventHandler)Delegate.Remove(original, value);
+					downloadAborted = Interlocked.CompareExchange(ref this.downloadAborted, updated, original); 
 				} while (downloadAborted != original);
 			}
         }
@@ -130,8 +130,8 @@ namespace ZaldeZo {
 				EventHandler<TransferFailedEventArgs> original;
 				do {
 					original = downloadFailed;
-					EventHandler<TransferFailedEventArgs> value2 = (EventHandler<TransferFailedEventArgs>)Delegate.Combine(original, value);
-					downloadFailed = Interlocked.CompareExchange(ref this.downloadFailed, value2, original); 
+					EventHandler<TransferFailedEventArgs> updated = (EventHandler<TransferFailedEventArgs>)Delegate.Combine(original, value);
+					downloadFailed = Interlocked.CompareExchange(ref this.downloadFailed, updated, original); 
 				} while (downloadFailed != original);
 			}
             remove { 
@@ -139,8 +139,8 @@ namespace ZaldeZo {
 				EventHandler<TransferFailedEventArgs> original;
 				do {
 					original = downloadFailed;
-					EventHandler<TransferFailedEventArgs> value2 = (EventHandler<TransferFailedEventArgs>)Delegate.Remove(original, value);
-					downloadFailed = Interlocked.CompareExchange(ref this.downloadFailed, value2, original); 
+					EventHandler<TransferFailedEventArgs> updated = (EventHandler<TransferFailedEventArgs>)Delegate.Remove(original, value);
+					downloadFailed = Interlocked.CompareExchange(ref this.downloadFailed, updated, original); 
 				} while (downloadFailed != original);
 			}
         }
@@ -154,8 +154,8 @@ namespace ZaldeZo {
 				EventHandler original;
 				do {
 					original = downloadFinished;
-					EventHandler value2 = (EventHandler)Delegate.Combine(original, value);
-					downloadFinished = Interlocked.CompareExchange(ref this.downloadFinished, value2, original); 
+					EventHandler updated = (EventHandler)Delegate.Combine(original, value);
+					downloadFinished = Interlocked.CompareExchange(ref this.downloadFinished, updated, original); 
 				} while (downloadFinished != original);
 			}
             remove { 
@@ -163,8 +163,8 @@ namespace ZaldeZo {
 				EventHandler original;
 				do {
 					original = downloadFinished;
-					EventHandler value2 = (EventHandler)Delegate.Remove(original, value);
-					downloadFinished = Interlocked.CompareExchange(ref this.downloadFinished, value2, original); 
+					EventHandler updated = (EventHandler)Delegate.Remove(original, value);
+					downloadFinished = Interlocked.CompareExchange(ref this.downloadFinished, updated, original); 
 				} while (downloadFinished != original);
 			}
         }
