@@ -438,7 +438,7 @@ namespace ZaldeZo
         }
 
         // accept only certificates without ssl policy errors
-        private static bool CertificateValidationCallback(object obj, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors error)
+        private static bool CertificateValidationCallback(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors error)
         {
             // Any chain, name or availability error rejects the connection, for every HTTPS
             // request in the process.
