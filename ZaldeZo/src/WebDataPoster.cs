@@ -248,14 +248,14 @@ namespace ZaldeZo
                 string postData = GetPostData();
                 // The trailing "--" marks the final boundary and ends the multipart body.
                 postData += "--ElsalorWebRequest--\r\n";
-                byte[] dataStream = Encoding.UTF8.GetBytes(postData);
+                byte[] requestBody = Encoding.UTF8.GetBytes(postData);
                 // The boundary parameter must equal the delimiter written in GetPostData.
                 request.ContentType = contentType + "; boundary=ElsalorWebRequest";
                 // ContentLength is the UTF-8 byte count, not the string length. "é" is one char
                 // but two bytes.
-                request.ContentLength = dataStream.Length;
+                request.ContentLength = requestBody.Length;
 
-                PendingRequest data = new PendingRequest { request = request, requestBody = dataStream, runAsync = threaded };
+                PendingRequest data = new PendingRequest { request = request, requestBody = requestBody, runAsync = threaded };
                 if (threaded)
                 {
                     // The call returns at once with an empty string. The reply then arrives only
