@@ -19,13 +19,13 @@ namespace ZaldeZo
 		{
 			Type enumType = typeof(EnumType);
 			// Names come in Enum.GetNames order, which is sorted by underlying value.
-			var enumValues = Enum.GetNames(enumType);
-			var translationValues = new TranslatedValue[enumValues.Length];
+			var enumNames = Enum.GetNames(enumType);
+			var translationValues = new TranslatedValue[enumNames.Length];
 
 			int i = 0;
-			foreach (var value in enumValues)
+			foreach (var name in enumNames)
 			{
-				translationValues[i++] = TranslatedValue.FromResource(resourceManager, String.Format("{0}_{1}", category, enumType.Name), value);
+				translationValues[i++] = TranslatedValue.FromResource(resourceManager, String.Format("{0}_{1}", category, enumType.Name), name);
 			}
 
 			return translationValues;
