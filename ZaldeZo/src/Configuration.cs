@@ -213,8 +213,7 @@ namespace ZaldeZo
                 Environment.GetFolderPath(Environment.SpecialFolder.Desktop),
                 Environment.GetFolderPath(Environment.SpecialFolder.Personal)
             };
-            List<string> temp = new List<string>(specialPictureFolders);
-            return temp.ToArray();
+            return specialPictureFolders;
         }
 
         public FoldersCollection PicturesFolders
