@@ -295,7 +295,7 @@ namespace ZaldeZo {
                         // This is the average rate since BeginDownload, in bytes per second: for
                         // example 2,000,000 bytes after 4 s gives 500,000. A non-positive elapsed
                         // time gives 0 instead of a division by zero.
-                        float transferRate = (timeSpent.Ticks <= 0 ? 0f : (Math.Max(((float)downloadByte) / (timeSpent.Ticks / (float)TimeSpan.TicksPerSecond), 0)));
+                        float transferRate = (timeSpent.Ticks <= 0 ? 0f : (Math.Max(downloadByte / (timeSpent.Ticks / (float)TimeSpan.TicksPerSecond), 0)));
 
                         // Call the progress event.
                         OnDownloadProgress(this, new TransferProgressEventArgs(downloadByte, downloadTotalByte, transferRate));
