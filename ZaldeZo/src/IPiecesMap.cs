@@ -5,8 +5,8 @@ namespace ZaldeZo
 		/// <summary>
 		/// Pieces are stored and found by LabColor; randomness is chosen per call.
 		/// </summary>
-		IPhoto GetSimilarPiece(LabColor index, bool useRandomness);
-		void AddPiece(LabColor index, IPhoto piece);
+		IPhoto GetSimilarPiece(LabColor color, bool useRandomness);
+		void AddPiece(LabColor color, IPhoto piece);
 		int Count { get; }
 		void Clear();
 	}

@@ -58,11 +58,11 @@ namespace ZaldeZo
 
         #region IPiecesMap Members
 
-        public IPhoto GetSimilarPiece(LabColor index, bool useRandomness)
+        public IPhoto GetSimilarPiece(LabColor color, bool useRandomness)
         {
             PieceCollection pg;
             // A colour outside those ranges gives an index outside the grid and the lookup throws.
-            int[] indexes = CalculateIndexes(index);
+            int[] indexes = CalculateIndexes(color);
 
             #region Get Colors
             if (_map[indexes[0], indexes[1], indexes[2]] != null)
@@ -84,7 +84,7 @@ namespace ZaldeZo
             return pg.Pieces[pick].Photo;
         }
 
-        public void AddPiece(LabColor index, IPhoto piece)
+        public void AddPiece(LabColor color, IPhoto piece)
         {
             int[] indexes;
             PieceCollection pg;
@@ -92,7 +92,7 @@ namespace ZaldeZo
             // Adding is serialized on the grid array, but lookups take no lock.
             lock (_map)
             {
-                indexes = CalculateIndexes(index);
+                indexes = CalculateIndexes(color);
                 pg = _map[indexes[0], indexes[1], indexes[2]];
 
                 if (pg == null)
@@ -101,7 +101,7 @@ namespace ZaldeZo
                     _map[indexes[0], indexes[1], indexes[2]] = pg;
                 }
 
-                _map[indexes[0], indexes[1], indexes[2]].Pieces.Add(new MosaicPiece(piece, index));
+                _map[indexes[0], indexes[1], indexes[2]].Pieces.Add(new MosaicPiece(piece, color));
                 // Counts every added piece, including several added to the same cell.
                 _piecesCount++;
             }

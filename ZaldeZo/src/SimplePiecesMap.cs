@@ -16,7 +16,7 @@ namespace ZaldeZo
 		{
 		}
 
-		public IPhoto GetSimilarPiece(LabColor index, bool useRandomness)
+		public IPhoto GetSimilarPiece(LabColor color, bool useRandomness)
 		{
 			double dist;
 			double minDist = double.MaxValue;
@@ -26,7 +26,7 @@ namespace ZaldeZo
 			{
 				foreach (MosaicPiece data in this.list.Pieces)
 				{
-					dist = index.ComputeDistance(data.Color);
+					dist = color.ComputeDistance(data.Color);
 					if (dist < minDist)
 					{
 						minDist = dist;
@@ -38,11 +38,11 @@ namespace ZaldeZo
 			return bestPiece == null ? null : bestPiece.Photo;
 		}
 
-		public void AddPiece(LabColor index, IPhoto piece)
+		public void AddPiece(LabColor color, IPhoto piece)
 		{
 			lock (this.list)
 			{
-				this.list.Pieces.Add(new MosaicPiece(piece, index));
+				this.list.Pieces.Add(new MosaicPiece(piece, color));
 			}
 		}
 

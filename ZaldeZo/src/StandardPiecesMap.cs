@@ -50,9 +50,9 @@ namespace ZaldeZo
         }
 
         // Returns the X photo in the collection that is closest to a range.
-        public IPhoto GetSimilarPiece(LabColor index, bool useRandomness)
+        public IPhoto GetSimilarPiece(LabColor color, bool useRandomness)
         {
-            int range = DetermineRange(index);
+            int range = DetermineRange(color);
             PieceCollection subset = this.index[range];
             if (subset == null)
             {
@@ -82,7 +82,7 @@ namespace ZaldeZo
             for (int i = 0; i < photos.Count; i++)
             {
                 LabColor clr = photos[i].Color;
-                double distance = clr.ComputeDistance(index);
+                double distance = clr.ComputeDistance(color);
                 if (distance < minDistance)
                 {
                     minDistance = distance;
@@ -106,18 +106,18 @@ namespace ZaldeZo
         #endregion
 
         #region others
-        public void AddPiece(LabColor index, IPhoto piece)
+        public void AddPiece(LabColor color, IPhoto piece)
         {
             lock (this.index)
             {
-                int range = DetermineRange(index);
+                int range = DetermineRange(color);
                 PieceCollection toAdd = this.index[range];
                 if (toAdd == null)
                 {
                     toAdd = this.index[range] = new PieceCollection();
                     activeIndexes.Add(range);
                 }
-                toAdd.Pieces.Add(new MosaicPiece(piece, index));
+                toAdd.Pieces.Add(new MosaicPiece(piece, color));
                 this.count++;
             }
         }
