@@ -17,7 +17,7 @@ namespace ZaldeZo
         PieceCollection[, ,] _map;
         int _piecesCount;
         int _proximityGroupSize;
-        float _lightness;
+        float _lightnessWeightRatio;
         static readonly Random _rand = new Random(Environment.TickCount);
         #endregion
 
@@ -30,8 +30,8 @@ namespace ZaldeZo
         }
         public float LightnessWeightRatio
         {
-            get { return _lightness; }
-            set { _lightness = value; }
+            get { return _lightnessWeightRatio; }
+            set { _lightnessWeightRatio = value; }
         }
 
          
@@ -40,7 +40,7 @@ namespace ZaldeZo
         public ProximityPiecesMap()
         {
             _proximityGroupSize = DEFAULT_PROXIMITY_GROUP_SIZE;
-            _lightness = DEFAULT_LIGHTNESS_WEIGHT_RATIO;
+            _lightnessWeightRatio = DEFAULT_LIGHTNESS_WEIGHT_RATIO;
             Create();
         }
 
