@@ -91,15 +91,15 @@ namespace ZaldeZo
         /// </summary>
         public System.Drawing.Color ToRgb()
         {
-            double flt = (6.0 / 29.0);
+            double delta = (6.0 / 29.0);
             double fy = (this.L + 16) / 116.0;
             double fx = fy + this.A / 500.0;
             double fz = fy - this.B / 200.0;
             // Below 6/29 the inverse uses the linear part of the curve so it stays continuous at
             // the threshold.
-            double xr = fx > flt ? D65[0] * (fx * fx * fx) : (3 * flt * flt * (fx - 4.0 / 29.0) * D65[0]);
-            double yr = fy > flt ? D65[1] * (fy * fy * fy) : (3 * flt * flt * (fy - 4.0 / 29.0) * D65[1]);
-            double zr = fz > flt ? D65[2] * (fz * fz * fz) : (3 * flt * flt * (fz - 4.0 / 29.0) * D65[2]);
+            double xr = fx > delta ? D65[0] * (fx * fx * fx) : (3 * delta * delta * (fx - 4.0 / 29.0) * D65[0]);
+            double yr = fy > delta ? D65[1] * (fy * fy * fy) : (3 * delta * delta * (fy - 4.0 / 29.0) * D65[1]);
+            double zr = fz > delta ? D65[2] * (fz * fz * fz) : (3 * delta * delta * (fz - 4.0 / 29.0) * D65[2]);
             double[] rgb = new double[3];
             rgb[0] = xr * 3.241 - yr * 1.5374 - zr * 0.4986;
             rgb[1] = -xr * 0.9692 + yr * 1.876 + zr * 0.0416;
