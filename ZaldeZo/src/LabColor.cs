@@ -70,9 +70,9 @@ namespace ZaldeZo
         /// </summary>
         public static LabColor FromRgb(byte r, byte g, byte b)
         {
-            double red = (double)r / 255.0,
-                    green = (double)g / 255.0,
-                    blue = (double)b / 255.0;
+            double red = r / 255.0,
+                    green = g / 255.0,
+                    blue = b / 255.0;
             // sRGB gamma expansion with the exponent 2.4, the inverse of the 1/2.4 in ToRgb.
             double linearRed = red > 0.04045 ? Math.Pow((red + 0.055) / 1.055, 2.4) : red / 12.92;
             double linearGreen = green > 0.04045 ? Math.Pow((green + 0.055) / 1.055, 2.4) : green / 12.92;
