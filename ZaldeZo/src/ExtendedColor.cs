@@ -86,7 +86,7 @@ namespace ZaldeZo
 		/// <returns>32-bit color structure according to A8R8G8B8</returns>
 		public int ToArgb() {
 			// An alpha of 128 or more sets the sign bit, so the result is negative.
-			return (((int)Alpha << 24) | ((int)Red << 16) | ((int)Green << 8) | ((int)Blue));
+			return ((Alpha << 24) | (Red << 16) | (Green << 8) | Blue);
 		}
 
 		/// <summary>
