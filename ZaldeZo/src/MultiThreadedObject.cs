@@ -400,7 +400,7 @@ namespace ZaldeZo
 			float progress = 0;
 			// Each thread has an equal share of the total. With 4 threads at 1, 0.5, 0 and 0.5,
 			// the total is 0.5.
-			float stepPerThread = 1.0f / (float)threadDatas.Length;
+			float stepPerThread = 1.0f / threadDatas.Length;
 
 			for (int a = 0; a < threadDatas.Length; a++)
 				progress += (threadDatas[a] == null ? 1 : threadDatas[a].Progress) * stepPerThread;
