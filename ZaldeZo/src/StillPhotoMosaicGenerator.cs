@@ -276,8 +276,8 @@ Par Telmelor Pritatix ©2009 .NET Works
                     Rectangle r = Rectangle.FromLTRB(realX, realY, Math.Min(realX + this.properties.PieceSize.Width, drawRectangle.Right - 1), Math.Min(realY + this.properties.PieceSize.Height, drawRectangle.Bottom - 1));
                     LabColor color = this.stats.ComputeAreaColor(sourceThumb,r);
                     //On cherche dans le repository la photo associee
-                    IPhoto finalPhoto = repository.PiecesMap.GetSimilarPiece(color, this.properties.Styler.UseRandomness);
-                    PositionedPiece piece = new PositionedPiece(finalPhoto, new Point(i, y / properties.PieceSize.Height), new Point(realX, realY), color);
+                    IPhoto piecePhoto = repository.PiecesMap.GetSimilarPiece(color, this.properties.Styler.UseRandomness);
+                    PositionedPiece piece = new PositionedPiece(piecePhoto, new Point(i, y / properties.PieceSize.Height), new Point(realX, realY), color);
                     mosaicBuffer[i, y / properties.PieceSize.Height] = piece;
                     pieces.Add(piece);
                     preparationData.Progress += pieceColorPixelCount;
@@ -311,9 +311,9 @@ Par Telmelor Pritatix ©2009 .NET Works
                 g.CompositingQuality = CompositingQuality.HighQuality;
 
 				//Finalement on ecrit dans le graphics de la photo mosaique
-                foreach (PositionedPiece photo in pieces)
+                foreach (PositionedPiece piece in pieces)
                 {
-                    properties.Styler.DrawPiece(g, photo.Location, photo.Index, properties.PieceSize, photo.Color,this.stylerPiecesHandler);
+                    properties.Styler.DrawPiece(g, piece.Location, piece.Index, properties.PieceSize, piece.Color,this.stylerPiecesHandler);
                     preparationData.Progress += pieceColorPixelCount;
                     thread.Progress = preparationData.Progress / (preparationData.GetTotalArea() * 2f);
                 }
