@@ -153,7 +153,7 @@ namespace ZaldeZo
 			if (source != null) source.ExitProtectedMode(true);
             // A result photo has no file, so its release only unlocks its pixels and keeps the
             // bitmap.
-            if (dest != null) { dest.ExitProtectedMode(false); dest.Release(); };
+            if (dest != null) { dest.ExitProtectedMode(false); dest.Release(); }
             this.mosaicBuffer = null;
 		}
 
