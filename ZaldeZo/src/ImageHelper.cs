@@ -204,10 +204,10 @@ namespace ZaldeZo
 			else
 				return image;
 
-			Bitmap temp = image.Clone() as Bitmap;
-			temp.RotateFlip(selectedRotation);
+			Bitmap rotated = image.Clone() as Bitmap;
+			rotated.RotateFlip(selectedRotation);
 
-			return temp;
+			return rotated;
 		}
 
 		public static void FixPhotoRotation(ref IPhoto photo, IPhotoFactory photoFactory)
