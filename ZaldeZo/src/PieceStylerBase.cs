@@ -119,8 +119,8 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
     Size pieceSize,
     Point position)
   {
-    LabColor labColor = LabColor.FromLab(color);
-    labColor.SetL(labColor.L * 1.1);
+    LabColor outlineColor = LabColor.FromLab(color);
+    outlineColor.SetL(outlineColor.L * 1.1);
     // Pieces with a side under 4 px get no photo, only the frame outline drawn below.
     if (Math.Min(pieceSize.Width, pieceSize.Height) >= 4.0)
     {
@@ -132,7 +132,7 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
       canvas.FillPath(textureBrush, path);
       path.Dispose();
     }
-    canvas.DrawEllipse(new Pen(new SolidBrush(labColor.ToRgb())), position.X, position.Y, pieceSize.Width, pieceSize.Height);
+    canvas.DrawEllipse(new Pen(new SolidBrush(outlineColor.ToRgb())), position.X, position.Y, pieceSize.Width, pieceSize.Height);
   }
 
   private void DrawFramedColorPiece(
@@ -205,9 +205,9 @@ internal abstract partial class PieceStylerBase : MosaicStylerBase, IStillMosaic
   private void DrawColor(Graphics canvas, LabColor color, Size pieceSize, Point position)
   {
     canvas.FillEllipse(new SolidBrush(color.ToRgb()), new Rectangle(position, pieceSize));
-    LabColor labColor = LabColor.FromLab(color);
-    labColor.SetL(labColor.L * 0.9);
-    canvas.DrawEllipse(new Pen(new SolidBrush(Color.FromArgb(128, labColor.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
+    LabColor outlineColor = LabColor.FromLab(color);
+    outlineColor.SetL(outlineColor.L * 0.9);
+    canvas.DrawEllipse(new Pen(new SolidBrush(Color.FromArgb(128, outlineColor.ToRgb()))), position.X, position.Y, pieceSize.Width, pieceSize.Height);
   }
 
   public override void DecorateMosaic(IPhoto photo, IPhoto mosaic, Rectangle area, Size pieceSize)
