@@ -129,10 +129,10 @@ namespace ZaldeZo
         /// </summary>
         private byte MergeColors(byte inputByte, byte originalByte, byte pieceByte)
         {
-            float firstFactor = MergeWithOriginal ? 0.5f : 0f;
-            byte secondFactor = MergeWithPieceColor ? ((byte)Math.Sqrt((inputByte * pieceByte))) : pieceByte;
+            float originalWeight = MergeWithOriginal ? 0.5f : 0f;
+            byte pieceTerm = MergeWithPieceColor ? ((byte)Math.Sqrt((inputByte * pieceByte))) : pieceByte;
 
-            return (byte)(firstFactor * originalByte + (1f - firstFactor) * secondFactor);
+            return (byte)(originalWeight * originalByte + (1f - originalWeight) * pieceTerm);
         }
 
         public void PrepareMosaic(Rectangle drawRectangle, Size pieceSize, PositionedPiece[,] pieces)
