@@ -70,9 +70,9 @@ namespace ZaldeZo
         /// </summary>
         public static LabColor FromRgb(byte r, byte g, byte b)
         {
-            double red = (double)r / 255.0,
-                    green = (double)g / 255.0,
-                    blue = (double)b / 255.0;
+            double red = r / 255.0,
+                    green = g / 255.0,
+                    blue = b / 255.0;
             // sRGB gamma expansion with the exponent 2.4, the inverse of the 1/2.4 in ToRgb.
             double linearRed = red > 0.04045 ? Math.Pow((red + 0.055) / 1.055, 2.4) : red / 12.92;
             double linearGreen = green > 0.04045 ? Math.Pow((green + 0.055) / 1.055, 2.4) : green / 12.92;
@@ -91,15 +91,15 @@ namespace ZaldeZo
         /// </summary>
         public System.Drawing.Color ToRgb()
         {
-            double flt = (6.0 / 29.0);
+            double delta = (6.0 / 29.0);
             double fy = (this.L + 16) / 116.0;
             double fx = fy + this.A / 500.0;
             double fz = fy - this.B / 200.0;
             // Below 6/29 the inverse uses the linear part of the curve so it stays continuous at
             // the threshold.
-            double xr = fx > flt ? D65[0] * (fx * fx * fx) : (3 * flt * flt * (fx - 4.0 / 29.0) * D65[0]);
-            double yr = fy > flt ? D65[1] * (fy * fy * fy) : (3 * flt * flt * (fy - 4.0 / 29.0) * D65[1]);
-            double zr = fz > flt ? D65[2] * (fz * fz * fz) : (3 * flt * flt * (fz - 4.0 / 29.0) * D65[2]);
+            double xr = fx > delta ? D65[0] * (fx * fx * fx) : (3 * delta * delta * (fx - 4.0 / 29.0) * D65[0]);
+            double yr = fy > delta ? D65[1] * (fy * fy * fy) : (3 * delta * delta * (fy - 4.0 / 29.0) * D65[1]);
+            double zr = fz > delta ? D65[2] * (fz * fz * fz) : (3 * delta * delta * (fz - 4.0 / 29.0) * D65[2]);
             double[] rgb = new double[3];
             rgb[0] = xr * 3.241 - yr * 1.5374 - zr * 0.4986;
             rgb[1] = -xr * 0.9692 + yr * 1.876 + zr * 0.0416;

@@ -17,7 +17,7 @@ namespace ZaldeZo
         PieceCollection[, ,] _map;
         int _piecesCount;
         int _proximityGroupSize;
-        float _lightness;
+        float _lightnessWeightRatio;
         static readonly Random _rand = new Random(Environment.TickCount);
         #endregion
 
@@ -30,8 +30,8 @@ namespace ZaldeZo
         }
         public float LightnessWeightRatio
         {
-            get { return _lightness; }
-            set { _lightness = value; }
+            get { return _lightnessWeightRatio; }
+            set { _lightnessWeightRatio = value; }
         }
 
          
@@ -40,7 +40,7 @@ namespace ZaldeZo
         public ProximityPiecesMap()
         {
             _proximityGroupSize = DEFAULT_PROXIMITY_GROUP_SIZE;
-            _lightness = DEFAULT_LIGHTNESS_WEIGHT_RATIO;
+            _lightnessWeightRatio = DEFAULT_LIGHTNESS_WEIGHT_RATIO;
             Create();
         }
 
@@ -58,11 +58,11 @@ namespace ZaldeZo
 
         #region IPiecesMap Members
 
-        public IPhoto GetSimilarPiece(LabColor index, bool useRandomness)
+        public IPhoto GetSimilarPiece(LabColor color, bool useRandomness)
         {
             PieceCollection pg;
             // A colour outside those ranges gives an index outside the grid and the lookup throws.
-            int[] indexes = CalculateIndexes(index);
+            int[] indexes = CalculateIndexes(color);
 
             #region Get Colors
             if (_map[indexes[0], indexes[1], indexes[2]] != null)
@@ -84,7 +84,7 @@ namespace ZaldeZo
             return pg.Pieces[pick].Photo;
         }
 
-        public void AddPiece(LabColor index, IPhoto piece)
+        public void AddPiece(LabColor color, IPhoto piece)
         {
             int[] indexes;
             PieceCollection pg;
@@ -92,7 +92,7 @@ namespace ZaldeZo
             // Adding is serialized on the grid array, but lookups take no lock.
             lock (_map)
             {
-                indexes = CalculateIndexes(index);
+                indexes = CalculateIndexes(color);
                 pg = _map[indexes[0], indexes[1], indexes[2]];
 
                 if (pg == null)
@@ -101,7 +101,7 @@ namespace ZaldeZo
                     _map[indexes[0], indexes[1], indexes[2]] = pg;
                 }
 
-                _map[indexes[0], indexes[1], indexes[2]].Pieces.Add(new MosaicPiece(piece, index));
+                _map[indexes[0], indexes[1], indexes[2]].Pieces.Add(new MosaicPiece(piece, color));
                 // Counts every added piece, including several added to the same cell.
                 _piecesCount++;
             }
