@@ -342,9 +342,9 @@ namespace ZaldeZo.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Medium quality.
         /// </summary>
-        public static string ScreenSaverConfigurationDialog_ScreensaverQualities_Meidum {
+        public static string ScreenSaverConfigurationDialog_ScreensaverQualities_Medium {
             get {
-                return ResourceManager.GetString("ScreenSaverConfigurationDialog_ScreensaverQualities_Meidum", resourceCulture);
+                return ResourceManager.GetString("ScreenSaverConfigurationDialog_ScreensaverQualities_Medium", resourceCulture);
             }
         }
         
