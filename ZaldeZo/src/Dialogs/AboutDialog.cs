@@ -171,7 +171,7 @@ namespace ZaldeZo.Dialogs {
 					(sender as SoftwareUpdater).BeginUpdate(e.Details);
 				}
 				else {
-                    labelUpdateStatus.Text = string.Format(Strings.AboutDialog_UpToDate, Application.ProductVersion.ToString());
+                    labelUpdateStatus.Text = string.Format(Strings.AboutDialog_UpToDate, Application.ProductVersion);
 					UpdateDone();
 				}
 			}
