@@ -94,7 +94,7 @@ namespace ZaldeZo.Dialogs {
 			// 
 			this.AutoScaleMode = AutoScaleMode.None;
 			this.BackColor = System.Drawing.Color.White;
-			this.BackgroundImage = ((System.Drawing.Image)(ImageResources.GetAboutDialogBackground()));
+			this.BackgroundImage = ImageResources.GetAboutDialogBackground();
 			resources.ApplyResources(this, "$this");
 			this.Controls.Add(this.linkLabelElneVik);
 			this.Controls.Add(this.labelUpdateStatus);

@@ -210,7 +210,7 @@ namespace ZaldeZo {
 			// 
 			this.AcceptButton = this.buttonOK;
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
-			this.BackgroundImage = ((System.Drawing.Image)(ImageResources.GetConfigurationDialogBackground()));
+			this.BackgroundImage = ImageResources.GetConfigurationDialogBackground();
 			this.CancelButton = this.buttonCancel;
 			resources.ApplyResources(this, "$this");
 			this.Controls.Add(this.pictureBoxLogo);
