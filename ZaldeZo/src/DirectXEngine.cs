@@ -131,7 +131,7 @@ namespace ZaldeZo
         {
             /// <summary>
             /// Texture built from the rendered text bitmap; null when the bitmap could not be
-            /// converted, since FromFile(Bitmap) returns null on failure.
+            /// converted, since FromBitmap returns null on failure.
             /// </summary>
             public Texture TextureHandle;
 
@@ -222,7 +222,7 @@ namespace ZaldeZo
         /// </summary>
         /// <param name="imageBitmap">the specified image to be loaded.</param>
         /// <returns>Loaded texture resource</returns>
-        private Texture FromFile(Bitmap imageBitmap)
+        private Texture FromBitmap(Bitmap imageBitmap)
         {
             // A null bitmap gives no texture instead of an exception.
             if (imageBitmap == null)
@@ -452,7 +452,7 @@ namespace ZaldeZo
                 // bundle it
                 CachedText textTexture = new CachedText();
                 // A null handle is stored if conversion fails; the entry still occupies the key.
-                textTexture.TextureHandle = FromFile(textBitmap);
+                textTexture.TextureHandle = FromBitmap(textBitmap);
                 // ToSize truncates fractional sizes, matching the bitmap dimensions built from the
                 // same truncated width and height.
                 textTexture.ImageSize = size.ToSize();
@@ -820,7 +820,7 @@ namespace ZaldeZo
             if (!imageTextures.ContainsKey(derivate))
             {
                 // The bitmap is converted only when its key is not cached yet.
-                return PreProcessImage(derivate, FromFile(image));
+                return PreProcessImage(derivate, FromBitmap(image));
             }
 
             return true;
