@@ -70,9 +70,9 @@ namespace ZaldeZo
         private Rectangle cacheClipBounds;
 
         /// <summary>
-        /// Reflects the engine resources initialization state.
+        /// Reflects whether PrePaint has begun a scene that PostPaint has not ended yet.
         /// </summary>
-        private bool isInitialized;
+        private bool isSceneOpen;
 
         /// <summary>
         /// Encapsulates a Direct3D object with SlimDX Library 
@@ -574,9 +574,9 @@ namespace ZaldeZo
             // PrePaint and PostPaint share this lock so a scene is opened and closed as one pair.
             lock (this) // lock
             {
-                // isInitialized marks an open scene; a second PrePaint before PostPaint does
+                // An open scene is left as it is: a second PrePaint before PostPaint does
                 // nothing.
-                if (isInitialized) { return; }
+                if (isSceneOpen) { return; }
                 // A lost device is polled once; if still lost, the frame is skipped and PostPaint
                 // finds no open scene.
                 if (isLost) { VerifyDevice(); }
@@ -586,7 +586,7 @@ namespace ZaldeZo
                 directXDevice.BeginScene();
                 directXSprite.Begin(SpriteFlags.AlphaBlend);
 
-                isInitialized = true;
+                isSceneOpen = true;
             }// end lock
         }
 
@@ -744,7 +744,7 @@ namespace ZaldeZo
             // Runs only if PrePaint opened a scene under the same lock.
             lock (this) // lock
             {
-                if (!isInitialized) { return; }
+                if (!isSceneOpen) { return; }
                 if (isLost) { return; }
 
                 // Sprite End flushes batched draws and must precede EndScene.
@@ -770,7 +770,7 @@ namespace ZaldeZo
 
                 // The scene is marked closed even when Present failed, so the next PrePaint can
                 // start a new one.
-                isInitialized = false;
+                isSceneOpen = false;
             }// end lock
         }
 
