@@ -70,9 +70,9 @@ namespace ZaldeZo
         private Rectangle cacheClipBounds;
 
         /// <summary>
-        /// Reflects the engine resources initialization state.
+        /// Reflects whether PrePaint has begun a scene that PostPaint has not ended yet.
         /// </summary>
-        private bool isInitialized;
+        private bool isSceneOpen;
 
         /// <summary>
         /// Encapsulates a Direct3D object with SlimDX Library 
@@ -131,7 +131,7 @@ namespace ZaldeZo
         {
             /// <summary>
             /// Texture built from the rendered text bitmap; null when the bitmap could not be
-            /// converted, since FromFile(Bitmap) returns null on failure.
+            /// converted, since FromBitmap returns null on failure.
             /// </summary>
             public Texture TextureHandle;
 
@@ -222,7 +222,7 @@ namespace ZaldeZo
         /// </summary>
         /// <param name="imageBitmap">the specified image to be loaded.</param>
         /// <returns>Loaded texture resource</returns>
-        private Texture FromFile(Bitmap imageBitmap)
+        private Texture FromBitmap(Bitmap imageBitmap)
         {
             // A null bitmap gives no texture instead of an exception.
             if (imageBitmap == null)
@@ -452,7 +452,7 @@ namespace ZaldeZo
                 // bundle it
                 CachedText textTexture = new CachedText();
                 // A null handle is stored if conversion fails; the entry still occupies the key.
-                textTexture.TextureHandle = FromFile(textBitmap);
+                textTexture.TextureHandle = FromBitmap(textBitmap);
                 // ToSize truncates fractional sizes, matching the bitmap dimensions built from the
                 // same truncated width and height.
                 textTexture.ImageSize = size.ToSize();
@@ -574,9 +574,9 @@ namespace ZaldeZo
             // PrePaint and PostPaint share this lock so a scene is opened and closed as one pair.
             lock (this) // lock
             {
-                // isInitialized marks an open scene; a second PrePaint before PostPaint does
+                // An open scene is left as it is: a second PrePaint before PostPaint does
                 // nothing.
-                if (isInitialized) { return; }
+                if (isSceneOpen) { return; }
                 // A lost device is polled once; if still lost, the frame is skipped and PostPaint
                 // finds no open scene.
                 if (isLost) { VerifyDevice(); }
@@ -586,7 +586,7 @@ namespace ZaldeZo
                 directXDevice.BeginScene();
                 directXSprite.Begin(SpriteFlags.AlphaBlend);
 
-                isInitialized = true;
+                isSceneOpen = true;
             }// end lock
         }
 
@@ -744,7 +744,7 @@ namespace ZaldeZo
             // Runs only if PrePaint opened a scene under the same lock.
             lock (this) // lock
             {
-                if (!isInitialized) { return; }
+                if (!isSceneOpen) { return; }
                 if (isLost) { return; }
 
                 // Sprite End flushes batched draws and must precede EndScene.
@@ -770,7 +770,7 @@ namespace ZaldeZo
 
                 // The scene is marked closed even when Present failed, so the next PrePaint can
                 // start a new one.
-                isInitialized = false;
+                isSceneOpen = false;
             }// end lock
         }
 
@@ -820,7 +820,7 @@ namespace ZaldeZo
             if (!imageTextures.ContainsKey(derivate))
             {
                 // The bitmap is converted only when its key is not cached yet.
-                return PreProcessImage(derivate, FromFile(image));
+                return PreProcessImage(derivate, FromBitmap(image));
             }
 
             return true;

@@ -94,7 +94,7 @@ namespace ZaldeZo.Dialogs {
 			// 
 			this.AutoScaleMode = AutoScaleMode.None;
 			this.BackColor = System.Drawing.Color.White;
-			this.BackgroundImage = ((System.Drawing.Image)(ImageResources.GetAboutDialogBackground()));
+			this.BackgroundImage = ImageResources.GetAboutDialogBackground();
 			resources.ApplyResources(this, "$this");
 			this.Controls.Add(this.linkLabelElneVik);
 			this.Controls.Add(this.labelUpdateStatus);
@@ -171,7 +171,7 @@ namespace ZaldeZo.Dialogs {
 					(sender as SoftwareUpdater).BeginUpdate(e.Details);
 				}
 				else {
-                    labelUpdateStatus.Text = string.Format(Strings.AboutDialog_UpToDate, Application.ProductVersion.ToString());
+                    labelUpdateStatus.Text = string.Format(Strings.AboutDialog_UpToDate, Application.ProductVersion);
 					UpdateDone();
 				}
 			}
