@@ -65,26 +65,26 @@ public sealed partial class ScreensaverForm : Form
     private Boolean isPreview = false;
 
     /// <summary>
-    /// Determines whether the screensaver is paused.
+    /// Determines whether the screensaver may show the settings.
     /// </summary>
-    private Boolean isPaused = false;
+    private Boolean canShowSettings = false;
 
     /// <summary>
-    /// Gets the paused state.
+    /// Gets whether the screensaver may show the settings.
     /// </summary>
-    /// <returns>True if the screensaver is paused, false otherwise.</returns>
-    public Boolean IsPaused()
+    /// <returns>True if the screensaver may show the settings, false otherwise.</returns>
+    public Boolean CanShowSettings()
     {
-        return this.isPaused;
+        return this.canShowSettings;
     }
 
     /// <summary>
-    /// Sets the value that determines whether the screensaver is paused.
+    /// Sets the value that determines whether the screensaver may show the settings.
     /// </summary>
-    /// <param name="isPaused">True if the screensaver is paused.</param>
-    public void SetPaused(Boolean isPaused)
+    /// <param name="canShowSettings">True if the screensaver may show the settings.</param>
+    public void SetCanShowSettings(Boolean canShowSettings)
     {
-        this.isPaused = isPaused;
+        this.canShowSettings = canShowSettings;
     }
 
     /// <summary>
@@ -399,7 +399,7 @@ public sealed partial class ScreensaverForm : Form
             {
                 if (this.isPreview == false)
                 {
-                    if (this.IsPaused())
+                    if (this.CanShowSettings())
                     {
                         this.showingErrorMessage = true;
                         this.drawer.DrawText(LocalizedStrings.GetLocalizedString9(), Color.FromArgb(255, 255, 0, 0));

@@ -17,7 +17,7 @@ internal static class ScreensaverLauncher
         System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
         UsageStatisticsManager.ProductID = 2;
         bool runSaver = true;
-        bool useIdle = true;
+        bool canShowSettings = true;
         // Global handlers are installed only without a debugger, so exceptions still break into
         // the debugger while debugging.
         if (!System.Diagnostics.Debugger.IsAttached)
@@ -47,7 +47,7 @@ internal static class ScreensaverLauncher
                     {
                         if (switchName == StringTable.LookupString(1264246976))
                         {
-                            useIdle = false;
+                            canShowSettings = false;
                         }
                         else if (switchName == StringTable.LookupString(1264247031))
                         {
@@ -69,7 +69,7 @@ internal static class ScreensaverLauncher
             if (runSaver && ElsalorUtilities.CanStartScreenSaver())
             {
                 form = new ScreensaverForm();
-                form.SetPaused(useIdle);
+                form.SetCanShowSettings(canShowSettings);
                 System.Windows.Forms.Application.Run(form);
             }
             ElsalorUtilities.FreeScreensaver();
