@@ -15,6 +15,6 @@ internal interface ISceneRenderer
     void Pan(MosaicBuilder builder, float zoom, float progress);
     void PreProcess(MosaicBuilder builder);
     void ReleaseResources(MosaicBuilder builder);
-    bool HasShadow();
-    void SetShadow(bool enabled);
+    bool IsRightToLeft();
+    void SetRightToLeft(bool enabled);
 }

@@ -39,7 +39,7 @@ internal sealed class PreviewCanvas : ViewBase {
 
         StringFormat format = null;
 
-        if (HasShadow()) {
+        if (IsRightToLeft()) {
             format = new StringFormat(StringFormatFlags.DirectionRightToLeft);
             format.Alignment = StringAlignment.Far;
         }

@@ -376,7 +376,7 @@ public sealed partial class ScreensaverForm : Form
             // folders are scanned.
             this.InitializeDrawer();
             this.drawer.SetSource(factories);
-            this.drawer.SetShadow(this.configuration.IsRtlLanguage);
+            this.drawer.SetRightToLeft(this.configuration.IsRtlLanguage);
             this.drawer.DrawText(LocalizedStrings.GetLocalizedString6(), Color.White);
 
             RepositorySettings repSettings = new RepositorySettings

@@ -83,7 +83,7 @@ internal sealed class ScreensaverView : ViewBase
         engine.PaintBackground(eventArgs, Brushes.Black);
         System.Drawing.Font font = new Font(FontFamily.GenericSansSerif, ptSize, FontStyle.Regular);
         eventArgs.Graphics.MeasureString(GetCaption(), font);
-        engine.PaintText(eventArgs, GetCaption(), font, GetTint(), new PointF(0.5F, 0.5F), true, Color.FromArgb(40, 255, 255, 255), new Point(1, 1), 1F, 0F, HasShadow());
+        engine.PaintText(eventArgs, GetCaption(), font, GetTint(), new PointF(0.5F, 0.5F), true, Color.FromArgb(40, 255, 255, 255), new Point(1, 1), 1F, 0F, IsRightToLeft());
         engine.PostPaint(eventArgs);
     }
 

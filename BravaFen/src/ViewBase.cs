@@ -19,7 +19,7 @@ internal abstract class ViewBase : ISceneRenderer
   private string caption;
   private Color tint;
   private Point origin;
-  private bool hasShadow;
+  private bool rightToLeft;
 
   protected abstract void Dispatch(ArgsHandler handler, RenderTargetKind kind, object[] args);
 
@@ -294,14 +294,14 @@ internal abstract class ViewBase : ISceneRenderer
     }
   }
 
-  public bool HasShadow()
+  public bool IsRightToLeft()
   {
-    return this.hasShadow;
+    return this.rightToLeft;
   }
 
-  public void SetShadow(bool value)
+  public void SetRightToLeft(bool value)
   {
-    hasShadow = value;
+    rightToLeft = value;
   }
 
   // -------------------------------------------------------
