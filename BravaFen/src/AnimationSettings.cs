@@ -74,9 +74,9 @@ internal sealed class AnimationSettings
     private Int32 scaleFactor;
 
     /// <summary>
-    /// Determines whether the stages are repeated.
+    /// Determines whether the mosaic is scaled to cover the whole canvas rather than shrunk.
     /// </summary>
-    private Boolean repeatStages;
+    private Boolean scaleToCover;
 
     /// <summary>
     /// Initializes a new instance.
@@ -86,7 +86,7 @@ internal sealed class AnimationSettings
     /// <param name="halfSize">Half of the size of the drawing surface.</param>
     public AnimationSettings(Size screenSize, Size surfaceSize, Size halfSize, 
         Int32 fps, Int32 stageDuration, Int32 delay, AnimationType animationType,
-        Boolean highQuality, Boolean repeatStages)
+        Boolean highQuality, Boolean scaleToCover)
     {
         this.SetFps(fps);
         // The frame delay is in milliseconds; for example, 25 fps gives 1000 / 25 = 40 ms. A zero
@@ -122,7 +122,7 @@ internal sealed class AnimationSettings
             this.SetScaleFactor(Math.Max(GetGridCount().X, GetGridCount().Y));
         }
         this.SetAnimationType(animationType);
-        this.SetRepeatStages(repeatStages);
+        this.SetScaleToCover(scaleToCover);
         // The quality is set to Best here, so callers must call SetQuality after construction to
         // change it, as the form does.
         this.SetQuality(ScreensaverQualities.Best);
@@ -349,20 +349,20 @@ internal sealed class AnimationSettings
     }
 
     /// <summary>
-    /// Gets whether the stages are repeated.
+    /// Gets whether the mosaic is scaled to cover the whole canvas.
     /// </summary>
-    public Boolean GetRepeatStages()
+    public Boolean GetScaleToCover()
     {
-        return this.repeatStages;
+        return this.scaleToCover;
     }
 
     /// <summary>
-    /// Sets whether the stages are repeated.
+    /// Sets whether the mosaic is scaled to cover the whole canvas.
     /// </summary>
-    /// <param name="value">True to repeat the stages.</param>
-    private void SetRepeatStages(Boolean value)
+    /// <param name="value">True to scale the mosaic to cover the canvas.</param>
+    private void SetScaleToCover(Boolean value)
     {
-        this.repeatStages = value;
+        this.scaleToCover = value;
     }
 
     /// <summary>

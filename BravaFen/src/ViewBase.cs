@@ -141,7 +141,7 @@ internal abstract class ViewBase : ISceneRenderer
     {
       int larger = Math.Max(CanvasSize.Width, CanvasSize.Height);
       int smaller = Math.Min(size.Width, size.Height);
-      if (GetContext().GetAnimationSettings().GetRepeatStages())
+      if (GetContext().GetAnimationSettings().GetScaleToCover())
       {
         // Scales by the canvas's longer side over the mosaic's shorter side, so the mosaic covers
         // the whole canvas and may be cropped. Example: for a 1920x1080 canvas and a 640x480
