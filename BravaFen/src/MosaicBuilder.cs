@@ -325,8 +325,8 @@ internal sealed partial class MosaicBuilder
 		// Gets piece matching each grid cell and the contrast around it
 		IPhoto[,] pieceStructure = new IPhoto[sizeToAnalyse.Width, sizeToAnalyse.Height];
 
-		int[,] bufferPieceEnvironment = new int[sizeToAnalyse.Width, sizeToAnalyse.Height];
-		int[,] bufferPieceEnvironment2 = new int[sizeToAnalyse.Width, sizeToAnalyse.Height];
+		int[,] pieceContrast = new int[sizeToAnalyse.Width, sizeToAnalyse.Height];
+		int[,] pieceEnvironment = new int[sizeToAnalyse.Width, sizeToAnalyse.Height];
 
 		// Only level 1 samples the photo. Deeper levels reuse the pieces and contrast scores of
 		// the previous level's grid.
@@ -351,7 +351,7 @@ internal sealed partial class MosaicBuilder
 					// Contrast is the Euclidean length of the right and bottom grey differences.
 					// Differences of 3 and 4 give 5.
 					int greyOffset = (int)Math.Sqrt(greyRightOffset * greyRightOffset + greyBottomOffset * greyBottomOffset);
-					bufferPieceEnvironment[x_ind, y_ind] = greyOffset;
+					pieceContrast[x_ind, y_ind] = greyOffset;
 				}
 			}
 			int windowHalfSize = 5;
@@ -369,11 +369,11 @@ internal sealed partial class MosaicBuilder
 							int clampedX = Math.Min(Math.Max(xx, 0), sizeToAnalyse.Width - 1);
 							int clampedY = Math.Min(Math.Max(yy, 0), sizeToAnalyse.Height - 1);
 
-							nearSum += bufferPieceEnvironment[clampedX, clampedY];
+							nearSum += pieceContrast[clampedX, clampedY];
 						}
 					}
 
-					bufferPieceEnvironment2[x, y] = nearSum;
+					pieceEnvironment[x, y] = nearSum;
 				}
 			}
 		}
@@ -390,14 +390,14 @@ internal sealed partial class MosaicBuilder
 				for (int y = minY; y < maxY; y++)
 				{
 					pieceStructure[x - minX, y - minY] = this.elsalorPieceStructure[x, y];
-					bufferPieceEnvironment2[x - minX, y - minY] = this.elsalorPieceEnvironment[x, y];
+					pieceEnvironment[x - minX, y - minY] = this.elsalorPieceEnvironment[x, y];
 				}
 		}
 
 		// The new grid replaces the old one only after the copy, because the copy reads from the
 		// old grid.
 		this.elsalorPieceStructure = pieceStructure;
-		this.elsalorPieceEnvironment = bufferPieceEnvironment2;
+		this.elsalorPieceEnvironment = pieceEnvironment;
 
 		// With a scale above 1, the analysis-size image is discarded and a second, scaled
 		// thumbnail is made for drawing. At scale 1 the analysis image itself becomes the
