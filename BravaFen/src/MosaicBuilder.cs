@@ -203,7 +203,7 @@ internal sealed partial class MosaicBuilder
 	/// </summary>
 	private void RefreshCroppedPhoto()
 	{
-		DisposeMosaicIfNeeded();
+		DisposeCroppedPhotoIfNeeded();
 		// The full-scale crop is made only when entering level 2. At every other level the
 		// previous crop is only disposed.
 		if (GetLevel() == 2)
@@ -225,7 +225,7 @@ internal sealed partial class MosaicBuilder
 	/// <summary>
 	/// Disposes of actual cropped photo if needed then sets it to null.
 	/// </summary>
-	private void DisposeMosaicIfNeeded()
+	private void DisposeCroppedPhotoIfNeeded()
 	{
 		if (GetCroppedPhoto() != null)
 		{
