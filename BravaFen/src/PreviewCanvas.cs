@@ -75,9 +75,9 @@ internal sealed class PreviewCanvas : ViewBase {
         if (!IsReady()) return;
 
         if (GetFrameSource() != null) {
-            // Draws only when this view's index matches the source's current level; otherwise the
+            // Draws only when this view's level matches the source's current level; otherwise the
             // surface is left untouched.
-            if (GetIndex() == GetFrameSource().GetLevel()) {
+            if (GetLevel() == GetFrameSource().GetLevel()) {
                 int drawingScale = GetContext().GetAnimationSettings().GetScaleFactor();
                 float viewScale = ScaleFactor;
 

@@ -99,7 +99,7 @@ internal sealed class ScreensaverView : ViewBase
     }
 
     /// <summary>
-    /// Paints only when the frame source's level equals this view's index. Views at other levels
+    /// Paints only when the frame source's level equals this view's level. Views at other levels
     /// leave the surface as it was.
     /// </summary>
     private void OnDrawFrame(PaintEventArgs eventArgs)
@@ -108,7 +108,7 @@ internal sealed class ScreensaverView : ViewBase
         {
             return;
         }
-        if (GetFrameSource() != null && GetIndex() == GetFrameSource().GetLevel())
+        if (GetFrameSource() != null && GetLevel() == GetFrameSource().GetLevel())
         {
             engine.PrePaint(eventArgs);
             float drawingScale = GetContext().GetAnimationSettings().GetScaleFactor();

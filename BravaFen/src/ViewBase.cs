@@ -13,7 +13,7 @@ internal abstract class ViewBase : ISceneRenderer
   private MosaicBuilder frameSource;
   private float zoom;
   private float progress;
-  private int index;
+  private int level;
   private Rectangle bounds;
   private IPhoto photo;
   private string caption;
@@ -70,14 +70,14 @@ internal abstract class ViewBase : ISceneRenderer
     progress = value;
   }
 
-  protected int GetIndex()
+  protected int GetLevel()
   {
-    return this.index;
+    return this.level;
   }
 
-  private void SetIndex(int value)
+  private void SetLevel(int value)
   {
-    index = value;
+    level = value;
   }
 
   protected Rectangle GetBounds()
@@ -193,7 +193,7 @@ internal abstract class ViewBase : ISceneRenderer
     {
       MosaicBuilder source = args[0] as MosaicBuilder;
       // Expects the first argument to be a MosaicBuilder. A null or another type would throw here.
-      SetIndex(source.GetLevel());
+      SetLevel(source.GetLevel());
       SetFrameSource(source);
       SetZoom((float)args[1]);
       SetProgress((float)args[2]);
