@@ -138,7 +138,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	/// <summary>
 	/// Indicates whether the repositories must be rebuilt before the next generation.
 	/// </summary>
-	private bool generateImmediate = false;
+	private bool rebuildRepositories = false;
 
 	/// <summary>
 	/// The user provided photo temporarily for wallpaper generation.
@@ -578,7 +578,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 			this.CleanUp();
 
 			// Forces the repositories to be rebuilt so changed folder settings take effect.
-			this.generateImmediate = true;
+			this.rebuildRepositories = true;
 			// Silent except on the first run, when the progress balloon is shown.
 			this.RefreshWallpaper(!Configuration.Instance.FirstRun, false);
 		}
@@ -1244,10 +1244,10 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 			// Always make sure!
 			ElsalorUtilities.SetLanguage();
 
-			// The previous repositories and generator are discarded first. generateImmediate is
+			// The previous repositories and generator are discarded first. rebuildRepositories is
 			// cleared so the next refresh reuses what is built here.
 			this.DisposeRepository();
-			this.generateImmediate = false;
+			this.rebuildRepositories = false;
 
 			RepositorySettings defaultThumbnailRepositorySettings = this.CreateDefaultThumbnailRepositorySettings();
 			this.repository = new LocalRepository(defaultThumbnailRepositorySettings);
@@ -1405,7 +1405,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	{
 		// Repositories are rebuilt when forced by AutoRefreshWallpaper or when either one is
 		// missing. Otherwise the method runs at once on the calling thread.
-		if (this.generateImmediate || this.photoRepository == null || this.repository == null)
+		if (this.rebuildRepositories || this.photoRepository == null || this.repository == null)
 		{
 			// The off icon marks indexing until progress events replace it.
 			this.touchyIcon.Icon = EmbeddedImages.AppIconOff();
