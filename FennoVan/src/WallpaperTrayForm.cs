@@ -818,11 +818,11 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	/// <returns>True if its the first automatic backup.</returns>
 	private bool IsFirstBackup()
 	{
-		string curPath = Configuration.Instance.OriginalWallpaperPath;
-		string newPath = WallpaperGenerator.GetCurrentWallpaperPath();
+		string originalPath = Configuration.Instance.OriginalWallpaperPath;
+		string currentPath = WallpaperGenerator.GetCurrentWallpaperPath();
 
 		return
-			curPath != newPath
+			originalPath != currentPath
 			&& !Configuration.Instance.WelcomeDialogShown;
 	}
 
