@@ -98,7 +98,7 @@ public sealed partial class ScreensaverForm : Form
         this.InitializeComponent();
         this.CheckDirectXSupport();
         this.SetWindowProperties();
-        this.GenerateScreensaver();
+        this.AttachCloseHandlers();
     }
 
     /// <summary>
@@ -558,7 +558,7 @@ public sealed partial class ScreensaverForm : Form
     /// Attaches the mouse, keyboard and focus handlers that close the 
     /// screensaver.
     /// </summary>
-    private void GenerateScreensaver()
+    private void AttachCloseHandlers()
     {
         this.MouseClick += this.ButtonClicked;
         this.KeyPress += this.KeyPressed;
