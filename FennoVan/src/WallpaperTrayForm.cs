@@ -186,7 +186,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	/// <summary>
 	/// Delegate for invoking the first time dialog check on the form thread.
 	/// </summary>
-	private delegate void RefreshCallback();
+	private delegate void FirstTimeDialogCallback();
 
 	/// <summary>
 	/// Delegate for invoking the icon update on the form thread.
@@ -1023,7 +1023,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	{
 		if (this.InvokeRequired)
 		{
-			this.BeginInvoke(new RefreshCallback(this.ExecuteFirstTimeDialogIfNecessary));
+			this.BeginInvoke(new FirstTimeDialogCallback(this.ExecuteFirstTimeDialogIfNecessary));
 			return;
 		}
 
