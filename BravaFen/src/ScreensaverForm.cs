@@ -384,9 +384,9 @@ public sealed partial class ScreensaverForm : Form
                 PhotoFactory = photoFactory,
                 StatsFactory = CoreConfigurationManager.GetStatisticsFactory(),
                 Criterias = new IRepositoryCriteria[] { new ScreenSaverCriteria() },
-                MinimumPhotos = 16,
-                MaximumPhotos = this.isPreview ? 256 : 1024,
-                MaximumLoadingTime = this.isPreview ? 1000 : 3000,
+                MinimumPhotos = Configuration.ScreensaverMinPhotoRepositorySize,
+                MaximumPhotos = this.isPreview ? Configuration.ScreensaverPreviewMaxRepositorySize : Configuration.ScreensaverMaxPhotoRepositorySize,
+                MaximumLoadingTime = this.isPreview ? Configuration.MaxPreviewRepositoryLoadingTimeMs : Configuration.MaxRepositoryLoadingTimeMs,
             };
 
             LocalRepository repository = new LocalRepository(repSettings);
@@ -395,7 +395,7 @@ public sealed partial class ScreensaverForm : Form
                 this.configuration.PicturesFolders.IncludeSubFolders, false);
 
             //When having less than 16, use sample folder pictures.
-            if (repository.Count < 16)
+            if (repository.Count < Configuration.ScreensaverMinPhotoRepositorySize)
             {
                 if (this.isPreview == false)
                 {
@@ -413,7 +413,7 @@ public sealed partial class ScreensaverForm : Form
 
             //After trying to add the pictures from the sample folder, if 
             //there is still not enough photos, throw exception.
-            if (repository.Count < 16)
+            if (repository.Count < Configuration.ScreensaverMinPhotoRepositorySize)
             {
                 throw new NotEnoughPhotosException();
             }
