@@ -1282,7 +1282,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 
 			// 192 matches the MinimumPhotos of the settings this repository was built with. Below
 			// it, the sample pieces folder tops the repository up.
-			if (this.repository.Count < 192)
+			if (this.repository.Count < Configuration.WallpaperMinPiecesRepositorySize)
 			{
 				this.repository.AddFromPath(Configuration.SamplePiecesFolder, Configuration.StandardPictureTypes, config.PicturesFolders.IncludeSubFolders, true);
 			}
@@ -1292,7 +1292,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 
 			// 8 matches the MinimumPhotos of this repository's settings. Below it, the sample
 			// photos are added so there is always a photo to pick.
-			if (this.photoRepository.Count < 8)
+			if (this.photoRepository.Count < Configuration.WallpaperMinPhotosRepositorySize)
 			{
 				this.photoRepository.AddFromPath(Configuration.SamplePhotosFolder, Configuration.StandardPictureTypes, config.PicturesFolders.IncludeSubFolders, true);
 			}
@@ -1345,9 +1345,9 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 
 		// Make the repository having a minimum of 8 pieces.
 		// A maximum minimum would result in crashes for monitors with a wide resolution.
-		config.MinimumPhotos = 8;
-		config.MaximumPhotos = 256;
-		config.MaximumLoadingTime = 3000;
+		config.MinimumPhotos = Configuration.WallpaperMinPhotosRepositorySize;
+		config.MaximumPhotos = Configuration.WallpaperMaxPhotosRepositorySize;
+		config.MaximumLoadingTime = Configuration.MaxRepositoryLoadingTimeMs;
 		config.Mode = RepositoryMode.Gentle;
 
 		return config;
@@ -1365,9 +1365,9 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 		config.PhotoFactory = this.repositoryPhotoFactory;
 		config.StatsFactory = this.statsFactory;
 
-		config.MinimumPhotos = 192;
-		config.MaximumPhotos = 4096;
-		config.MaximumLoadingTime = 3000;
+		config.MinimumPhotos = Configuration.WallpaperMinPiecesRepositorySize;
+		config.MaximumPhotos = Configuration.WallpaperMaxPiecesRepositorySize;
+		config.MaximumLoadingTime = Configuration.MaxRepositoryLoadingTimeMs;
 
 		return config;
 	}
