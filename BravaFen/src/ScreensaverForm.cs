@@ -362,9 +362,8 @@ public sealed partial class ScreensaverForm : Form
                 this.configuration.FPS, this.configuration.StageDuration, this.configuration.Delay,
                 this.configuration.AnimationType, this.configuration.HighQuality, true);
 
-            // The configured quality is shifted up by one before being cast to
-            // ScreensaverQualities.
-            settings.SetQuality((ScreensaverQualities)((Int32)this.configuration.ScreensaverQuality + 1));
+            // The configured quality is shifted up by one.
+            settings.SetQuality(this.configuration.ScreensaverQuality + 1);
             settings.SetFirstStageDelay(this.configuration.DelayOnFirstStage);
 
             IPhotoFactory photoFactory = CoreConfigurationManager.GetPhotoFactory();
