@@ -54,9 +54,9 @@ public sealed partial class ScreensaverForm : Form
     private Boolean showingErrorMessage = false;
 
     /// <summary>
-    /// Determines whether Direct2D is to be used for drawing.
+    /// Determines whether DirectX is to be used for drawing.
     /// </summary>
-    private Boolean useDirect2DRendering = true;
+    private Boolean useDirectXRendering = true;
 
     /// <summary>
     /// Determines whether the form is the preview window inside the 
@@ -107,7 +107,7 @@ public sealed partial class ScreensaverForm : Form
     /// </summary>
     private void CheckDirectXSupport()
     {
-        this.useDirect2DRendering = ElsalorUtilities.CanUseDirectX(this);
+        this.useDirectXRendering = ElsalorUtilities.CanUseDirectX(this);
     }
 
     #region APIFunctions
@@ -456,7 +456,7 @@ public sealed partial class ScreensaverForm : Form
             this.Invoke(new InitializeCallback(InitializeDrawer));
             return;
         }
-        if (this.useDirect2DRendering)
+        if (this.useDirectXRendering)
         {
             this.drawer = new ScreensaverView(this);
         }
@@ -548,9 +548,9 @@ public sealed partial class ScreensaverForm : Form
     {
         ControlStyles styles = ControlStyles.Opaque | ControlStyles.ResizeRedraw | ControlStyles.AllPaintingInWmPaint;
         this.SetStyle(styles, true);
-        // Double buffering is turned on only for the non-Direct2D canvas, since the Direct2D view
+        // Double buffering is turned on only for the non-DirectX canvas, since the DirectX view
         // presents its own frames.
-        this.SetStyle(ControlStyles.OptimizedDoubleBuffer, !this.useDirect2DRendering);
+        this.SetStyle(ControlStyles.OptimizedDoubleBuffer, !this.useDirectXRendering);
     }
 
     /// <summary>
