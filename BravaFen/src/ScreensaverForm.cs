@@ -54,9 +54,9 @@ public sealed partial class ScreensaverForm : Form
     private Boolean showingErrorMessage = false;
 
     /// <summary>
-    /// Determines whether Direct2D is to be used for drawing.
+    /// Determines whether DirectX is to be used for drawing.
     /// </summary>
-    private Boolean useDirect2DRendering = true;
+    private Boolean useDirectXRendering = true;
 
     /// <summary>
     /// Determines whether the form is the preview window inside the 
@@ -65,26 +65,26 @@ public sealed partial class ScreensaverForm : Form
     private Boolean isPreview = false;
 
     /// <summary>
-    /// Determines whether the screensaver is paused.
+    /// Determines whether the screensaver may show the settings.
     /// </summary>
-    private Boolean isPaused = false;
+    private Boolean canShowSettings = false;
 
     /// <summary>
-    /// Gets the paused state.
+    /// Gets whether the screensaver may show the settings.
     /// </summary>
-    /// <returns>True if the screensaver is paused, false otherwise.</returns>
-    public Boolean IsPaused()
+    /// <returns>True if the screensaver may show the settings, false otherwise.</returns>
+    public Boolean CanShowSettings()
     {
-        return this.isPaused;
+        return this.canShowSettings;
     }
 
     /// <summary>
-    /// Sets the value that determines whether the screensaver is paused.
+    /// Sets the value that determines whether the screensaver may show the settings.
     /// </summary>
-    /// <param name="isPaused">True if the screensaver is paused.</param>
-    public void SetPaused(Boolean isPaused)
+    /// <param name="canShowSettings">True if the screensaver may show the settings.</param>
+    public void SetCanShowSettings(Boolean canShowSettings)
     {
-        this.isPaused = isPaused;
+        this.canShowSettings = canShowSettings;
     }
 
     /// <summary>
@@ -98,7 +98,7 @@ public sealed partial class ScreensaverForm : Form
         this.InitializeComponent();
         this.CheckDirectXSupport();
         this.SetWindowProperties();
-        this.GenerateScreensaver();
+        this.AttachCloseHandlers();
     }
 
     /// <summary>
@@ -107,7 +107,7 @@ public sealed partial class ScreensaverForm : Form
     /// </summary>
     private void CheckDirectXSupport()
     {
-        this.useDirect2DRendering = ElsalorUtilities.CanUseDirectX(this);
+        this.useDirectXRendering = ElsalorUtilities.CanUseDirectX(this);
     }
 
     #region APIFunctions
@@ -362,9 +362,8 @@ public sealed partial class ScreensaverForm : Form
                 this.configuration.FPS, this.configuration.StageDuration, this.configuration.Delay,
                 this.configuration.AnimationType, this.configuration.HighQuality, true);
 
-            // The configured quality is shifted up by one before being cast to
-            // ScreensaverQualities.
-            settings.SetQuality((ScreensaverQualities)((Int32)this.configuration.ScreensaverQuality + 1));
+            // The configured quality is shifted up by one.
+            settings.SetQuality(this.configuration.ScreensaverQuality + 1);
             settings.SetFirstStageDelay(this.configuration.DelayOnFirstStage);
 
             IPhotoFactory photoFactory = CoreConfigurationManager.GetPhotoFactory();
@@ -376,7 +375,7 @@ public sealed partial class ScreensaverForm : Form
             // folders are scanned.
             this.InitializeDrawer();
             this.drawer.SetSource(factories);
-            this.drawer.SetShadow(this.configuration.IsRtlLanguage);
+            this.drawer.SetRightToLeft(this.configuration.IsRtlLanguage);
             this.drawer.DrawText(LocalizedStrings.GetLocalizedString6(), Color.White);
 
             RepositorySettings repSettings = new RepositorySettings
@@ -384,9 +383,9 @@ public sealed partial class ScreensaverForm : Form
                 PhotoFactory = photoFactory,
                 StatsFactory = CoreConfigurationManager.GetStatisticsFactory(),
                 Criterias = new IRepositoryCriteria[] { new ScreenSaverCriteria() },
-                MinimumPhotos = 16,
-                MaximumPhotos = this.isPreview ? 256 : 1024,
-                MaximumLoadingTime = this.isPreview ? 1000 : 3000,
+                MinimumPhotos = Configuration.ScreensaverMinPhotoRepositorySize,
+                MaximumPhotos = this.isPreview ? Configuration.ScreensaverPreviewMaxRepositorySize : Configuration.ScreensaverMaxPhotoRepositorySize,
+                MaximumLoadingTime = this.isPreview ? Configuration.MaxPreviewRepositoryLoadingTimeMs : Configuration.MaxRepositoryLoadingTimeMs,
             };
 
             LocalRepository repository = new LocalRepository(repSettings);
@@ -395,11 +394,11 @@ public sealed partial class ScreensaverForm : Form
                 this.configuration.PicturesFolders.IncludeSubFolders, false);
 
             //When having less than 16, use sample folder pictures.
-            if (repository.Count < 16)
+            if (repository.Count < Configuration.ScreensaverMinPhotoRepositorySize)
             {
                 if (this.isPreview == false)
                 {
-                    if (this.IsPaused())
+                    if (this.CanShowSettings())
                     {
                         this.showingErrorMessage = true;
                         this.drawer.DrawText(LocalizedStrings.GetLocalizedString9(), Color.FromArgb(255, 255, 0, 0));
@@ -413,7 +412,7 @@ public sealed partial class ScreensaverForm : Form
 
             //After trying to add the pictures from the sample folder, if 
             //there is still not enough photos, throw exception.
-            if (repository.Count < 16)
+            if (repository.Count < Configuration.ScreensaverMinPhotoRepositorySize)
             {
                 throw new NotEnoughPhotosException();
             }
@@ -457,7 +456,7 @@ public sealed partial class ScreensaverForm : Form
             this.Invoke(new InitializeCallback(InitializeDrawer));
             return;
         }
-        if (this.useDirect2DRendering)
+        if (this.useDirectXRendering)
         {
             this.drawer = new ScreensaverView(this);
         }
@@ -549,16 +548,16 @@ public sealed partial class ScreensaverForm : Form
     {
         ControlStyles styles = ControlStyles.Opaque | ControlStyles.ResizeRedraw | ControlStyles.AllPaintingInWmPaint;
         this.SetStyle(styles, true);
-        // Double buffering is turned on only for the non-Direct2D canvas, since the Direct2D view
+        // Double buffering is turned on only for the non-DirectX canvas, since the DirectX view
         // presents its own frames.
-        this.SetStyle(ControlStyles.OptimizedDoubleBuffer, !this.useDirect2DRendering);
+        this.SetStyle(ControlStyles.OptimizedDoubleBuffer, !this.useDirectXRendering);
     }
 
     /// <summary>
     /// Attaches the mouse, keyboard and focus handlers that close the 
     /// screensaver.
     /// </summary>
-    private void GenerateScreensaver()
+    private void AttachCloseHandlers()
     {
         this.MouseClick += this.ButtonClicked;
         this.KeyPress += this.KeyPressed;

@@ -83,7 +83,7 @@ internal sealed class ScreensaverView : ViewBase
         engine.PaintBackground(eventArgs, Brushes.Black);
         System.Drawing.Font font = new Font(FontFamily.GenericSansSerif, ptSize, FontStyle.Regular);
         eventArgs.Graphics.MeasureString(GetCaption(), font);
-        engine.PaintText(eventArgs, GetCaption(), font, GetTint(), new PointF(0.5F, 0.5F), true, Color.FromArgb(40, 255, 255, 255), new Point(1, 1), 1F, 0F, HasShadow());
+        engine.PaintText(eventArgs, GetCaption(), font, GetTint(), new PointF(0.5F, 0.5F), true, Color.FromArgb(40, 255, 255, 255), new Point(1, 1), 1F, 0F, IsRightToLeft());
         engine.PostPaint(eventArgs);
     }
 
@@ -99,7 +99,7 @@ internal sealed class ScreensaverView : ViewBase
     }
 
     /// <summary>
-    /// Paints only when the frame source's level equals this view's index. Views at other levels
+    /// Paints only when the frame source's level equals this view's level. Views at other levels
     /// leave the surface as it was.
     /// </summary>
     private void OnDrawFrame(PaintEventArgs eventArgs)
@@ -108,7 +108,7 @@ internal sealed class ScreensaverView : ViewBase
         {
             return;
         }
-        if (GetFrameSource() != null && GetIndex() == GetFrameSource().GetLevel())
+        if (GetFrameSource() != null && GetLevel() == GetFrameSource().GetLevel())
         {
             engine.PrePaint(eventArgs);
             float drawingScale = GetContext().GetAnimationSettings().GetScaleFactor();

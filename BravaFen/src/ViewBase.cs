@@ -13,13 +13,13 @@ internal abstract class ViewBase : ISceneRenderer
   private MosaicBuilder frameSource;
   private float zoom;
   private float progress;
-  private int index;
+  private int level;
   private Rectangle bounds;
   private IPhoto photo;
   private string caption;
   private Color tint;
   private Point origin;
-  private bool hasShadow;
+  private bool rightToLeft;
 
   protected abstract void Dispatch(ArgsHandler handler, RenderTargetKind kind, object[] args);
 
@@ -70,14 +70,14 @@ internal abstract class ViewBase : ISceneRenderer
     progress = value;
   }
 
-  protected int GetIndex()
+  protected int GetLevel()
   {
-    return this.index;
+    return this.level;
   }
 
-  private void SetIndex(int value)
+  private void SetLevel(int value)
   {
-    index = value;
+    level = value;
   }
 
   protected Rectangle GetBounds()
@@ -141,7 +141,7 @@ internal abstract class ViewBase : ISceneRenderer
     {
       int larger = Math.Max(CanvasSize.Width, CanvasSize.Height);
       int smaller = Math.Min(size.Width, size.Height);
-      if (GetContext().GetAnimationSettings().GetRepeatStages())
+      if (GetContext().GetAnimationSettings().GetScaleToCover())
       {
         // Scales by the canvas's longer side over the mosaic's shorter side, so the mosaic covers
         // the whole canvas and may be cropped. Example: for a 1920x1080 canvas and a 640x480
@@ -193,7 +193,7 @@ internal abstract class ViewBase : ISceneRenderer
     {
       MosaicBuilder source = args[0] as MosaicBuilder;
       // Expects the first argument to be a MosaicBuilder. A null or another type would throw here.
-      SetIndex(source.GetLevel());
+      SetLevel(source.GetLevel());
       SetFrameSource(source);
       SetZoom((float)args[1]);
       SetProgress((float)args[2]);
@@ -294,14 +294,14 @@ internal abstract class ViewBase : ISceneRenderer
     }
   }
 
-  public bool HasShadow()
+  public bool IsRightToLeft()
   {
-    return this.hasShadow;
+    return this.rightToLeft;
   }
 
-  public void SetShadow(bool value)
+  public void SetRightToLeft(bool value)
   {
-    hasShadow = value;
+    rightToLeft = value;
   }
 
   // -------------------------------------------------------

@@ -138,7 +138,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	/// <summary>
 	/// Indicates whether the repositories must be rebuilt before the next generation.
 	/// </summary>
-	private bool generateImmediate = false;
+	private bool rebuildRepositories = false;
 
 	/// <summary>
 	/// The user provided photo temporarily for wallpaper generation.
@@ -186,7 +186,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	/// <summary>
 	/// Delegate for invoking the first time dialog check on the form thread.
 	/// </summary>
-	private delegate void RefreshCallback();
+	private delegate void FirstTimeDialogCallback();
 
 	/// <summary>
 	/// Delegate for invoking the icon update on the form thread.
@@ -578,7 +578,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 			this.CleanUp();
 
 			// Forces the repositories to be rebuilt so changed folder settings take effect.
-			this.generateImmediate = true;
+			this.rebuildRepositories = true;
 			// Silent except on the first run, when the progress balloon is shown.
 			this.RefreshWallpaper(!Configuration.Instance.FirstRun, false);
 		}
@@ -818,11 +818,11 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	/// <returns>True if its the first automatic backup.</returns>
 	private bool IsFirstBackup()
 	{
-		string curPath = Configuration.Instance.OriginalWallpaperPath;
-		string newPath = WallpaperGenerator.GetCurrentWallpaperPath();
+		string originalPath = Configuration.Instance.OriginalWallpaperPath;
+		string currentPath = WallpaperGenerator.GetCurrentWallpaperPath();
 
 		return
-			curPath != newPath
+			originalPath != currentPath
 			&& !Configuration.Instance.WelcomeDialogShown;
 	}
 
@@ -1023,7 +1023,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	{
 		if (this.InvokeRequired)
 		{
-			this.BeginInvoke(new RefreshCallback(this.ExecuteFirstTimeDialogIfNecessary));
+			this.BeginInvoke(new FirstTimeDialogCallback(this.ExecuteFirstTimeDialogIfNecessary));
 			return;
 		}
 
@@ -1244,10 +1244,10 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 			// Always make sure!
 			ElsalorUtilities.SetLanguage();
 
-			// The previous repositories and generator are discarded first. generateImmediate is
+			// The previous repositories and generator are discarded first. rebuildRepositories is
 			// cleared so the next refresh reuses what is built here.
 			this.DisposeRepository();
-			this.generateImmediate = false;
+			this.rebuildRepositories = false;
 
 			RepositorySettings defaultThumbnailRepositorySettings = this.CreateDefaultThumbnailRepositorySettings();
 			this.repository = new LocalRepository(defaultThumbnailRepositorySettings);
@@ -1282,7 +1282,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 
 			// 192 matches the MinimumPhotos of the settings this repository was built with. Below
 			// it, the sample pieces folder tops the repository up.
-			if (this.repository.Count < 192)
+			if (this.repository.Count < Configuration.WallpaperMinPiecesRepositorySize)
 			{
 				this.repository.AddFromPath(Configuration.SamplePiecesFolder, Configuration.StandardPictureTypes, config.PicturesFolders.IncludeSubFolders, true);
 			}
@@ -1292,7 +1292,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 
 			// 8 matches the MinimumPhotos of this repository's settings. Below it, the sample
 			// photos are added so there is always a photo to pick.
-			if (this.photoRepository.Count < 8)
+			if (this.photoRepository.Count < Configuration.WallpaperMinPhotosRepositorySize)
 			{
 				this.photoRepository.AddFromPath(Configuration.SamplePhotosFolder, Configuration.StandardPictureTypes, config.PicturesFolders.IncludeSubFolders, true);
 			}
@@ -1345,9 +1345,9 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 
 		// Make the repository having a minimum of 8 pieces.
 		// A maximum minimum would result in crashes for monitors with a wide resolution.
-		config.MinimumPhotos = 8;
-		config.MaximumPhotos = 256;
-		config.MaximumLoadingTime = 3000;
+		config.MinimumPhotos = Configuration.WallpaperMinPhotosRepositorySize;
+		config.MaximumPhotos = Configuration.WallpaperMaxPhotosRepositorySize;
+		config.MaximumLoadingTime = Configuration.MaxRepositoryLoadingTimeMs;
 		config.Mode = RepositoryMode.Gentle;
 
 		return config;
@@ -1365,9 +1365,9 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 		config.PhotoFactory = this.repositoryPhotoFactory;
 		config.StatsFactory = this.statsFactory;
 
-		config.MinimumPhotos = 192;
-		config.MaximumPhotos = 4096;
-		config.MaximumLoadingTime = 3000;
+		config.MinimumPhotos = Configuration.WallpaperMinPiecesRepositorySize;
+		config.MaximumPhotos = Configuration.WallpaperMaxPiecesRepositorySize;
+		config.MaximumLoadingTime = Configuration.MaxRepositoryLoadingTimeMs;
 
 		return config;
 	}
@@ -1405,7 +1405,7 @@ internal sealed class WallpaperTrayForm : System.Windows.Forms.Form
 	{
 		// Repositories are rebuilt when forced by AutoRefreshWallpaper or when either one is
 		// missing. Otherwise the method runs at once on the calling thread.
-		if (this.generateImmediate || this.photoRepository == null || this.repository == null)
+		if (this.rebuildRepositories || this.photoRepository == null || this.repository == null)
 		{
 			// The off icon marks indexing until progress events replace it.
 			this.touchyIcon.Icon = EmbeddedImages.AppIconOff();
