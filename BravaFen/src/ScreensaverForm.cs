@@ -383,7 +383,7 @@ public sealed partial class ScreensaverForm : Form
                 PhotoFactory = photoFactory,
                 StatsFactory = CoreConfigurationManager.GetStatisticsFactory(),
                 Criterias = new IRepositoryCriteria[] { new ScreenSaverCriteria() },
-                MinimumPhotos = Configuration.ScreensaverMinPhotoRepositorySize,
+                MinimumPhotos = this.isPreview ? Configuration.ScreensaverPreviewMinRepositorySize : Configuration.ScreensaverMinPhotoRepositorySize,
                 MaximumPhotos = this.isPreview ? Configuration.ScreensaverPreviewMaxRepositorySize : Configuration.ScreensaverMaxPhotoRepositorySize,
                 MaximumLoadingTime = this.isPreview ? Configuration.MaxPreviewRepositoryLoadingTimeMs : Configuration.MaxRepositoryLoadingTimeMs,
             };
